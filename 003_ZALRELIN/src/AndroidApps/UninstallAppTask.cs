@@ -1,0 +1,169 @@
+using System;
+using System.Diagnostics;
+using ZALRELIN.Device;
+using ZALRELIN.Device.Android;
+using ZALRELIN.Common;
+
+namespace AndroidApps
+{
+	/// <summary>
+	/// Uninstalls a package in the background and reports estimated progress. The result and error
+	/// code are delivered through the completion handler.
+	/// </summary>
+	internal class UninstallAppTask : AsyncTask
+	{
+		private ICancelTaskMgr _taskMgr;
+
+		private string _pkg;
+
+		private string _deviceSN;
+
+		private bool _keepData;
+
+		private SyncCompletedHandler _syncCompleted;
+
+		private string _str;
+
+		/// <summary>
+		/// The base is constructed with false; the passed userState is later exposed as AsyncState.
+		/// </summary>
+		public UninstallAppTask(ICancelTaskMgr taskMgr, string pkg, string deviceSN, bool keepData, SyncCompletedHandler syncCompleted, object userState) : base(false, userState)
+		{
+			_taskMgr = taskMgr;
+			_pkg = pkg;
+			_deviceSN = deviceSN;
+			_keepData = keepData;
+			_syncCompleted = syncCompleted;
+		}
+
+		/// <summary>
+		/// With a null serial nothing is reported back: no completion and no callback, only 0%
+		/// progress.
+		/// </summary>
+		protected override void RunUninstall(object userState)
+		{
+			OnProgressChanged(0);
+			if (_deviceSN != null)
+			{
+				int tickCount = Environment.TickCount;
+				try
+				{
+					string text = "shell pm uninstall ";
+					if (_keepData)
+					{
+						text += " -k ";
+					}
+					text += AdbHelper.QuoteShellArg(_pkg);
+					AsyncExecuteProcessTask task;
+					// Starts adb synchronously; the loop below still polls until the task has
+					// completed.
+					string text2 = AdbHelper.ExecuteAdbCmd(_taskMgr, text, _deviceSN, true, null, null, out task);
+					if (task != null)
+					{
+						while (!base.IsCancelled && !task.IsCompleted)
+						{
+							// Progress is estimated from elapsed time, with 3 seconds counting as
+							// 100%. It is capped at 90 until completion sets 100. After 1.5 s,
+							// 1500*100/3000 = 50. The long math avoids overflow.
+							int num = (int)((long)(Environment.TickCount - tickCount) * 100L / 3000L);
+							num = Math.Min(90, num);
+							OnProgressChanged(num);
+							task.WaitDone(200);
+						}
+						_str = task.ResultStr;
+					}
+					Trace.WriteLine("ADB uninstall App: " + _str);
+					if (_str != null)
+					{
+						_str = _str.ToLower();
+						if (_str.Contains("device offline"))
+						{
+							base.ErrorCode = 3;
+							base.ErrorText = "device offline";
+							Complete(SyncResult.Fail);
+							return;
+						}
+						if (_str.Contains("device not found"))
+						{
+							base.ErrorCode = 4;
+							base.ErrorText = "device not found";
+							Complete(SyncResult.Fail);
+							return;
+						}
+						string[] array = _str.Split(new string[1]
+						{
+							Environment.NewLine
+						}, StringSplitOptions.RemoveEmptyEntries);
+						foreach (string text3 in array)
+						{
+							if (text3.StartsWith("success", StringComparison.CurrentCultureIgnoreCase))
+							{
+								Complete(SyncResult.Ok);
+								return;
+							}
+							// Matched after lower-casing, so "Failure
+							// [DELETE_FAILED_INTERNAL_ERROR]" yields the text "delete failed
+							// internal error". The code "deletefailedinternalerror" is then parsed
+							// against the enum, ignoring case.
+							if (text3.StartsWith("failure "))
+							{
+								string text4 = text3.Substring("failure ".Length);
+								text4 = text4.TrimStart('[').TrimEnd(']', '\r');
+								base.ErrorText = text4.Replace('_', ' ');
+								if (!string.IsNullOrEmpty(text4))
+								{
+									if (text4.StartsWith("UNINSTALL_", StringComparison.InvariantCultureIgnoreCase))
+									{
+										text4 = text4.Substring("UNINSTALL_".Length);
+									}
+									text4 = text4.Replace("_", string.Empty);
+								}
+								try
+								{
+									base.ErrorCode = (int)Enum.Parse(typeof(AndroidAppUninstallErrorCode), text4, true);
+								}
+								catch
+								{
+									// An unknown failure name maps to 0.
+									base.ErrorCode = 0;
+								}
+								break;
+							}
+						}
+					}
+					// Reached for any output without a success line, including when a failure line
+					// has been parsed.
+					Complete(SyncResult.Fail);
+				}
+				catch (AdbDeviceOfflineException exception)
+				{
+					Complete(SyncResult.Fail, exception);
+				}
+			}
+		}
+
+		protected void Complete(SyncResult result)
+		{
+			Complete(result, null);
+		}
+
+		protected void Complete(SyncResult result, Exception exception)
+		{
+			Complete(new SyncCompletedEventArgs(base.AsyncState, null, result, 0, _str, exception));
+		}
+
+		/// <summary>
+		/// Sets progress to 100 before the callback, then marks the task done. The success flag is
+		/// true only for Ok.
+		/// </summary>
+		protected virtual void Complete(SyncCompletedEventArgs e)
+		{
+			OnProgressChanged(100);
+			if (_syncCompleted != null)
+			{
+				_syncCompleted.Invoke(this, e);
+			}
+			DoCompleted(e.Result == SyncResult.Ok);
+		}
+	}
+}

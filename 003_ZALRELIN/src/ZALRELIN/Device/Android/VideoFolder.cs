@@ -1,0 +1,221 @@
+using System.Drawing;
+using System.IO;
+using ZALRELIN.Device.Android.Protocols;
+using ZALRELIN.Device.Android.Protocols.Packets;
+
+namespace ZALRELIN.Device.Android
+{
+	public class VideoFolder : DataItem<VideoFolder.FolderRecord>, IVideoFolder
+	{
+		public class FolderRecord : DataRecord
+		{
+			public int id;
+			public string title;
+			public string path;
+
+			public FolderRecord() { }
+
+			/// <summary>
+			/// Takes id and title from the node, while the path is given by the caller.
+			/// </summary>
+			public void FromNode(MediaFolderNode node, string path)
+			{
+				this.id = node.id;
+				this.title = node.name;
+				this.path = path;
+			}
+		}
+		
+		private AndroidApps.VideoManager manager;
+		private VideoList items;
+		private AndroidApps.FolderCategory category;
+		private FolderAttributes attributes;
+		
+		internal VideoFolder(AndroidApps.VideoManager manager, string path, AndroidApps.FolderCategory category, FolderAttributes attributes)
+		{
+			this.manager = manager;
+			// Id 0 means the folder has no device record. Save then skips updates, and a delete is
+			// only accepted locally.
+			base.Record.id = 0;
+			var rootPath = manager.Device.StorageInfos.cd1eed9517d3291abe12a89416cdb9389;
+			// A path with no parent part is treated as a bare name and placed under the device
+			// root path. For example, "Clips" becomes the root path joined with "Clips".
+			if (string.IsNullOrEmpty(AndroidApps.ConvertHelper.GetParentPath(path)))
+			{
+				base.Record.path = AndroidApps.ConvertHelper.CombinePath(rootPath, path);
+			}
+			else
+			{
+				base.Record.path = path;
+			}
+			base.Record.title = System.IO.Path.GetFileName(path);
+			// An Undefined category gets id 3. The node constructor maps id 3 back to Undefined,
+			// so the two stay in step.
+			if (category == AndroidApps.FolderCategory.Undefined)
+			{
+				base.Record.id = 3;
+            }
+            this.category = category;
+			this.attributes = attributes;
+			this.items = new VideoList(this);
+		}
+
+		internal VideoFolder(AndroidApps.VideoManager manager, MediaFolderNode node, string path, AndroidApps.FolderCategory category)
+		{
+			this.manager = manager;
+			base.Record.FromNode(node, path);
+			if (base.Record.id == 3)
+			{
+				this.category = AndroidApps.FolderCategory.Undefined;
+				this.attributes = FolderAttributes.None;
+			}
+			else
+			{
+				this.category = AndroidApps.FolderCategory.Video;
+				this.attributes = FolderAttributes.Useable | FolderAttributes.UnChangable;
+			}
+			this.items = new VideoList(this);
+		}
+
+		#region IObjectIdKeyDataItem
+
+		object IObjectIdKeyDataItem.Id
+		{
+			get { return base.Record.id; }
+		}
+
+		#endregion
+
+		#region IVideoFolder implements
+
+		IVideoList IVideoFolder.Items
+		{
+			get { return this.items; }
+		}
+
+		#endregion
+
+		internal AndroidApps.VideoManager Manager
+		{
+			get { return this.manager; }
+		}
+
+		public int Id
+		{
+			get { return base.Record.id; }
+		}
+
+		public string Title
+		{
+			get
+			{
+				return base.Record.title;
+			}
+			set
+			{
+				if (value != base.Record.title)
+				{
+					base.Record.title = value;
+					// Renaming also rewrites the last path segment. For example, "/a/old" renamed
+					// to "new" becomes "/a/new".
+					base.Record.path = AndroidApps.ConvertHelper.GetParentPath(base.Record.path) + "/" + value;
+				}
+			}
+		}
+
+		public string Path
+		{
+			get { return base.Record.path; }
+		}
+
+		public AndroidApps.FolderCategory Category
+		{
+			get { return this.category; }
+		}
+
+		public bool IsNewAdded
+		{
+			// NewObject marks a folder created locally and not yet confirmed by a load.
+			get { return (this.attributes & FolderAttributes.NewObject) == FolderAttributes.NewObject; }
+		}
+
+		public FolderAttributes Attributes
+		{
+			get { return this.attributes; }
+		}
+
+		public VideoList Items
+		{
+			get { return this.items; }
+		}
+
+		public void SetNewAdded(bool newAdded)
+		{
+			if (newAdded)
+			{
+				this.attributes |= FolderAttributes.NewObject;
+			}
+			else
+			{
+				this.attributes &= ~FolderAttributes.NewObject;
+			}
+		}
+
+		public IAsyncTask GetThumbnail(Stream stream, Size imageSize, SyncCompletedHandler completed)
+		{
+			return null;
+		}
+
+		public IAsyncTask Save(SyncItemCompletedHandler completed, object userState)
+		{
+			var task = GetSaveTask(completed, userState);
+			var result = task.Start(this.manager.Session);
+			return task;
+		}
+
+		public IQQueryTask GetSaveTask(SyncItemCompletedHandler completed, object userState)
+		{
+			IQQueryTask task = null;
+			switch (this.ItemState)
+			{
+			case DataItemState.Deleted:
+				// A deleted folder that never reached the device needs no request. It is accepted
+				// at once and reported as a successful delete.
+				if (this.Id != 0)
+				{
+					task = CreateSaveTask(MediaAction.remove, this.OnDeleteResponse, completed, userState);
+				}
+				else
+				{
+					AcceptChanges();
+					if (completed != null)
+					{
+						completed.Invoke(this, new SyncItemCompletedEventArgs(userState, this, SyncResult.Success, 0, string.Empty, SyncItemAction.Delete));
+					}
+				}
+				break;
+			case DataItemState.Created:
+				task = CreateSaveTask(MediaAction.add, this.OnSaveResponse, completed, userState);
+				break;
+			case DataItemState.Modified:
+				// A modified folder without a device id produces no task, so GetSaveTask can
+				// return null.
+				if (this.Id != 0)
+				{
+					task = CreateSaveTask(MediaAction.update, this.OnSaveResponse, completed, userState);
+				}
+				break;
+			}
+			return task;
+		}
+
+		private IQQueryTask CreateSaveTask(MediaAction action, IQResponseEventHandler responseHandler, SyncItemCompletedHandler completed, object userState)
+		{
+			var packet = new IQPacket(IQPacketType.set, new CreateFileQuery(this.Path, true));
+			return (IQQueryTask)new DataItemIQQueryTask(this, packet, responseHandler, completed, userState);
+		}
+
+		private void OnSaveResponse(object sender, IQResponseEventArgs e) { }
+		private void OnDeleteResponse(object sender, IQResponseEventArgs e) { }
+   }
+}

@@ -1,0 +1,29 @@
+namespace ZALRELIN.Device
+{
+    /// <summary>
+    /// 设备连接模式
+    /// </summary>
+    public enum DeviceConnectionMode:int
+    {
+        /// <summary>
+        /// USB
+        /// </summary>
+        USB =0,
+        /// <summary>
+        /// WiFi
+        /// </summary>
+        WiFi =1,
+        /// <summary>
+        /// BlueTooth
+        /// </summary>
+        BlueTooth=2,
+        /// <summary>
+        /// 红外
+        /// </summary>
+        Infrared=3,
+        /// <summary>
+        /// 串口
+        /// </summary>
+        SerialPort=4
+    }
+}

@@ -1,0 +1,10 @@
+namespace ZALRELIN.Device
+{
+    public interface IFavoriteManager
+    {
+        /// <summary>
+        /// The favorites list.
+        /// </summary>
+        IFavorites Favorites { get; }
+    }
+}

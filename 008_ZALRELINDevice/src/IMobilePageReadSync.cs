@@ -1,0 +1,10 @@
+namespace ZALRELIN.Device
+{
+  public interface IMobilePageReadSync
+  {
+    /// <summary>
+    /// Loads in pages of pageSize items; pageCompleted fires per page before completed.
+    /// </summary>
+    IAsyncTask Load(int pageSize, SyncPageReadHandler pageCompleted, SyncCompletedHandler completed, object userState);
+  }
+}

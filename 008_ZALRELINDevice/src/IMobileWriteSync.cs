@@ -1,0 +1,7 @@
+namespace ZALRELIN.Device
+{
+  public interface IMobileWriteSync
+  {
+    IAsyncTask Save(SyncCompletedHandler callback, object userState);
+  }
+}

@@ -1,0 +1,7 @@
+namespace ZALRELIN.Device
+{
+  public interface IPhotoFolder : IMediaFolder, IObjectIdKeyDataItem, IDataItem, IMobileItemSync
+  {
+    IPhotoList Items { get; }
+  }
+}

@@ -1,0 +1,12 @@
+namespace ZALRELIN.Device
+{
+	/// <summary>
+	/// Single or group conversation.
+	/// </summary>
+	public enum SmsChatType
+	{
+		Chat,
+		GroupChat
+	}
+
+}

@@ -1,0 +1,12 @@
+namespace ZALRELIN.Device
+{
+	/// <summary>
+	/// Whether a message came in or went out.
+	/// </summary>
+	public enum SmsDirection
+	{
+		Inbox,
+		Outbox
+	}
+
+}

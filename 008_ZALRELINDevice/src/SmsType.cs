@@ -1,0 +1,14 @@
+namespace ZALRELIN.Device
+{
+	/// <summary>
+	/// Message kinds.
+	/// </summary>
+	public enum SmsType
+	{
+		SMS,
+		MMS,
+		VCard,
+		iMessage
+	}
+
+}

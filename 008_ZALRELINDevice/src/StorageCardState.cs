@@ -1,0 +1,11 @@
+namespace ZALRELIN.Device
+{
+	public enum StorageCardState
+	{
+		Mounted,
+		Unmounted,
+		Shared,
+		Removed
+	}
+
+}

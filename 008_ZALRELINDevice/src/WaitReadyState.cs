@@ -1,0 +1,12 @@
+namespace ZALRELIN.Device
+{
+	/// <summary>
+	/// Online requires more than Exists.
+	/// </summary>
+	public enum WaitReadyState
+	{
+		Exists = 1,
+		Online = 2
+	}
+
+}
