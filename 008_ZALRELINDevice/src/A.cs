@@ -331,7 +331,7 @@ namespace ZALRELIN.Device
 					{
 						// Success outranks cancellation: work that succeeded before Cancel reports
 						// Succeed.
-						SyncResult result = IsSucceed ? SyncResult.Succeed : IsCancelled ? SyncResult.Cancelled : SyncResult.Failed;
+						SyncResult result = IsSucceed ? SyncResult.Success : IsCancelled ? SyncResult.Cancelled : SyncResult.Failed;
 						this.complete(this, new SyncCompletedEventArgs(this.userState, null, result, this.errorCode, this.errorText, null));
 					}
 				}
@@ -377,7 +377,7 @@ namespace ZALRELIN.Device
 			this.result = result;
 			this.userState = userState;
 			if (completed != null)
-				completed(null, new SyncItemCompletedEventArgs(null, null, result ? SyncResult.Succeed : SyncResult.Failed, 0, String.Empty, SyncItemAction.None));
+				completed(null, new SyncItemCompletedEventArgs(null, null, result ? SyncResult.Success : SyncResult.Failed, 0, String.Empty, SyncItemAction.None));
 		}
 
 		public DummyAsyncTask(bool result, SyncCompletedHandler completed, object userState)
@@ -390,7 +390,7 @@ namespace ZALRELIN.Device
 			this.result = result;
 			this.userState = userState;
 			if (completed != null)
-				completed(null, new SyncCompletedEventArgs(null, null, result ? SyncResult.Succeed : SyncResult.Failed, 0, errorText, null));
+				completed(null, new SyncCompletedEventArgs(null, null, result ? SyncResult.Success : SyncResult.Failed, 0, errorText, null));
 		}
 
 		public DummyAsyncTask(bool result, AsyncCallback callback, object state)
@@ -443,10 +443,10 @@ namespace ZALRELIN.Device
 	public class BatteryNotifyEventArgs : EventArgs
 	{
 		private BatteryNotifyType notifyType;
-		private BatteryStatus batteryStatus;
+		private A.BatteryState batteryStatus;
 		private int batteryLevel;
 
-		public BatteryNotifyEventArgs(BatteryNotifyType notifyType, BatteryStatus batteryStatus, int batteryLevel)
+		public BatteryNotifyEventArgs(BatteryNotifyType notifyType, A.BatteryState batteryStatus, int batteryLevel)
 		{
 			this.notifyType = notifyType;
 			this.batteryStatus = batteryStatus;
@@ -454,7 +454,7 @@ namespace ZALRELIN.Device
 		}
 
 		public BatteryNotifyType NotifyType		{ get { return this.notifyType; } }
-		public BatteryStatus BatteryStatus		{ get { return this.batteryStatus; } }
+		public A.BatteryState BatteryStatus		{ get { return this.batteryStatus; } }
 		public int BatteryLevel					{ get { return this.batteryLevel; } }
 	}
 	#endregion
@@ -473,12 +473,12 @@ namespace ZALRELIN.Device
 		private string					brand;
 		private string					manufacturer;
 		private string					model;
-		private OSPlatform         		osplatform;
+		private A.DevicePlatform         		osplatform;
 		private string					smallIcon;
 		private string					largeIcon;				
 		private bool					isUnknown			= false;
 
-		public DeviceBaseInfo(IDeviceNodeInfo usbInfo, string alias, string manufacturer, string brand, string model, OSPlatform osplatform, string smallIcon, string largeIcon, bool isUnknown)
+		public DeviceBaseInfo(IDeviceNodeInfo usbInfo, string alias, string manufacturer, string brand, string model, A.DevicePlatform osplatform, string smallIcon, string largeIcon, bool isUnknown)
 		{
 			this.usbInfo						= usbInfo;
 			this.Alias							= alias;
@@ -493,7 +493,7 @@ namespace ZALRELIN.Device
 			this.IsUnknown						= isUnknown;
 		}
 
-		public DeviceBaseInfo(IDeviceNodeInfo usbInfo, string alias, string manufacturer, string model, OSPlatform osplatform, string smallIcon, string largeIcon, bool isUnknown)
+		public DeviceBaseInfo(IDeviceNodeInfo usbInfo, string alias, string manufacturer, string model, A.DevicePlatform osplatform, string smallIcon, string largeIcon, bool isUnknown)
 			: this(usbInfo, alias, manufacturer, String.Empty, model, osplatform, smallIcon, largeIcon, isUnknown)
 		{
 		}
@@ -570,7 +570,7 @@ namespace ZALRELIN.Device
 			set { this.model = value; }
 		}
 
-		public OSPlatform OSPlatform
+		public A.DevicePlatform OSPlatform
 		{
 			get { return this.osplatform; }
 			private set { this.osplatform = value; }

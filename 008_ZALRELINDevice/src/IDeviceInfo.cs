@@ -33,7 +33,7 @@ namespace ZALRELIN.Device
         string IMSI { get; }
 
         // Software
-        MobileOS OSPlatform { get; }
+        A.DevicePlatform OSPlatform { get; }
         string OSVersion { get; }
         Version OSVersionCode { get; }
         string FirmwareVersion { get; }
@@ -51,7 +51,7 @@ namespace ZALRELIN.Device
         /// Battery level is a string, not a number.
         /// </summary>
         string BatteryLevel { get; }
-        BatteryStatus BatteryStatus { get; }
+        A.BatteryState BatteryStatus { get; }
         
         bool HasRoot { get; }
         bool IsUnknown { get; }

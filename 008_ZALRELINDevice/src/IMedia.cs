@@ -27,7 +27,7 @@ namespace ZALRELIN.Device
 
     MediaType MediaType { get; }
 
-    MediaAttributes Attributes { get; }
+    MediaFlags Attributes { get; }
 
     MediaCategoryType Category { get; }
 

@@ -13,6 +13,6 @@ namespace ZALRELIN.Device
 
     IPlaylistItems Items { get; }
 
-    MediaAttributes Attributes { get; }
+    MediaFlags Attributes { get; }
   }
 }
