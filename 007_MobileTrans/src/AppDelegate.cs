@@ -111,15 +111,15 @@ namespace MobileTrans
             // goes straight on.
             if(!IsRegistered ()){
 
-                SetRegisterPlace (FunctionOrderFrontPlace.BY_STARTUP);
-                SetBuyPlace (FunctionOrderFrontPlace.BY_STARTUP);
+                SetRegisterPlace (FunctionOrderFrontPlace.kFunctionOrderFrontPlace_GetStarted);
+                SetBuyPlace (FunctionOrderFrontPlace.kFunctionOrderFrontPlace_GetStarted);
 
                 // Hooked before the sheet is shown, so closing it without registering still builds
                 // the main controller.
                 this.registerController.RegWnd.WillClose += new EventHandler (RegisterWindowWillClose);
                 this.registerController.ShowRegisterSheet (this);
             }else{
-                VerifyRegistration (CBSRegCheckType.BY_STARTUP);
+                VerifyRegistration (CBSRegCheckType.RcCheckOnStart);
                 if(!this.hasIntializeMainController)
                 {
                     IniatializeMaincontrol ();
@@ -159,7 +159,7 @@ namespace MobileTrans
         {
             UpdateMainWindowTitle ();
             if (IsRegistered ()) {
-                VerifyRegistration (CBSRegCheckType.BY_REGISTER);
+                VerifyRegistration (CBSRegCheckType.rCheckOnRegister);
             }
         }
 
@@ -207,13 +207,13 @@ namespace MobileTrans
         {
             // PASS re-sends the email to the helper. ERROR only warns. FAIL wipes the stored email
             // and RegInfo, then rebuilds the manager so no registration stays cached in memory.
-            if (result == CBSRegCheckResult.RESULT_PASS) {
+            if (result == CBSRegCheckResult.rOK) {
                 if (IsRegistered ()) {
                     helper.LocalRegisterEmail (this.registerManager.RegEmail ());
                 }
-            } else if (result == CBSRegCheckResult.RESULT_ERROR) {
+            } else if (result == CBSRegCheckResult.rError) {
                 TransUtils.WarnRegistration (message, false);
-            } else if (result == CBSRegCheckResult.RESULT_FAIL) {
+            } else if (result == CBSRegCheckResult.rQuit) {
                 NSUserDefaults.StandardUserDefaults.RemoveObject ("RegEmail");
 				NSUserDefaults.StandardUserDefaults.RemoveObject ("RegInfo");
                 NSUserDefaults.ResetStandardUserDefaults();
@@ -525,41 +525,41 @@ namespace MobileTrans
 
         public void TestDeviceConnect ()
         {
-            this.transUI.ChangeMobileName (MobileIdentifier.SOURCE, "source name");
-            this.transUI.ChangeMobileName (MobileIdentifier.TARGET, "target name");
+            this.transUI.ChangeMobileName (MobileIdentifier.kMobileIdentifier_Source, "source name");
+            this.transUI.ChangeMobileName (MobileIdentifier.kMobileIdentifier_Target, "target name");
 
-            this.transUI.ChangeMobileIcon (MobileIdentifier.SOURCE, NSImage.ImageNamed ("iphone4"));
+            this.transUI.ChangeMobileIcon (MobileIdentifier.kMobileIdentifier_Source, NSImage.ImageNamed ("iphone4"));
 
-            this.transUI.ChangeMobileState (MobileIdentifier.SOURCE, MobileState.MSTATE_CONNECT_START);
-            this.transUI.ChangeMobileState (MobileIdentifier.TARGET, MobileState.MSTATE_CONNECT_CONNECTING);
-            this.transUI.ChangeMobileConnectProgress (MobileIdentifier.TARGET, 0.3f);
-            this.transUI.ChangeMobileState (MobileIdentifier.SOURCE, MobileState.MSTATE_UNSUPPORT_DEVICE);
-            this.transUI.ChangeMobileState (MobileIdentifier.TARGET, MobileState.MSTATE_CONNECT_DONE);
+            this.transUI.ChangeMobileState (MobileIdentifier.kMobileIdentifier_Source, MobileState.kMobileState_Connecting);
+            this.transUI.ChangeMobileState (MobileIdentifier.kMobileIdentifier_Target, MobileState.kMobileState_Connecting);
+            this.transUI.ChangeMobileConnectProgress (MobileIdentifier.kMobileIdentifier_Target, 0.3f);
+            this.transUI.ChangeMobileState (MobileIdentifier.kMobileIdentifier_Source, MobileState.kMobileState_ConnectFailed);
+            this.transUI.ChangeMobileState (MobileIdentifier.kMobileIdentifier_Target, MobileState.kMobileState_ConnectSucceed);
             this.transUI.ChangeMobieConnectCount (3);
         }
 
         public void TestTransferContent ()
         {
-            this.transUI.SetContentState (TransferContent.CONTENTS_CONTACT,TransferContentState.CONTENT_IDLE);
-            this.transUI.SetContentState (TransferContent.CONTENTS_PHOTO,TransferContentState.CONTENT_LOADING);
-            this.transUI.SetContentState (TransferContent.CONTENTS_MESSAGE,TransferContentState.CONTENT_LOAD_FAIL);
-            this.transUI.SetContentState (TransferContent.CONTENTS_CALL_LOG,TransferContentState.CONTENT_LOAD_EMPTY);
-            this.transUI.SetContentState (TransferContent.CONTENTS_MUSIC,TransferContentState.CONTENT_READY);
-            this.transUI.SetContentItemCount (TransferContent.CONTENTS_MUSIC,31);
-            this.transUI.SetContentState (TransferContent.CONTENTS_VIDEO,TransferContentState.CONTENT_LOAD_EMPTY);
-            this.transUI.SetContentState (TransferContent.CONTENTS_APPS,TransferContentState.CONTENT_LOAD_EMPTY);
-            this.transUI.SetContentItemCount (TransferContent.CONTENTS_VIDEO,25);
-            this.transUI.SetContentItemCount (TransferContent.CONTENTS_APPS,15);
-            this.transUI.SetContentEnable (TransferContent.CONTENTS_VIDEO,false);
-            this.transUI.SetContentEnable (TransferContent.CONTENTS_APPS,true);
-            this.transUI.SetContentChecked (TransferContent.CONTENTS_APPS,true);
+            this.transUI.SetContentState (TransferContent.kTransferContent_Contacts,TransferContentState.kTransferContentState_Welcome);
+            this.transUI.SetContentState (TransferContent.kTransferContent_Picture,TransferContentState.kTransferContentState_Loading);
+            this.transUI.SetContentState (TransferContent.kTransferContent_SMS,TransferContentState.kTransferContentState_LoadFailed);
+            this.transUI.SetContentState (TransferContent.kTransferContent_Calllog,TransferContentState.kTransferContentState_LoadSucceed);
+            this.transUI.SetContentState (TransferContent.kTransferContent_Music,TransferContentState.kTransferContentState_LoadSucceed);
+            this.transUI.SetContentItemCount (TransferContent.kTransferContent_Music,31);
+            this.transUI.SetContentState (TransferContent.kTransferContent_Video,TransferContentState.kTransferContentState_LoadSucceed);
+            this.transUI.SetContentState (TransferContent.kTransferContent_Application,TransferContentState.kTransferContentState_LoadSucceed);
+            this.transUI.SetContentItemCount (TransferContent.kTransferContent_Video,25);
+            this.transUI.SetContentItemCount (TransferContent.kTransferContent_Application,15);
+            this.transUI.SetContentEnable (TransferContent.kTransferContent_Video,false);
+            this.transUI.SetContentEnable (TransferContent.kTransferContent_Application,true);
+            this.transUI.SetContentChecked (TransferContent.kTransferContent_Application,true);
         }
 
         public void TestTaskProgress ()
         {
             this.transUI.TransferWillStart ();
 
-            this.transUI.AddTransferGroup (1, TransferContent.CONTENTS_CONTACT, 1);
+            this.transUI.AddTransferGroup (1, TransferContent.kTransferContent_Contacts, 1);
 
             this.transUI.AddTransferTask (1000, "张三1", 1);
             this.transUI.AddTransferTask (1001, "张三2", 1);
@@ -568,12 +568,12 @@ namespace MobileTrans
             this.transUI.AddTransferTask (1004, "张三5", 1);
             this.transUI.AddTransferTask (1005, "张三6", 1);
 
-            this.transUI.AddTransferGroup (16, TransferContent.CONTENTS_MUSIC, 2);
+            this.transUI.AddTransferGroup (16, TransferContent.kTransferContent_Music, 2);
 
             this.transUI.AddTransferTask (2000, "a.png", 16);
             this.transUI.AddTransferTask (2001, "风.jpg", 16);
 
-            this.transUI.AddTransferGroup (2, TransferContent.CONTENTS_PHOTO, 2);
+            this.transUI.AddTransferGroup (2, TransferContent.kTransferContent_Picture, 2);
             this.transUI.AddTransferTask (3000, "去哪", 2);
             this.transUI.AddTransferTask (3001, "home1", 2);
             this.transUI.AddTransferTask (3002, "home2", 2);
@@ -587,13 +587,13 @@ namespace MobileTrans
             this.transUI.TransferDidStart ();
             this.transUI.TransferWindow.MakeKeyAndOrderFront (this);
             this.transUI.SetTransferProgress (0.5f);
-            this.transUI.SetTaskState (1000, TransferTaskState.TASK_IDLE);
-            this.transUI.SetTaskState (2000, TransferTaskState.TASK_DOING);
-            this.transUI.SetTaskState (2001, TransferTaskState.TASK_DONE);
-            this.transUI.SetTaskState (3000, TransferTaskState.TASK_FAIL);
+            this.transUI.SetTaskState (1000, TransferTaskState.kTransferTaskState_Waiting);
+            this.transUI.SetTaskState (2000, TransferTaskState.kTransferTaskState_Transfering);
+            this.transUI.SetTaskState (2001, TransferTaskState.kTransferTaskState_TransferSucceed);
+            this.transUI.SetTaskState (3000, TransferTaskState.kTransferTaskState_TransferFailed);
             this.transUI.SetTaskProgress (2000, 0.32f);
-            this.transUI.SetTaskState (2000, TransferTaskState.TASK_DONE);
-            this.transUI.SetGroupState (16, TransferGroupState.GROUP_DONE);
+            this.transUI.SetTaskState (2000, TransferTaskState.kTransferTaskState_TransferSucceed);
+            this.transUI.SetGroupState (16, TransferGroupState.kTransferGroupState_Finished);
         }
 
         void TestDataCollect ()
@@ -993,10 +993,10 @@ namespace MobileTrans
                 // The flag records whether the purchase came via the copy button, for the purchase
                 // statistics.
                 if (IsCopyBtnClicked) {
-                    SetBuyPlace(FunctionOrderFrontPlace.BY_MENUBAR_COPYBTN);
+                    SetBuyPlace(FunctionOrderFrontPlace.kFunctionOrderFrontPlace_MainMenuAfterCopy);
                 }
                 else {
-                    SetBuyPlace(FunctionOrderFrontPlace.BY_MENUBAR);
+                    SetBuyPlace(FunctionOrderFrontPlace.kFunctionOrderFrontPlace_MainMenuBeforeCopy);
                 }
                 this.registerController.ClickBuyURL (sender);
             }
@@ -1014,13 +1014,13 @@ namespace MobileTrans
         {
             if (IsCopyBtnClicked)
             {
-                SetBuyPlace(FunctionOrderFrontPlace.BY_MENUBAR_COPYBTN);
-                SetRegisterPlace(FunctionOrderFrontPlace.BY_MENUBAR_COPYBTN);
+                SetBuyPlace(FunctionOrderFrontPlace.kFunctionOrderFrontPlace_MainMenuAfterCopy);
+                SetRegisterPlace(FunctionOrderFrontPlace.kFunctionOrderFrontPlace_MainMenuAfterCopy);
             }
             else
             {
-                SetBuyPlace(FunctionOrderFrontPlace.BY_MENUBAR);
-                SetRegisterPlace(FunctionOrderFrontPlace.BY_MENUBAR);
+                SetBuyPlace(FunctionOrderFrontPlace.kFunctionOrderFrontPlace_MainMenuBeforeCopy);
+                SetRegisterPlace(FunctionOrderFrontPlace.kFunctionOrderFrontPlace_MainMenuBeforeCopy);
             }
             this.registerController.ShowRegisterSheet (this);
         }

@@ -137,11 +137,11 @@ public ConnectController ()
 							// change percent back to zero
 							if (deviceType == DeviceTypes.Destination)
 							{
-								transUI.ChangeMobileConnectProgress(MobileIdentifier.MobileB, 0);
+								transUI.ChangeMobileConnectProgress(MobileIdentifier.kMobileIdentifier_Target, 0);
 							}
 							else
 							{
-								transUI.ChangeMobileConnectProgress(MobileIdentifier.MobileA,0);
+								transUI.ChangeMobileConnectProgress(MobileIdentifier.kMobileIdentifier_Source,0);
 							}
 						});
 					}
@@ -267,13 +267,13 @@ public ConnectController ()
 			stMusic = new MusicStatisticsItem();
 			stVideo = new VideoStatisticsItem();
 
-			stContact.itemLoaded += (sender, e) => OnStatItemLoaded(stContact, TransferContent.Contacts);
-			stSMS.itemLoaded += (sender, e) => OnStatItemLoaded(stSMS, TransferContent.SMS);
-			stCallLog.itemLoaded += (sender, e) => OnStatItemLoaded(stCallLog, TransferContent.Calllog);
-			stApp.itemLoaded += (sender, e) => OnStatItemLoaded(stApp, TransferContent.App);
-			stPhoto.itemLoaded += (sender, e) => OnStatItemLoaded(stPhoto, TransferContent.Photo);
-			stMusic.itemLoaded += (sender, e) => OnStatItemLoaded(stMusic, TransferContent.Music);
-			stVideo.itemLoaded += (sender, e) => OnStatItemLoaded(stVideo, TransferContent.Video);
+			stContact.itemLoaded += (sender, e) => OnStatItemLoaded(stContact, TransferContent.kTransferContent_Contacts);
+			stSMS.itemLoaded += (sender, e) => OnStatItemLoaded(stSMS, TransferContent.kTransferContent_SMS);
+			stCallLog.itemLoaded += (sender, e) => OnStatItemLoaded(stCallLog, TransferContent.kTransferContent_Calllog);
+			stApp.itemLoaded += (sender, e) => OnStatItemLoaded(stApp, TransferContent.kTransferContent_Application);
+			stPhoto.itemLoaded += (sender, e) => OnStatItemLoaded(stPhoto, TransferContent.kTransferContent_Picture);
+			stMusic.itemLoaded += (sender, e) => OnStatItemLoaded(stMusic, TransferContent.kTransferContent_Music);
+			stVideo.itemLoaded += (sender, e) => OnStatItemLoaded(stVideo, TransferContent.kTransferContent_Video);
 
 			stMusic.dbErrored += OniTunesDBError;
 			stVideo.dbErrored += OniTunesDBError;
@@ -296,11 +296,11 @@ public ConnectController ()
 					transUI.SetContentItemCount(content, item.TotalCount);
 					if (item.NotSupport)
 					{
-						transUI.SetContentState(content, TransferContentState.NotSupport);
+						transUI.SetContentState(content, TransferContentState.kTransferContentState_NotSupport);
 					}
 					else
 					{
-						transUI.SetContentState(content, TransferContentState.Loaded);
+						transUI.SetContentState(content, TransferContentState.kTransferContentState_LoadSucceed);
 						transUI.SetContentEnable(content, enabled);
 					}
 					transUI.SetContentChecked(content, enabled && item.SaveChecked);
@@ -327,19 +327,19 @@ public ConnectController ()
 					// Each row is marked Reading before its LoadStat call, so a load that finishes
 					// and fires itemLoaded can overwrite the Reading state with its own result.
 					BeginInvokeOnMainThread(delegate {
-						transUI.SetContentState(TransferContent.Contacts, TransferContentState.Reading);
+						transUI.SetContentState(TransferContent.kTransferContent_Contacts, TransferContentState.kTransferContentState_Loading);
 						stContact.LoadStat(sourceDevice, destDevice, forceReload);
-						transUI.SetContentState(TransferContent.SMS, TransferContentState.Reading);
+						transUI.SetContentState(TransferContent.kTransferContent_SMS, TransferContentState.kTransferContentState_Loading);
 						stSMS.LoadStat(sourceDevice, destDevice, forceReload);
-						transUI.SetContentState(TransferContent.Calllog, TransferContentState.Reading);
+						transUI.SetContentState(TransferContent.kTransferContent_Calllog, TransferContentState.kTransferContentState_Loading);
 						stCallLog.LoadStat(sourceDevice, destDevice, forceReload);
-						transUI.SetContentState(TransferContent.App, TransferContentState.Reading);
+						transUI.SetContentState(TransferContent.kTransferContent_Application, TransferContentState.kTransferContentState_Loading);
 						stApp.LoadStat(sourceDevice, destDevice, forceReload);
-						transUI.SetContentState(TransferContent.Photo, TransferContentState.Reading);
+						transUI.SetContentState(TransferContent.kTransferContent_Picture, TransferContentState.kTransferContentState_Loading);
 						stPhoto.LoadStat(sourceDevice, destDevice, forceReload);
-						transUI.SetContentState(TransferContent.Music, TransferContentState.Reading);
+						transUI.SetContentState(TransferContent.kTransferContent_Music, TransferContentState.kTransferContentState_Loading);
 						stMusic.LoadStat(sourceDevice, destDevice, forceReload);
-						transUI.SetContentState(TransferContent.Video, TransferContentState.Reading);
+						transUI.SetContentState(TransferContent.kTransferContent_Video, TransferContentState.kTransferContentState_Loading);
 						stVideo.LoadStat(sourceDevice, destDevice, forceReload);
 					});
 				}
@@ -353,67 +353,67 @@ public ConnectController ()
 		{
 			BeginInvokeOnMainThread( delegate {
 				stContact.Reset();
-				transUI.SetContentState(TransferContent.Contacts, TransferContentState.Invalid);
+				transUI.SetContentState(TransferContent.kTransferContent_Contacts, TransferContentState.kTransferContentState_Welcome);
 				stSMS.Reset();
-				transUI.SetContentState(TransferContent.SMS, TransferContentState.Invalid);
+				transUI.SetContentState(TransferContent.kTransferContent_SMS, TransferContentState.kTransferContentState_Welcome);
 				stCallLog.Reset();
-				transUI.SetContentState(TransferContent.Calllog, TransferContentState.Invalid);
+				transUI.SetContentState(TransferContent.kTransferContent_Calllog, TransferContentState.kTransferContentState_Welcome);
 				stApp.Reset();
-				transUI.SetContentState(TransferContent.App, TransferContentState.Invalid);
+				transUI.SetContentState(TransferContent.kTransferContent_Application, TransferContentState.kTransferContentState_Welcome);
 				stPhoto.Reset();
-				transUI.SetContentState(TransferContent.Photo, TransferContentState.Invalid);
+				transUI.SetContentState(TransferContent.kTransferContent_Picture, TransferContentState.kTransferContentState_Welcome);
 				stMusic.Reset();
-				transUI.SetContentState(TransferContent.Music, TransferContentState.Invalid);
+				transUI.SetContentState(TransferContent.kTransferContent_Music, TransferContentState.kTransferContentState_Welcome);
 				stVideo.Reset();
-				transUI.SetContentState(TransferContent.Video, TransferContentState.Invalid);
+				transUI.SetContentState(TransferContent.kTransferContent_Video, TransferContentState.kTransferContentState_Welcome);
 			});
 		}
 		
 		public void SetStatisticEnabled(bool enabled)
 		{
 			stContact.Enabled = enabled;
-			transUI.SetContentEnable(TransferContent.Contacts, stContact.Enabled);
+			transUI.SetContentEnable(TransferContent.kTransferContent_Contacts, stContact.Enabled);
 			stSMS.Enabled = enabled;
-			transUI.SetContentEnable(TransferContent.SMS, stSMS.Enabled);
+			transUI.SetContentEnable(TransferContent.kTransferContent_SMS, stSMS.Enabled);
 			stCallLog.Enabled = enabled;
-			transUI.SetContentEnable(TransferContent.Calllog, stCallLog.Enabled);
+			transUI.SetContentEnable(TransferContent.kTransferContent_Calllog, stCallLog.Enabled);
 			stApp.Enabled = enabled;
-			transUI.SetContentEnable(TransferContent.App, stApp.Enabled);
+			transUI.SetContentEnable(TransferContent.kTransferContent_Application, stApp.Enabled);
 			stPhoto.Enabled = enabled;
-			transUI.SetContentEnable(TransferContent.Photo, stPhoto.Enabled);
+			transUI.SetContentEnable(TransferContent.kTransferContent_Picture, stPhoto.Enabled);
 			stMusic.Enabled = enabled;
-			transUI.SetContentEnable(TransferContent.Music, stMusic.Enabled);
+			transUI.SetContentEnable(TransferContent.kTransferContent_Music, stMusic.Enabled);
 			stVideo.Enabled = enabled;
-			transUI.SetContentEnable(TransferContent.Video, stVideo.Enabled);
+			transUI.SetContentEnable(TransferContent.kTransferContent_Video, stVideo.Enabled);
 		}
 		
 		public void SetTransferContentChecked (TransferContent content, bool bChecked)
 		{
-			if(content == TransferContent.Contacts)
+			if(content == TransferContent.kTransferContent_Contacts)
 			{
 				stContact.SaveChecked = bChecked;
 			}
-			else if (content == TransferContent.SMS)
+			else if (content == TransferContent.kTransferContent_SMS)
 			{
 				stSMS.SaveChecked = bChecked;
 			}
-			else if (content == TransferContent.Calllog)
+			else if (content == TransferContent.kTransferContent_Calllog)
 			{
 				stCallLog.SaveChecked = bChecked;
 			}
-			else if (content == TransferContent.App)
+			else if (content == TransferContent.kTransferContent_Application)
 			{
 				stApp.SaveChecked = bChecked;
 			}
-			else if (content == TransferContent.Photo)
+			else if (content == TransferContent.kTransferContent_Picture)
 			{
 				stPhoto.SaveChecked = bChecked;
 			}
-			else if (content == TransferContent.Music)
+			else if (content == TransferContent.kTransferContent_Music)
 			{
 				stMusic.SaveChecked = bChecked;
 			}
-			else if (content == TransferContent.Video)
+			else if (content == TransferContent.kTransferContent_Video)
 			{
 				stVideo.SaveChecked = bChecked;
 			}
@@ -424,13 +424,13 @@ public ConnectController ()
 		{
 			if (deviceType == DeviceTypes.Destination)
 			{
-				transUI.SetContentChecked(TransferContent.Contacts, stContact.SaveChecked);
-				transUI.SetContentChecked(TransferContent.SMS, stSMS.SaveChecked);
-				transUI.SetContentChecked(TransferContent.Calllog, stCallLog.SaveChecked);
-				transUI.SetContentChecked(TransferContent.App, stApp.SaveChecked);
-				transUI.SetContentChecked(TransferContent.Photo, stPhoto.SaveChecked);
-				transUI.SetContentChecked(TransferContent.Music, stMusic.SaveChecked);
-				transUI.SetContentChecked(TransferContent.Video, stVideo.SaveChecked);
+				transUI.SetContentChecked(TransferContent.kTransferContent_Contacts, stContact.SaveChecked);
+				transUI.SetContentChecked(TransferContent.kTransferContent_SMS, stSMS.SaveChecked);
+				transUI.SetContentChecked(TransferContent.kTransferContent_Calllog, stCallLog.SaveChecked);
+				transUI.SetContentChecked(TransferContent.kTransferContent_Application, stApp.SaveChecked);
+				transUI.SetContentChecked(TransferContent.kTransferContent_Picture, stPhoto.SaveChecked);
+				transUI.SetContentChecked(TransferContent.kTransferContent_Music, stMusic.SaveChecked);
+				transUI.SetContentChecked(TransferContent.kTransferContent_Video, stVideo.SaveChecked);
 			}
 		}
 
@@ -461,7 +461,7 @@ public ConnectController ()
 				if (showErrorForm)
 				{
 					// iPod’s storage of iTunes is damaged.
-					currAlert = transUI.CommonAlertWithString(TransferAlertID.iPodiTunesDBDamage, mobileName);
+					currAlert = transUI.CommonAlertWithString(TransferAlertID.kTransferAlertID_iTunesDBError, mobileName);
 					
 					response = currAlert.RunSheetModal(transUI.ConnectWindow);
 				}
@@ -471,7 +471,7 @@ public ConnectController ()
 				if (showErrorForm)
 				{
 					// iPod’s storage of iTunes has never been used.
-					currAlert = transUI.CommonAlertWithString(TransferAlertID.iPodiTunesDBEmpty, mobileName);
+					currAlert = transUI.CommonAlertWithString(TransferAlertID.kTransferAlertID_iTunesCDBError, mobileName);
 					response = currAlert.RunSheetModal(transUI.ConnectWindow);
 				}
 			}
@@ -521,24 +521,24 @@ public ConnectController ()
 		private void ShowPage(ConnectionPageType page)
 		{
 			this.currentPage = page;
-			MobileState mState = MobileState.Unkonw;
+			MobileState mState = MobileState.kMobileState_Welcome;
 			switch (page)
 			{
 				case ConnectionPageType.Welcome:
 					Console.WriteLine("ShowPage ConnectionPageType.Welcome");
-					mState = MobileState.Unkonw;
+					mState = MobileState.kMobileState_Welcome;
 					break;
 				case ConnectionPageType.Connecting:
 					Console.WriteLine("ShowPage ConnectionPageType.Connecting");
-					mState = MobileState.BeginConnect;
+					mState = MobileState.kMobileState_Connecting;
 					break;
 				case ConnectionPageType.Info:
 					Console.WriteLine("ShowPage ConnectionPageType.Info");
-					mState = MobileState.Success;
+					mState = MobileState.kMobileState_ConnectSucceed;
 					break;
 				case ConnectionPageType.Error:
 					Console.WriteLine("ShowPage ConnectionPageType.Error");
-					mState = MobileState.Error;
+					mState = MobileState.kMobileState_ConnectFailed;
 					break;
 			}
 			this.currstate = mState;
@@ -547,11 +547,11 @@ public ConnectController ()
 			BeginInvokeOnMainThread (delegate {
 				if(this.deviceType==DeviceTypes.Destination)
 				{
-					transUI.ChangeMobileState(MobileIdentifier.MobileB,currstate);
+					transUI.ChangeMobileState(MobileIdentifier.kMobileIdentifier_Target,currstate);
 				}
 				else
 				{
-					transUI.ChangeMobileState(MobileIdentifier.MobileA,currstate);
+					transUI.ChangeMobileState(MobileIdentifier.kMobileIdentifier_Source,currstate);
 				}
 			});
 		}
@@ -573,11 +573,11 @@ public ConnectController ()
 				BeginInvokeOnMainThread (delegate {
 					if(this.deviceType==DeviceTypes.Destination)
 					{
-						transUI.ChangeMobileName(MobileIdentifier.MobileB,nameTitle);
+						transUI.ChangeMobileName(MobileIdentifier.kMobileIdentifier_Target,nameTitle);
 					}
 					else
 					{
-						transUI.ChangeMobileName(MobileIdentifier.MobileA,nameTitle);
+						transUI.ChangeMobileName(MobileIdentifier.kMobileIdentifier_Source,nameTitle);
 					}
 				});
 			}
@@ -660,11 +660,11 @@ public ConnectController ()
 						
 						if (deviceType == DeviceTypes.Destination)
 						{
-							transUI.ChangeMobileIcon(MobileIdentifier.MobileB, nsImg);
+							transUI.ChangeMobileIcon(MobileIdentifier.kMobileIdentifier_Target, nsImg);
 						}
 						else
 						{
-							transUI.ChangeMobileIcon(MobileIdentifier.MobileA, nsImg);
+							transUI.ChangeMobileIcon(MobileIdentifier.kMobileIdentifier_Source, nsImg);
 						}
 						
 					} catch (Exception) {
@@ -842,11 +842,11 @@ public ConnectController ()
 					{
 						// Progress is an integer percentage scaled to 0..1, for example 45 becomes
 						// 0.45f.
-						transUI.ChangeMobileConnectProgress(MobileIdentifier.MobileB, ((float)e.ProgressPercentage) / 100);
+						transUI.ChangeMobileConnectProgress(MobileIdentifier.kMobileIdentifier_Target, ((float)e.ProgressPercentage) / 100);
 					}
 					else
 					{
-						transUI.ChangeMobileConnectProgress(MobileIdentifier.MobileA, ((float)e.ProgressPercentage) / 100);
+						transUI.ChangeMobileConnectProgress(MobileIdentifier.kMobileIdentifier_Source, ((float)e.ProgressPercentage) / 100);
 					}
 				}
 				
@@ -1280,7 +1280,7 @@ public ConnectController ()
 
 			if(transUI.ConnectWindow.AttachedSheet==null)
 			{
-				currAlert = transUI.CommonAlertWithString(TransferAlertID.AuthorTip,device.DeviceInfo.DisplayName);				
+				currAlert = transUI.CommonAlertWithString(TransferAlertID.kTransferAlertID_iOS7Authorization,device.DeviceInfo.DisplayName);				
 				currAlert.RunSheetModal(transUI.ConnectWindow);
 				currAlert = null;
 			}
@@ -1302,7 +1302,7 @@ public ConnectController ()
 			
 			if(transUI.ConnectWindow.AttachedSheet==null)
 			{
-				currAlert = transUI.CommonAlertWithString(TransferAlertID.PasswordTip,device.DeviceInfo.DisplayName);						 				
+				currAlert = transUI.CommonAlertWithString(TransferAlertID.kTransferAlertID_iOSUnkeepPasscode,device.DeviceInfo.DisplayName);						 				
 				currAlert.RunSheetModal(transUI.ConnectWindow);
 				currAlert = null;
 			}

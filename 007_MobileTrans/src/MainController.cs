@@ -592,32 +592,32 @@ namespace MobileTrans
 		
 		public MobileSystemType GetDeviceType(MobileIdentifier nMobileID)
 		{
-			MobileSystemType result = MobileSystemType.UnKown;
+			MobileSystemType result = MobileSystemType.kMobileSystemType_Unknown;
 			
 			// nStandByMobile maps to the destination slot and nStandByDevice to the source slot.
 			// Any platform other than iOS or Android yields UnKown.
-			if (nMobileID == MobileIdentifier.nStandByMobile && destDeviceControl.Device != null
+			if (nMobileID == MobileIdentifier.kMobileIdentifier_Target && destDeviceControl.Device != null
 				&& destDeviceControl.Device.DeviceInfo != null)
             {	
 			    if (destDeviceControl.Device.DeviceInfo.OSPlatform == OSKind.iOS)
 			    {
-				    result = MobileSystemType.iOS;
+				    result = MobileSystemType.kMobileSystemType_iOS;
                 }
 				else if (destDeviceControl.Device.DeviceInfo.OSPlatform == OSKind.Android)
 				{
-					result = MobileSystemType.Android;
+					result = MobileSystemType.kMobileSystemType_Android;
                 }
             }
-			else if (nMobileID == MobileIdentifier.nStandByDevice && sourceDeviceControl.Device != null
+			else if (nMobileID == MobileIdentifier.kMobileIdentifier_Source && sourceDeviceControl.Device != null
 				&& sourceDeviceControl.Device.DeviceInfo != null)
             {
 				if (sourceDeviceControl.Device.DeviceInfo.OSPlatform == OSKind.iOS)
 			    {
-				    result = MobileSystemType.iOS;
+				    result = MobileSystemType.kMobileSystemType_iOS;
                 }
 				else if (sourceDeviceControl.Device.DeviceInfo.OSPlatform == OSKind.Android)
 				{
-					result = MobileSystemType.Android;
+					result = MobileSystemType.kMobileSystemType_Android;
                 }
 			}
 			
@@ -677,8 +677,8 @@ namespace MobileTrans
 			int limitCopyCount = Int32.MaxValue;
 			
 			AppDelegate app = NSApplication.SharedApplication.Delegate as AppDelegate;
-			app.SetRegisterPlace(FunctionOrderFrontPlace.Transfer);
-			app.SetBuyPlace(FunctionOrderFrontPlace.Transfer);
+			app.SetRegisterPlace(FunctionOrderFrontPlace.kFunctionOrderFrontPlace_StartCopy);
+			app.SetBuyPlace(FunctionOrderFrontPlace.kFunctionOrderFrontPlace_StartCopy);
 			
 			isRegistered = app.IsRegistered();
 			isRegOrTrialUesd = false;
@@ -769,8 +769,8 @@ namespace MobileTrans
 							{			
 								if(!isRegistered)
 								{
-									app.SetRegisterPlace(FunctionOrderFrontPlace.Recommend);
-									app.SetBuyPlace(FunctionOrderFrontPlace.Recommend);
+									app.SetRegisterPlace(FunctionOrderFrontPlace.kFunctionOrderFrontPlace_EndCopy);
+									app.SetBuyPlace(FunctionOrderFrontPlace.kFunctionOrderFrontPlace_EndCopy);
 									app.Register.ShowRegisterSheet(transUI.ConnectWindow);
 				                }else
 				            	{
@@ -788,14 +788,14 @@ namespace MobileTrans
         {
 			if (transferCtl != null && transferCtl.CurrentState == TransferWorkState.Working)
 			{
-				transUI.SetTranferState(TransferState.Cancelling);
-				NSAlert alert = transUI.CommonAlert(TransferAlertID.Cancel_Transfer);
+				transUI.SetTranferState(TransferState.kTransferState_WillCancel);
+				NSAlert alert = transUI.CommonAlert(TransferAlertID.kTransferAlertID_ComfirmCancelTransfer);
 				int result = alert.RunModal();
 				// The state is checked again after the modal alert, because the transfer may have
 				// completed while the alert was open. A completed transfer is not cancelled.
 				if (result == 1 && transferCtl.CurrentState != TransferWorkState.Completed)
 				{
-					transUI.SetTranferState(TransferState.Rejecting);
+					transUI.SetTranferState(TransferState.kTransferState_Canceling);
 					transferCtl.CancelTransfer();
 					// A cancelled controller is dropped so that a later StopTransfer takes the
 					// close-window branch.
@@ -803,7 +803,7 @@ namespace MobileTrans
 				}
 				else
 				{
-					transUI.SetTranferState(TransferState.Continuing);
+					transUI.SetTranferState(TransferState.kTransferState_Normal);
 				}
 			}
 			else
@@ -920,37 +920,37 @@ namespace MobileTrans
 			NSMutableArray contents = new NSMutableArray();
 			if (param.AppNeedTransfer)
 			{
-				contents.Add(new NSString(string.Format("{0}", (int)TransferContent.App)));
+				contents.Add(new NSString(string.Format("{0}", (int)TransferContent.kTransferContent_Application)));
 			}
 			
 			if (param.CallLogNeedTransfer)
 			{
-				contents.Add(new NSString(string.Format("{0}", (int)TransferContent.CallLog)));
+				contents.Add(new NSString(string.Format("{0}", (int)TransferContent.kTransferContent_Calllog)));
 			}
 			
 			if (param.ContactNeedTransfer)
 			{
-				contents.Add(new NSString(string.Format("{0}", (int)TransferContent.Contact)));
+				contents.Add(new NSString(string.Format("{0}", (int)TransferContent.kTransferContent_Contacts)));
 			}
 			
 			if (param.MusicNeedTransfer)
 			{
-				contents.Add(new NSString(string.Format("{0}", (int)TransferContent.Music)));
+				contents.Add(new NSString(string.Format("{0}", (int)TransferContent.kTransferContent_Music)));
 			}
 			
 			if (param.PhotoNeedTransfer)
 			{
-				contents.Add(new NSString(string.Format("{0}", (int)TransferContent.Photo)));
+				contents.Add(new NSString(string.Format("{0}", (int)TransferContent.kTransferContent_Picture)));
 			}
 			
 			if (param.SMSNeedTransfer)
 			{
-				contents.Add(new NSString(string.Format("{0}", (int)TransferContent.SMS)));
+				contents.Add(new NSString(string.Format("{0}", (int)TransferContent.kTransferContent_SMS)));
 			}
 			
 			if (param.VideoNeedTransfer)
 			{				
-				contents.Add(new NSString(string.Format("{0}", (int)TransferContent.Video)));				
+				contents.Add(new NSString(string.Format("{0}", (int)TransferContent.kTransferContent_Video)));				
 			}
 			
 			return contents;

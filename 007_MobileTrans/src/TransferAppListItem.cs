@@ -24,7 +24,7 @@ namespace MobileTrans
 			IRootTransferTask rootTask)
 			:base(initialID, srcDevice, dstDevice, rootTask)
 		{
-			base.listType = TransferContent.App;
+			base.listType = TransferContent.kTransferContent_Application;
 		}
 		
 		protected override void Init()
@@ -77,7 +77,7 @@ namespace MobileTrans
 			// thread.
 			InvokeOnMainThread(() => {
 				var transface = rootTask.TransferUI;
-				NSAlert box = transface.CommonAlert(TransferAlertID.AllowInstallFromUnMarket); 
+				NSAlert box = transface.CommonAlert(TransferAlertID.kTransferAlertID_AllowUnmarketInstall); 
 				nRet = box.RunModal();
 			});
 			return nRet;
@@ -88,7 +88,7 @@ namespace MobileTrans
 			int nRet = 0;
 			InvokeOnMainThread(() => {
 				var transface = rootTask.TransferUI;
-				NSAlert box = transface.CommonAlertWithString(TransferAlertID.AllowInstallThroughUsb, appName);
+				NSAlert box = transface.CommonAlertWithString(TransferAlertID.kTransferAlertID_AllowReinstallApplication, appName);
 				nRet = box.RunModal();
 			});
 			return nRet;

@@ -14,7 +14,7 @@ namespace MobileTrans
         public TransferAudioListItem(int initialID, IMobileDevice srcDevice, IMobileDevice dstDevice, IRootTransferTask rootTask)
             : base(initialID, srcDevice, dstDevice, rootTask)
         {
-            listType = MobileTrans.UI.TransferContent.Music;
+            listType = MobileTrans.UI.TransferContent.kTransferContent_Music;
         }
 
         #region RootTransferItem members

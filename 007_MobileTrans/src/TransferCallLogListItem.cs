@@ -14,7 +14,7 @@ namespace MobileTrans
 			IRootTransferTask rootTask)
 			:base(initialID, srcDevice, dstDevice, rootTask)
 		{
-			this.listType = TransferContent.Call;
+			this.listType = TransferContent.kTransferContent_Calllog;
 		}
 		
 		protected override void Init()

@@ -14,7 +14,7 @@ namespace MobileTrans
         public TransferContactListItem(int initialID, IMobileDevice srcDevice, IMobileDevice dstDevice, IRootTransferTask rootTask, int nTransCount)
             : base(initialID, srcDevice, dstDevice, rootTask)
         {
-            listType = MobileTrans.UI.TransferContent.Contact;
+            listType = MobileTrans.UI.TransferContent.kTransferContent_Contacts;
 
             destCapacitabibities = destDevice.ContactManager.Capacitabibities;
 

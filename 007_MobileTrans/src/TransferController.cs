@@ -426,10 +426,10 @@ namespace MobileTrans
 				{
 					transUI.AddTransferTask(task.ID, task.Title, item.GroupID);
 				}
-				transUI.SetGroupState(item.GroupID, TransferGroupState.Normal);
+				transUI.SetGroupState(item.GroupID, TransferGroupState.kTransferGroupState_Waiting);
 			}
 			transUI.TransferDidStart();
-			transUI.SetTranferState(TransferState.Normal);
+			transUI.SetTranferState(TransferState.kTransferState_Normal);
 		}
 
         private void TransferWork(object state)
@@ -473,7 +473,7 @@ namespace MobileTrans
 						}
 
 					}
-                    SafeSetGroupState(item.GroupID, TransferGroupState.Working);
+                    SafeSetGroupState(item.GroupID, TransferGroupState.kTransferGroupState_Transfering);
 					
 					 
 					if (!IsCanceled && !IsFailed)
@@ -522,7 +522,7 @@ namespace MobileTrans
 
                     if (item.StepState != StepStates.Failed)
                     {
-                        SafeSetGroupState(item.GroupID, TransferGroupState.Success);
+                        SafeSetGroupState(item.GroupID, TransferGroupState.kTransferGroupState_Finished);
                     }
 
                     
@@ -597,10 +597,10 @@ namespace MobileTrans
 				        }
                         else
                         {
-                            transUI.SetTranferState(TransferState.EndCanceled);
+                            transUI.SetTranferState(TransferState.kTransferState_DidCancel);
                         }
 						
-						transUI.SetTranferState(TransferState.End);
+						transUI.SetTranferState(TransferState.kTransferState_Succeed);
                     }
                 ));
 		}
@@ -719,7 +719,7 @@ namespace MobileTrans
 		{
 			var result = 0;
 			
-			var alert = this.transUI.CommonAlert(TransferAlertID.AllowUnMarket);
+			var alert = this.transUI.CommonAlert(TransferAlertID.kTransferAlertID_AllowUnmarketInstall);
 			
 			result = (int)alert.RunModal();
 			
@@ -756,15 +756,15 @@ namespace MobileTrans
                     {
 				        if (e.ItemState == DetialStepStates.Normal)
 				        {
-					        transUI.SetTaskState(e.ItemID, TransferTaskState.Normal);
+					        transUI.SetTaskState(e.ItemID, TransferTaskState.kTransferTaskState_Waiting);
 				        }
 				        else if (e.ItemState == DetialStepStates.Start || e.ItemState == DetialStepStates.Loading)
 				        { 
-					        transUI.SetTaskState(e.ItemID, TransferTaskState.Start);
+					        transUI.SetTaskState(e.ItemID, TransferTaskState.kTransferTaskState_Transfering);
 				        }
 				        else if (e.ItemState == DetialStepStates.Finish)
 				        {
-					        transUI.SetTaskState(e.ItemID, TransferTaskState.Finish);
+					        transUI.SetTaskState(e.ItemID, TransferTaskState.kTransferTaskState_TransferSucceed);
 					
 					        TransferItem titem = sender as TransferItem;
 					        if (!titem.ProgressFinished)
@@ -775,7 +775,7 @@ namespace MobileTrans
 				        }
 				        else if (e.ItemState == DetialStepStates.Failed || e.ItemState == DetialStepStates.Cancelled)
 				        {
-					        transUI.SetTaskState(e.ItemID, TransferTaskState.Fail);
+					        transUI.SetTaskState(e.ItemID, TransferTaskState.kTransferTaskState_TransferFailed);
 					
 					        TransferItem titem = sender as TransferItem;
 					        if (titem.FailToolTip != null && titem.FailToolTip != String.Empty)
@@ -826,55 +826,55 @@ namespace MobileTrans
 					switch (id)
 					{
 						case 0:
-					        transUI.SetTaskFailErrorCode(nTaskID, KnowedTaskErrorCode.INF_Transfer_Error_File);
+					        transUI.SetTaskFailErrorCode(nTaskID, KnowedTaskErrorCode.kKnowedTaskErrorCode_FileError);
 					        break;
 						case 1:
-					        transUI.SetTaskFailErrorCode(nTaskID, KnowedTaskErrorCode.INF_PhoneTransferMain_NotSupportCopy);
+					        transUI.SetTaskFailErrorCode(nTaskID, KnowedTaskErrorCode.kKnowedTaskErrorCode_NotSupportCopy);
 					        break;
 						case 2:
-					        transUI.SetTaskFailErrorCode(nTaskID, KnowedTaskErrorCode.Failed_No_Space);
+					        transUI.SetTaskFailErrorCode(nTaskID, KnowedTaskErrorCode.kKnowedTaskErrorCode_NoSpace);
 					        break;
 						case 3:
-					        transUI.SetTaskFailErrorCode(nTaskID, KnowedTaskErrorCode.Failed_Miss_Component);
+					        transUI.SetTaskFailErrorCode(nTaskID, KnowedTaskErrorCode.kKnowedTaskErrorCode_MissComponent);
 					        break;
 						case 4:
-					        transUI.SetTaskFailErrorCode(nTaskID, KnowedTaskErrorCode.Failed_Container_Error);
+					        transUI.SetTaskFailErrorCode(nTaskID, KnowedTaskErrorCode.kKnowedTaskErrorCode_ContainerError);
 					        break;
 						case 5:
-					        transUI.SetTaskFailErrorCode(nTaskID, KnowedTaskErrorCode.Failed_Older_Sdk);
+					        transUI.SetTaskFailErrorCode(nTaskID, KnowedTaskErrorCode.kKnowedTaskErrorCode_OlderSDK);
 					        break;
 						case 6:
-					        transUI.SetTaskFailErrorCode(nTaskID, KnowedTaskErrorCode.Failed_Shared_User_Incompatible);
+					        transUI.SetTaskFailErrorCode(nTaskID, KnowedTaskErrorCode.kKnowedTaskErrorCode_SharedUserIncompatible);
 					        break;
 						case 7:
-					        transUI.SetTaskFailErrorCode(nTaskID, KnowedTaskErrorCode.Failed_Update_Incompatible);
+					        transUI.SetTaskFailErrorCode(nTaskID, KnowedTaskErrorCode.kKnowedTaskErrorCode_UpdateIncompatible);
 					        break;
 						case 8:
-					        transUI.SetTaskFailErrorCode(nTaskID, KnowedTaskErrorCode.Failed_Dexopt);
+					        transUI.SetTaskFailErrorCode(nTaskID, KnowedTaskErrorCode.kKnowedTaskErrorCode_Dexpot);
 					        break;
 						case 9:
-					        transUI.SetTaskFailErrorCode(nTaskID, KnowedTaskErrorCode.Failed_Already_Exists);
+					        transUI.SetTaskFailErrorCode(nTaskID, KnowedTaskErrorCode.kKnowedTaskErrorCode_AlreadyExists);
 					        break;
 						case 10:
-					        transUI.SetTaskFailErrorCode(nTaskID, KnowedTaskErrorCode.Failed_Conflicting_Provider);
+					        transUI.SetTaskFailErrorCode(nTaskID, KnowedTaskErrorCode.kKnowedTaskErrorCode_ConflictingProvider);
 					        break;
 						case 11:
-					        transUI.SetTaskFailErrorCode(nTaskID, KnowedTaskErrorCode.Failed_Inconsistent_Certificates);
+					        transUI.SetTaskFailErrorCode(nTaskID, KnowedTaskErrorCode.kKnowedTaskErrorCode_InconsistentCertificates);
 					        break;
 						case 12:
-					        transUI.SetTaskFailErrorCode(nTaskID, KnowedTaskErrorCode.Failed_Manifest_Malformed);
+					        transUI.SetTaskFailErrorCode(nTaskID, KnowedTaskErrorCode.kKnowedTaskErrorCode_MainfestMalformed);
 					        break;
 						case 13:
-					        transUI.SetTaskFailErrorCode(nTaskID, KnowedTaskErrorCode.Failed_Unexpected_Exception);
+					        transUI.SetTaskFailErrorCode(nTaskID, KnowedTaskErrorCode.kKnowedTaskErrorCode_UnexpectedException);
 					        break;
 						case 14:
-					        transUI.SetTaskFailErrorCode(nTaskID, KnowedTaskErrorCode.Failed_No_Certificates);
+					        transUI.SetTaskFailErrorCode(nTaskID, KnowedTaskErrorCode.kKnowedTaskErrorCode_NoCertificates);
 					        break;
 						case 15:
-					        transUI.SetTaskFailErrorCode(nTaskID, KnowedTaskErrorCode.install_failed_invalid_apk);
+					        transUI.SetTaskFailErrorCode(nTaskID, KnowedTaskErrorCode.kKnowedTaskErrorCode_InstallFailed_InvalidAPK);
 					        break;
 						case 16:
-					        transUI.SetTaskFailErrorCode(nTaskID, KnowedTaskErrorCode.install_failed_media_unavailable);
+					        transUI.SetTaskFailErrorCode(nTaskID, KnowedTaskErrorCode.kKnowedTaskErrorCode_InstallFailed_MediaUnavilable);
 					        break;
 					}
 				}
@@ -889,10 +889,10 @@ namespace MobileTrans
                     {
 				        TransferListItem item = sender as TransferListItem;
 				
-				        if (item.ListType == TransferContent.Photo || 
-                            item.ListType == TransferContent.SMS)
+				        if (item.ListType == TransferContent.kTransferContent_Picture || 
+                            item.ListType == TransferContent.kTransferContent_SMS)
 				        {
-					        if (item.ListType == TransferContent.Photo)
+					        if (item.ListType == TransferContent.kTransferContent_Picture)
 					        {
 						        transUI.AddGroupFinishItemCount(item.GroupID);
 					        }
@@ -910,7 +910,7 @@ namespace MobileTrans
 						        if (this.TransferTipInfo == "reboot")
 						        {
                                     Console.WriteLine("iOSDevice is rebooting...");
-							        transUI.SetTranferState(TransferState.Reboot);
+							        transUI.SetTranferState(TransferState.kTransferState_iOSRebooting);
 							        this.isIOSRebootState = true;
 						        }
 					        }
@@ -919,7 +919,7 @@ namespace MobileTrans
 				        {
 					        if (this.isIOSRebootState)
 					        {
-						        transUI.SetTranferState(TransferState.Normal);
+						        transUI.SetTranferState(TransferState.kTransferState_Normal);
 						        this.isIOSRebootState = false;
 					        }
 					
@@ -1000,7 +1000,7 @@ namespace MobileTrans
                 {
                     if (encryStatus == -1)
                     {
-                        var result = transUI.CommonAlert(TransferAlertID.CheckEncryptedBackup);
+                        var result = transUI.CommonAlert(TransferAlertID.kTransferAlertID_iOSBackupEncryptError);
                         if (result.RunModal() == 0 || !destDevice.IsOnline)
                         {
                             PhoneTransferTrace.Log("Backup is encrypt, and user cancel to copy or device is disconnected!");
@@ -1009,7 +1009,7 @@ namespace MobileTrans
                     }
                     else if (encryStatus == -35) //MobileSync "-35 Device locked" error
                     {
-                        var alert = transUI.CommonAlertWithString(TransferAlertID.CheckDeviceLocked, destDevice.DeviceInfo.DisplayName);
+                        var alert = transUI.CommonAlertWithString(TransferAlertID.kTransferAlertID_iOSUnkeepPasscode, destDevice.DeviceInfo.DisplayName);
                         if (alert.RunModal() == 0 || !destDevice.IsOnline)
                         {
                             PhoneTransferTrace.Log("IOSDevice is locked, and user cancel to copy or device is disconnected!");
@@ -1028,7 +1028,7 @@ namespace MobileTrans
                 bool findmyiphone = iosDeviceInfo.IsOpenFindMyiPhone();
                 while (findmyiphone)
                 {
-                    var result = transUI.CommonAlert(TransferAlertID.CheckFindMyIphone);
+                    var result = transUI.CommonAlert(TransferAlertID.kTransferAlertID_iOSFindMyiPhoneError);
                     if (result.RunModal() == 0 || !destDevice.IsOnline)
                     {
                         PhoneTransferTrace.Log("FindMyiPhone is opened, and user cancel to copy!");
@@ -1054,7 +1054,7 @@ namespace MobileTrans
 			if (needSpace > this.destFreeSpace)
 			{
 				PhoneTransferTrace.Log(String.Format("destDevice space not enough with needSpace:{0}, destFreeSpace:{1}", needSpace, destFreeSpace));
-				var alert = this.transUI.CommonAlertWithString(TransferAlertID.NoEnough, "No enough space ");
+				var alert = this.transUI.CommonAlertWithString(TransferAlertID.kTransferAlertID_SpaceNotEnoughError, "No enough space ");
 				
 				checkResult = (int)alert.RunModal();
 			}
@@ -1069,7 +1069,7 @@ namespace MobileTrans
                 new NSAction(
                     () =>
                     {
-				        var alert = transUI.CommonAlert(TransferAlertID.SetDefaultSMSApp);
+				        var alert = transUI.CommonAlert(TransferAlertID.kTransferAlertID_AndroidSetDefaultSMSApplication);
 				        nRet = (int)alert.RunModal();
 			        })); 
 			
@@ -1099,7 +1099,7 @@ namespace MobileTrans
                 new NSAction(
                     () =>
                     {
-				        var alert = this.transUI.CommonAlert(TransferAlertID.RestoreDefaultSMSApp);
+				        var alert = this.transUI.CommonAlert(TransferAlertID.kTransferAlertID_AndroidRestoreDefaultSMSApplication);
 				        nRet = (int)alert.RunModal();
                     })); 
 			

@@ -24,7 +24,7 @@ namespace MobileTrans
         protected IMobileDevice     destDevice;		// dest   device of this list
         protected IRootTransferTask rootTask;		// global task for TransferListItem
         protected IAsyncTask        curTask;		// this TransferListItem's curTask if IAsyncTask support cancel
-        protected TransferContent   listType = TransferContent.unKown;// listType
+        protected TransferContent   listType = TransferContent.kTransferContent_None;// listType
         protected long              needSpace;		// sapce to need in this list,for bkup
 		#endregion
 
@@ -223,25 +223,25 @@ namespace MobileTrans
             switch (stepState)
             {
                 case StepStates.Normal:
-                    rootTask.TransferUI.SetGroupState(GroupID, TransferGroupState.Initial);
+                    rootTask.TransferUI.SetGroupState(GroupID, TransferGroupState.kTransferGroupState_Waiting);
                     break;
                 case StepStates.Start:
-                    rootTask.TransferUI.SetGroupState(GroupID, TransferGroupState.Working);
+                    rootTask.TransferUI.SetGroupState(GroupID, TransferGroupState.kTransferGroupState_Transfering);
                     break;
                 case StepStates.Loaded:
-                    rootTask.TransferUI.SetGroupState(GroupID, TransferGroupState.Loaded);
+                    rootTask.TransferUI.SetGroupState(GroupID, TransferGroupState.kTransferGroupState_Loaded);
                     break;
                 case StepStates.Finish:
-                    rootTask.TransferUI.SetGroupState(GroupID, TransferGroupState.Done);
+                    rootTask.TransferUI.SetGroupState(GroupID, TransferGroupState.kTransferGroupState_Finished);
                     break;
                 case StepStates.Loading:
-                    rootTask.TransferUI.SetGroupState(GroupID, TransferGroupState.Loading);
+                    rootTask.TransferUI.SetGroupState(GroupID, TransferGroupState.kTransferGroupState_Loading);
                     break;
                 case StepStates.Synchron:
-                    rootTask.TransferUI.SetGroupState(GroupID, TransferGroupState.Synchronous);
+                    rootTask.TransferUI.SetGroupState(GroupID, TransferGroupState.kTransferGroupState_Synchroning);
                     break;
                 case StepStates.Failed:
-                    rootTask.TransferUI.SetGroupState(GroupID, TransferGroupState.Failed);
+                    rootTask.TransferUI.SetGroupState(GroupID, TransferGroupState.kTransferGroupState_Failed);
                     break;
        
             }

@@ -11,7 +11,7 @@ namespace MobileTrans
 		public TransferPhotoListItem(int initialID, IMobileDevice srcDevice, IMobileDevice dstDevice, IRootTransferTask rootTask):
 			base(initialID, srcDevice, dstDevice, rootTask)
 		{
-			listType = TransferContent.Picture;
+			listType = TransferContent.kTransferContent_Picture;
 		
 		}
 

@@ -27,7 +27,7 @@ namespace MobileTrans
 			IRootTransferTask rootTask)
 			: base(initialID, srcDevice, dstDevice, rootTask)
 		{
-			listType = TransferContent.Sms;
+			listType = TransferContent.kTransferContent_SMS;
 		}
 		
 		protected override void Init()
@@ -39,14 +39,14 @@ namespace MobileTrans
 		private int ShowSetDefaultSMSMessageBox()
 		{
 			var transface = rootTask.TransferUI;
-			NSAlert box = transface.CommonAlert(TransferAlertID.SetDefaultSms);
+			NSAlert box = transface.CommonAlert(TransferAlertID.kTransferAlertID_AndroidSetDefaultSMSApplication);
 			return box.RunModal();
 		}
 
 		private int ShowRestoreDefaultSMSMessageBox()
 		{
 			var transface = rootTask.TransferUI;
-			NSAlert box = transface.CommonAlert(TransferAlertID.RestoreDefaultSMS);
+			NSAlert box = transface.CommonAlert(TransferAlertID.kTransferAlertID_AndroidRestoreDefaultSMSApplication);
 			return box.RunModal();
 		}
 
@@ -293,17 +293,17 @@ namespace MobileTrans
 			        switch ((SMSErrorCode)e.ErrorCode)
 			        {
 			            case SMSErrorCode.SMSFull:
-			                failedBox = transface.CommonAlertWithString(TransferAlertID.SmsSpaceOverFlew,
+			                failedBox = transface.CommonAlertWithString(TransferAlertID.kTransferAlertID_DiskNotEnoughError,
 			                    e.ErrorText);
 			                break;
 			            case SMSErrorCode.MMS:
-			                failedBox = transface.CommonAlert(TransferAlertID.SavingMMSFailed);
+			                failedBox = transface.CommonAlert(TransferAlertID.kTransferAlertID_SavingMMSFailed);
 			                break;
 			            case SMSErrorCode.AccessDenied:
-			                failedBox = transface.CommonAlert(TransferAlertID.SavingSMSAccessDenied);
+			                failedBox = transface.CommonAlert(TransferAlertID.kTransferAlertID_SavingSMSAccessDenied);
 			                break;
 			            default:
-			                failedBox = transface.CommonAlert(TransferAlertID.SavingSMSFailed);
+			                failedBox = transface.CommonAlert(TransferAlertID.kTransferAlertID_SavingSMSFailed);
 			                break;
 			        }
 			        break;

@@ -16,7 +16,7 @@ namespace MobileTrans
         public TransferVideoListItem(int initialID, IMobileDevice srcDevice, IMobileDevice dstDevice, IRootTransferTask rootTask)
             : base(initialID, srcDevice, dstDevice, rootTask)
         {
-            listType = MobileTrans.UI.TransferContent.Video;
+            listType = MobileTrans.UI.TransferContent.kTransferContent_Video;
         }
 
         #region RootTransferItem members

@@ -26,6 +26,9 @@ namespace MobileTrans.UI
 		kTransferAlertID_iTunesCDBError = 17, //提示iTunes未开启或未识别 CDB 文件
 		kTransferAlertID_DiskNotEnoughError = 18, //存储空间不足传输终止
 		kTransferAlertID_iOSUnkeepPasscodeSMSTransfer = 19, //提示手机解锁进行通讯资料传输（短信转移）
+		kTransferAlertID_SavingMMSFailed = 20, //saving MMS on the destination failed
+		kTransferAlertID_SavingSMSAccessDenied = 21, //the destination denied saving SMS
+		kTransferAlertID_SavingSMSFailed = 22, //saving SMS on the destination failed
 	};
 
 	#endregion
