@@ -1,5 +1,6 @@
 using System;
 using ZALRELIN.Device;
+using A;
 
 namespace MobileTrans
 {
@@ -70,7 +71,7 @@ namespace MobileTrans
                 // With no AppManager or no destination, an iOS source ends with NotSupport false,
                 // every other source with true.
                 bool flag = true;
-                if (sourceDevice.DeviceInfo.OSPlatform == OSPlatforms.IOS)
+                if (sourceDevice.DeviceInfo.OSPlatform == DevicePlatform.iOS)
                 {
                     flag = false;
                     this.notSupport = true;

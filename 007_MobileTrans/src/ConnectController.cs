@@ -13,6 +13,7 @@ using ZALRELIN.Device;
 using ZALRELIN.DeviceManagement;
 using ZALRELIN.Common;
 using ZALRELIN.Configuration;
+using A;
 
 namespace MobileTrans
 {
@@ -605,7 +606,7 @@ public ConnectController ()
 				}
 				else if (deviceInfo.LargeIcon != this.phoneImagePath)
 				{
-					if (device.DeviceInfo.OSPlatform == Platform.Android)
+					if (device.DeviceInfo.OSPlatform == DevicePlatform.Android)
 					{
 						this.ChangeMobileImage(this.defaultAndroidImage);
 					}
@@ -630,7 +631,7 @@ public ConnectController ()
 				return;
 			}
 			
-			if (device.DeviceInfo.OSPlatform == Platform.Android)
+			if (device.DeviceInfo.OSPlatform == DevicePlatform.Android)
 			{
 				phoneImagePath = defaultAndroidImage;
 			}
@@ -761,13 +762,13 @@ public ConnectController ()
 						// lacks CanConnect. Other platforms that fail the check never call
 						// StartConnect from here.
 						if ((prepareStatus & (DeviceConnectPrepareStatus.CanConnect))
-						    != (DeviceConnectPrepareStatus.CanConnect) && (deviceInfo.OSPlatform != Platform.iOS))
+						    != (DeviceConnectPrepareStatus.CanConnect) && (deviceInfo.OSPlatform != DevicePlatform.iOS))
 						{
 							PhoneTransferTrace.Log("TryConnectDevice: ConnectPrepareStatus = " + 
 							                       prepareStatus.ToString());
 							
 							//Android
-							if (deviceInfo.OSPlatform == Platform.Android || deviceInfo.OSPlatform == Platform.Windows)
+							if (deviceInfo.OSPlatform == DevicePlatform.Android || deviceInfo.OSPlatform == DevicePlatform.Windows)
 							{
 								// The USB debugging tip is shown only when MTP is not disabled,
 								// the node is Normal, and no driver install events are pending. It
@@ -858,13 +859,13 @@ public ConnectController ()
 		{
 			using (new NSAutoreleasePool ()) {
 				switch (device.DeviceInfo.OSPlatform) {
-				case Platform.Android:
+				case DevicePlatform.Android:
 					Syromex.CBS.ProductClient.CommIncreaseDataCollect("OtherCompetitors","InstallDriver_Android");
 					break;
-				case Platform.iOS:
+				case DevicePlatform.iOS:
 					Syromex.CBS.ProductClient.CommIncreaseDataCollect("OtherCompetitors","InstallDriver_iTunes");
 					break;
-				case Platform.Symbian:
+				case DevicePlatform.Symbian:
 					Syromex.CBS.ProductClient.CommIncreaseDataCollect("OtherCompetitors","InstallDriver_Symbian");
 					break;
 				}
@@ -876,14 +877,14 @@ public ConnectController ()
 			using (new NSAutoreleasePool ()) {
 				Platform platform = device.DeviceInfo.OSPlatform;
 				switch (platform) {
-				case Platform.iOS: {
+				case DevicePlatform.iOS: {
 					if (device.DeviceInfo is ZALRELIN.Device.IOS.IIOSDeviceInfo) {
 						Syromex.CBS.ProductClient.CommIncreaseDataCollect ("TransPlatform", "Has" + (device.DeviceInfo as ZALRELIN.Device.IOS.IIOSDeviceInfo).DeviceClass);
 					Console.WriteLine("CollectDevicePlatform iOS...");
 					}
 					break;
 				}
-				case Platform.Symbian: {
+				case DevicePlatform.Symbian: {
 					string deviceManufacturer = device.DeviceInfo.Manufacturer;
 					if (!string.IsNullOrEmpty (deviceManufacturer) && deviceManufacturer.IndexOf ("NOKIA", StringComparison.CurrentCultureIgnoreCase) >= 0) {
 						Syromex.CBS.ProductClient.CommIncreaseDataCollect ("TransPlatform", "HasNokia");
@@ -901,7 +902,7 @@ public ConnectController ()
 			{
 				Platform platform = device.DeviceInfo.OSPlatform;
 				switch (platform) {
-				case Platform.Android: {	
+				case DevicePlatform.Android: {	
 						Syromex.CBS.ProductClient.AutoCreatedIncreaseDataCollect ("DeviceOsUnique_Android", Utils.ProcessCBSData (device.DeviceInfo.OSPlatform + "_" + device.DeviceInfo.OSVersion));
 					if (device.DeviceInfo.HasRoot) {
 						Syromex.CBS.ProductClient.CommIncreaseDataCollect ("Root_First", "Root");
@@ -910,11 +911,11 @@ public ConnectController ()
 					}
 						break;
 				}
-				case Platform.iOS: {
+				case DevicePlatform.iOS: {
 					Syromex.CBS.ProductClient.AutoCreatedIncreaseDataCollect ("DeviceOsUnique_iOS", Utils.ProcessCBSData (device.DeviceInfo.OSPlatform + "_" + device.DeviceInfo.OSVersion));
 						break;
 				}
-				case Platform.Symbian: {
+				case DevicePlatform.Symbian: {
 					Syromex.CBS.ProductClient.AutoCreatedIncreaseDataCollect ("DeviceOsUnique_Symbian", Utils.ProcessCBSData (device.DeviceInfo.OSPlatform + "_" + device.DeviceInfo.OSVersion));
 						break;
 				}
@@ -1052,7 +1053,7 @@ public ConnectController ()
 						{
 							// Any platform other than iOS is treated like Android and gets the
 							// Android authorization tip.
-							case Platform.Android:
+							case DevicePlatform.Android:
 							default:
 								Console.WriteLine("SafeOnEndConnected DeviceConnectionStatus.Auth Android");
 								AndroidAuthorTip();
@@ -1061,7 +1062,7 @@ public ConnectController ()
 								// reconnect already started, so no error page is shown.
 								showGeneralError = !isReadySuccess;
 								break;
-							case Platform.iOS:
+							case DevicePlatform.iOS:
 								IOSAuthorizeTip();
 								Console.WriteLine("SafeOnEndConnected DeviceConnectionStatus.Auth iOS");
 								showGeneralError = !isReadySuccess;

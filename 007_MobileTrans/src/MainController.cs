@@ -29,6 +29,7 @@ using ZALRELIN.Utility;
 using ZALRELIN.USBDeviceNotifier;
 
 using MobileTrans.UI;
+using A;
 
 namespace MobileTrans
 {
@@ -332,14 +333,14 @@ namespace MobileTrans
 			foreach (IMobileDevice device in devices)
 			{
 				// Devices whose platform is Unknown are never placed in a slot or reported.
-				if(device.DeviceInfo.OSPlatform != OSKind.Unknown)
+				if(device.DeviceInfo.OSPlatform != DevicePlatform.Unknown)
 				{
 					mobilecount++;
 					if (destDeviceControl.CurrentPage == ConnectionPageType.Startup)
 					{
 						// when destination device's page is Startup, we set destination device with 
 						// the normal device, if possible.
-						var bSourceAppleDevice = (sourceDeviceControl.Device == null) && (device.DeviceInfo.OSPlatform == OSKind.iPod);					
+						var bSourceAppleDevice = (sourceDeviceControl.Device == null) && (device.DeviceInfo.OSPlatform == DevicePlatform.iOS);					
 					    if (!bSourceAppleDevice && sourceDeviceControl.Device != device && destDeviceControl.Device == null)
 					    {
 						    destDeviceControl.Device = device;
@@ -599,11 +600,11 @@ namespace MobileTrans
 			if (nMobileID == MobileIdentifier.kMobileIdentifier_Target && destDeviceControl.Device != null
 				&& destDeviceControl.Device.DeviceInfo != null)
             {	
-			    if (destDeviceControl.Device.DeviceInfo.OSPlatform == OSKind.iOS)
+			    if (destDeviceControl.Device.DeviceInfo.OSPlatform == DevicePlatform.iOS)
 			    {
 				    result = MobileSystemType.kMobileSystemType_iOS;
                 }
-				else if (destDeviceControl.Device.DeviceInfo.OSPlatform == OSKind.Android)
+				else if (destDeviceControl.Device.DeviceInfo.OSPlatform == DevicePlatform.Android)
 				{
 					result = MobileSystemType.kMobileSystemType_Android;
                 }
@@ -611,11 +612,11 @@ namespace MobileTrans
 			else if (nMobileID == MobileIdentifier.kMobileIdentifier_Source && sourceDeviceControl.Device != null
 				&& sourceDeviceControl.Device.DeviceInfo != null)
             {
-				if (sourceDeviceControl.Device.DeviceInfo.OSPlatform == OSKind.iOS)
+				if (sourceDeviceControl.Device.DeviceInfo.OSPlatform == DevicePlatform.iOS)
 			    {
 				    result = MobileSystemType.kMobileSystemType_iOS;
                 }
-				else if (sourceDeviceControl.Device.DeviceInfo.OSPlatform == OSKind.Android)
+				else if (sourceDeviceControl.Device.DeviceInfo.OSPlatform == DevicePlatform.Android)
 				{
 					result = MobileSystemType.kMobileSystemType_Android;
                 }
@@ -749,16 +750,16 @@ namespace MobileTrans
 							
 							OSKind srcOSType = sourceDevice.DeviceInfo.OSPlatform;
 							OSKind dstOSType = destDevice.DeviceInfo.OSPlatform;
-						    if(dstOSType == OSKind.iOS)
+						    if(dstOSType == DevicePlatform.iOS)
 			            	{
 							    recType	= RecommendType.iOS;
-			            	}else if(dstOSType == OSKind.Android)
+			            	}else if(dstOSType == DevicePlatform.Android)
 			            	{
 							    recType	= RecommendType.Android;
-							}else if(srcOSType == OSKind.iOS)
+							}else if(srcOSType == DevicePlatform.iOS)
 			            	{
 							    recType	= RecommendType.iOS;
-			            	}else if(srcOSType == OSKind.Android)
+			            	}else if(srcOSType == DevicePlatform.Android)
 							{
 							    recType	= RecommendType.Android;
 							}
@@ -979,7 +980,7 @@ namespace MobileTrans
 
 		private bool isUnknownIOSDevice(IMobileDevice iDevice)
         {
-			if(iDevice.DeviceInfo.OSPlatform == OSKind.iOS && iDevice.DeviceInfo.ExpectInterfaceStatus == InterfaceStatus.Unknown)
+			if(iDevice.DeviceInfo.OSPlatform == DevicePlatform.iOS && iDevice.DeviceInfo.ExpectInterfaceStatus == InterfaceStatus.Unknown)
 			{
 				return true;
 			}

@@ -7,6 +7,7 @@ using MobileTrans.UI;
 using ZALRELIN;
 using ZALRELIN.Device;
 using ZALRELIN.Device.Android;
+using A;
 
 namespace MobileTrans
 {
@@ -206,7 +207,7 @@ namespace MobileTrans
 			        curItem.FailToolTip = AndroidAppInstallFailDetail(e.ErrorCode, e.ErrorText);
 			        // The permission prompt is shown only for an iOS destination reporting
 			        // NoInstallPermit; an answer other than 1 cancels all further apps.
-			        if (destDevice.DeviceInfo.OSPlatform == DevicePlatform.IOS && e.ErrorCode == (int)AndroidAppInstallErrorCode.NoInstallPermit)
+			        if (destDevice.DeviceInfo.OSPlatform == DevicePlatform.iOS && e.ErrorCode == (int)AndroidAppInstallErrorCode.NoInstallPermit)
 			        {
 			            string appName = string.Empty;
 			            if (curItem != null)

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using ZALRELIN.Device;
 using MOTMobTrans;
+using A;
 
 namespace MobileTrans
 {
@@ -286,8 +287,8 @@ namespace MobileTrans
             IMusicManager sourceMusicManager = sourceDevice.MusicManager;
             IMusicManager destMusicManager = destDevice.MusicManager;
 
-            bool sourceIsiOS = (sourceDevice.DeviceInfo.OSPlatform == MOBILEDEVICE_PLATFORM.MOBILEDEVICE_PLATFORM_IOS);
-            bool destIsiOS = (destDevice.DeviceInfo.OSPlatform == MOBILEDEVICE_PLATFORM.MOBILEDEVICE_PLATFORM_IOS);
+            bool sourceIsiOS = (sourceDevice.DeviceInfo.OSPlatform == DevicePlatform.iOS);
+            bool destIsiOS = (destDevice.DeviceInfo.OSPlatform == DevicePlatform.iOS);
 
             string oldFileName = Path.GetFileName(sourceMedia.Path);
             string newFileName = oldFileName;

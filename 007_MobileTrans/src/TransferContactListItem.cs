@@ -6,6 +6,7 @@ using System.Resources;
 using System.Diagnostics;
 
 using ZALRELIN.Device;
+using A;
 
 namespace MobileTrans
 {
@@ -122,8 +123,8 @@ namespace MobileTrans
                 // Any Android source takes the account-aware path, which builds
                 // "<group>_<accountType>" names and "Ungrouped" groups. Every other source copies
                 // groups by plain name.
-                if (sourceDevice.DeviceInfo.OSPlatform == OSPlatforms.Android_Phone && destDevice.DeviceInfo.OSPlatform == OSPlatforms.iOS_Phone
-                    || sourceDevice.DeviceInfo.OSPlatform == OSPlatforms.Android_Phone && destDevice.DeviceInfo.OSPlatform == OSPlatforms.Android_Phone)
+                if (sourceDevice.DeviceInfo.OSPlatform == DevicePlatform.Android && destDevice.DeviceInfo.OSPlatform == DevicePlatform.iOS
+                    || sourceDevice.DeviceInfo.OSPlatform == DevicePlatform.Android && destDevice.DeviceInfo.OSPlatform == DevicePlatform.Android)
                 {
                     TransferAndroidOrIOSGroupToOther();
                 }
@@ -195,7 +196,7 @@ namespace MobileTrans
         /// </summary>
         private void TransferAndroidOrIOSGroupToOther()
         {
-            bool isSrcAndroid = sourceDevice.DeviceInfo.OSPlatform == OSPlatforms.Android_Phone;
+            bool isSrcAndroid = sourceDevice.DeviceInfo.OSPlatform == DevicePlatform.Android;
             CreateSpecialGroupOnDestDevice();
             //Create the normal groups.
             foreach (IContactGroup group in sourceDevice.ContactManager.Groups)
@@ -273,7 +274,7 @@ namespace MobileTrans
                         // group.
                         if (IsAccountContainsUngroupedContact(account))
                         {
-                            if (sourceDevice.DeviceInfo.OSPlatform != OSPlatforms.Android_Phone
+                            if (sourceDevice.DeviceInfo.OSPlatform != DevicePlatform.Android
                                 || !TransferUtils.SameText(account.Name, "Local"))
                             {
                                 string newGroupName = "Ungrouped";
@@ -284,7 +285,7 @@ namespace MobileTrans
                     }
                     else
                     {//The account not exists any groups.
-                        if (sourceDevice.DeviceInfo.OSPlatform != OSPlatforms.Android_Phone
+                        if (sourceDevice.DeviceInfo.OSPlatform != DevicePlatform.Android
                             || !TransferUtils.SameText(account.Name, "Local"))
                         {
                             AddNewGroup(account.Type);
@@ -1237,7 +1238,7 @@ namespace MobileTrans
         {
             if (sContact.Groups.Count == 0)
             {
-                if(sourceDevice.DeviceInfo.OSPlatform != OSPlatforms.Android_Phone
+                if(sourceDevice.DeviceInfo.OSPlatform != DevicePlatform.Android
                      || !TransferUtils.SameText(sContact.Account, "Local"))
                 {
                     string accountName;
@@ -1302,7 +1303,7 @@ namespace MobileTrans
 
             if (TransferUtils.SameText(targetGroup.AccountName, accountName))
             {
-                if (sourceDevice.DeviceInfo.OSPlatform == OSPlatforms.Android_Phone
+                if (sourceDevice.DeviceInfo.OSPlatform == DevicePlatform.Android
                     && TransferUtils.SameText(sourceContact.Account, "Local")
                     && TransferUtils.SameText(contactGroup.Name, targetGroup.Name))
                 {
@@ -1367,11 +1368,11 @@ namespace MobileTrans
         {
             switch (destDevice.DeviceInfo.OSPlatform)
             {
-                case OSPlatforms.Android_Phone://<---Must return here.
+                case DevicePlatform.Android://<---Must return here.
                     accountName = "Local";
                     accountType = "iDevice";
                     return true;
-                case OSPlatforms.iOS_Phone:
+                case DevicePlatform.iOS:
                     foreach (IContactAccount account in destDevice.ContactManager.Accounts)
                     {
                         if (account.Name.Contains("@"))
@@ -1428,9 +1429,9 @@ namespace MobileTrans
                 // Windows Phone keeps the whole address in Address. For iOS it is added as a
                 // second entry with the same label, holding it as Street. For Android it goes into
                 // ExtendedData, and a null PostalCode is filled from POBox.
-                if (sourceDevice.DeviceInfo.OSPlatform == OSPlatforms.Windows_Phone)
+                if (sourceDevice.DeviceInfo.OSPlatform == DevicePlatform.Windows)
                 {
-                    if (destDevice.DeviceInfo.OSPlatform == OSPlatforms.iOS_Phone)
+                    if (destDevice.DeviceInfo.OSPlatform == DevicePlatform.iOS)
                     {
                         if (!string.IsNullOrEmpty(sAddr.Address))
                         {
@@ -1440,7 +1441,7 @@ namespace MobileTrans
                             ios_addr.Street = sAddr.Address;
                         }
                     }
-                    else if (destDevice.DeviceInfo.OSPlatform == OSPlatforms.Android_Phone)
+                    else if (destDevice.DeviceInfo.OSPlatform == DevicePlatform.Android)
                     {
                         destAddr.ExtendedData = sAddr.Address;
                         if (sAddr.PostalCode == null)
@@ -1474,7 +1475,7 @@ namespace MobileTrans
 			// In this Windows Phone to iOS case, Job becomes "Title(Job)" when both are set, and
 			// Title is then set to that Job. Example: Title "Manager", Job "Sales" gives Job and
 			// Title "Manager(Sales)".
-			bool isIos2Android = (sourceDevice.DeviceInfo.OSPlatform == OSPlatforms.Windows_Phone && destDevice.DeviceInfo.OSPlatform == OSPlatforms.iOS_Phone );
+			bool isIos2Android = (sourceDevice.DeviceInfo.OSPlatform == DevicePlatform.Windows && destDevice.DeviceInfo.OSPlatform == DevicePlatform.iOS );
             foreach (IOrganizationProperty sOrg in sOrgs)
             {
                 if (sOrg.ItemState != DataItemState.Deleted)
@@ -1498,8 +1499,8 @@ namespace MobileTrans
                     // From iOS to Windows Phone, Title is moved into Job, with "(Job)" appended
                     // when present, and Title is cleared once Job is non-empty. Example: "Manager"
                     // and "Sales" give Job "Manager(Sales)" and no Title.
-                    if (sourceDevice.DeviceInfo.OSPlatform == OSPlatforms.iOS_Phone
-                        && destDevice.DeviceInfo.OSPlatform == OSPlatforms.Windows_Phone)
+                    if (sourceDevice.DeviceInfo.OSPlatform == DevicePlatform.iOS
+                        && destDevice.DeviceInfo.OSPlatform == DevicePlatform.Windows)
                     {
                         orgProp.Job = sOrg.Title;
                         if (!string.IsNullOrEmpty(sOrg.Job))

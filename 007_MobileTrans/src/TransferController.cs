@@ -20,6 +20,7 @@ using MobileTrans.Modules.Locale;
 
 using Syromex.CBS;
 using Syromex.CBS.UIUtils;
+using A;
 
 namespace MobileTrans
 {
@@ -392,7 +393,7 @@ namespace MobileTrans
                     transferItems.Add(item);
                 }
 
-                if (smsItem != null && destDevice.DeviceInfo.OSPlatform == OSPlatform.iOS)
+                if (smsItem != null && destDevice.DeviceInfo.OSPlatform == DevicePlatform.iOS)
                 {
                     transferItems.Remove(smsItem);
                     transferItems.Add(smsItem);
@@ -454,7 +455,7 @@ namespace MobileTrans
 				curState = TransferWorkState.Working;
 			}
 			
-			if (destDevice.DeviceInfo.OSPlatform == OSPlatform.Android)
+			if (destDevice.DeviceInfo.OSPlatform == DevicePlatform.Android)
 			{
 				destDevice.EnterRestoreMode();
 			}
@@ -560,7 +561,7 @@ namespace MobileTrans
 					destDevice.DeviceInfo.DriverInstallState = DeviceDriverInstallState.None;
 				}
 				
-				if (destDevice.DeviceInfo.OSPlatform == OSPlatform.Android)
+				if (destDevice.DeviceInfo.OSPlatform == DevicePlatform.Android)
 				{
 					destDevice.LeaveRestoreMode();
 				}
@@ -898,7 +899,7 @@ namespace MobileTrans
 					        }
 					        else
 					        {						
-						        if (this.destDevice.DeviceInfo.OSPlatform == OSPlatform.iOS)
+						        if (this.destDevice.DeviceInfo.OSPlatform == DevicePlatform.iOS)
 						        {
 							        transUI.SetGroupFinishItemCount(item.GroupID, e.ProgressPercentage);
 						        }
@@ -964,7 +965,7 @@ namespace MobileTrans
 				return -1;
 			}
 			
-			if (destDevice.DeviceInfo.OSPlatform == OSPlatform.Android && transferParams.SMSNeedTransfer)
+			if (destDevice.DeviceInfo.OSPlatform == DevicePlatform.Android && transferParams.SMSNeedTransfer)
 			{
 				var smsManager = destDevice.SmsManager as IDefaultSMSAppManager;
 				if (smsManager != null && smsManager.SupportDefaultSmsApp)
@@ -983,7 +984,7 @@ namespace MobileTrans
 				}
 			}
 			
-			if (destDevice.DeviceInfo.OSPlatform == OSPlatform.Android && transferParams.AppNeedTransfer)
+			if (destDevice.DeviceInfo.OSPlatform == DevicePlatform.Android && transferParams.AppNeedTransfer)
 			{
 				if(CheckAllowUnMarketAppInstall() != 1)
 				{
@@ -991,7 +992,7 @@ namespace MobileTrans
 				}
 			}
 
-			if (destDevice.DeviceInfo.OSPlatform == OSPlatform.iOS && transferParams.SMSNeedTransfer)
+			if (destDevice.DeviceInfo.OSPlatform == DevicePlatform.iOS && transferParams.SMSNeedTransfer)
 			{
 				var iosDeviceInfo = destDevice.DeviceInfo as IIOSDeviceInfo;
 

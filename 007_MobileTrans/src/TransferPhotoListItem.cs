@@ -4,6 +4,7 @@ using ZALRELIN.Device;
 using Ulitils;
 using MobileTrans.UI;
 using System.IO;
+using A;
 namespace MobileTrans
 {
 	public class TransferPhotoListItem : TransferMediaListItem
@@ -62,7 +63,7 @@ namespace MobileTrans
 				return false;
 			}
 			
-			if(destDevice.DeviceInfo.OSPlatform == OSPlatform.iOS) {
+			if(destDevice.DeviceInfo.OSPlatform == DevicePlatform.iOS) {
 				TransferPhotoToiOS();
 			} else {
 				TransferPhotoToAndroid();
@@ -115,7 +116,7 @@ namespace MobileTrans
 			string destDstName = srcRealFullName;
 			// Only iOS targets reject unsupported photo extensions; Android targets receive every
 			// photo.
-			if(destDevice.DeviceInfo.OSPlatform == OSPlatform.iOS && !TransferUtils.IsSupportFile(destDevice.PhotoManager.SupportFileExtensions, srcRealFullName))
+			if(destDevice.DeviceInfo.OSPlatform == DevicePlatform.iOS && !TransferUtils.IsSupportFile(destDevice.PhotoManager.SupportFileExtensions, srcRealFullName))
 			{
 				Console.WriteLine(string.Format("Photo file({0}) not Support to copy.", sourceMedia.Path));
 				curItem.FailToolTip = "INF_PhoneTransferMain_NotSupportCopy";
@@ -306,8 +307,8 @@ namespace MobileTrans
 			IPhotoManager destin = destDevice.PhotoManager;
 			string destSdcardPath = destDevice.StorageInfos.Card.RootPath;
 			string sourceSdcardPath = sourceDevice.StorageInfos.Card.RootPath;
-			bool isiOSHost = sourceDevice.DeviceInfo.OSPlatform == OSPlatform.iOS;
-			bool isAndroidHost = sourceDevice.DeviceInfo.OSPlatform == OSPlatform.Android;
+			bool isiOSHost = sourceDevice.DeviceInfo.OSPlatform == DevicePlatform.iOS;
+			bool isAndroidHost = sourceDevice.DeviceInfo.OSPlatform == DevicePlatform.Android;
 			foreach(IPhotoFolder folder in source.Folders) {
 
 				IPhotoFolder destFolder = null;
@@ -439,7 +440,7 @@ namespace MobileTrans
 				curItem.Step = DetialStepStates.Failed;
 				return null;
 			}
-			bool isiOSHost = sourceDevice.DeviceInfo.OSPlatform == OSPlatform.iOS;
+			bool isiOSHost = sourceDevice.DeviceInfo.OSPlatform == DevicePlatform.iOS;
 			string srcRealFullName = System.IO.Path.GetFileName(sourceMedia.Path);
 			string destDstName = srcRealFullName;
 			// On iOS sources the file name comes from title and extension instead of the device

@@ -6,6 +6,7 @@ using MobileTrans.UI;
 using ZALRELIN.Device;
 using ZALRELIN.Device.Android;
 using ZALRELIN.Device.IOS;
+using A;
 
 namespace MobileTrans
 {
@@ -139,7 +140,7 @@ namespace MobileTrans
 			
 			// An iOS destination gets a dummy message per thread, and a Symbian source has failed
 			// sends turned into drafts.
-			bool FixSmsReceivedMissTime = (destDevice.DeviceInfo.OSPlatform == DevicePlatform.IOS);
+			bool FixSmsReceivedMissTime = (destDevice.DeviceInfo.OSPlatform == DevicePlatform.iOS);
 			bool FixSmsFailedTime = (sourceDevice.DeviceInfo.OSPlatform == DevicePlatform.Symbian);
 			var supportSyncMethods = destDevice.SmsManager.Threads.SupportSyncMethods;
 			// Threads are walked from last to first, so for three threads the order is 2, 1, 0.

@@ -4,6 +4,7 @@ using ZALRELIN.Device;
 using System.IO;
 using MOTMobTrans;
 using MOTEnum=MOTMobile.Device.Data.Enum;
+using A;
 
 namespace MobileTrans
 {
@@ -104,8 +105,8 @@ namespace MobileTrans
 
             string oldFileName = Path.GetFileName(sourceMedia.Path);
 
-            bool sourceIsiOS = (sourceDevice.DeviceInfo.OSPlatform == MOBILEDEVICE_PLATFORM.MOBILEDEVICE_PLATFORM_IOS);
-            bool destIsiOS = (destDevice.DeviceInfo.OSPlatform == MOBILEDEVICE_PLATFORM.MOBILEDEVICE_PLATFORM_IOS);
+            bool sourceIsiOS = (sourceDevice.DeviceInfo.OSPlatform == DevicePlatform.iOS);
+            bool destIsiOS = (destDevice.DeviceInfo.OSPlatform == DevicePlatform.iOS);
             string newFileName = oldFileName;
 
             if (sourceIsiOS)
@@ -147,8 +148,8 @@ namespace MobileTrans
             // card root. Card must be non-null on both devices.
             string destSDPath = destDevice.StorageInfos.Card.RootPath;
             string sourceSDPath = sourceDevice.StorageInfos.Card.RootPath;
-            bool sourceIsiOS = (sourceDevice.DeviceInfo.OSPlatform == MOBILEDEVICE_PLATFORM.MOBILEDEVICE_PLATFORM_IOS);
-            bool destIsiOS = (sourceDevice.DeviceInfo.OSPlatform == MOBILEDEVICE_PLATFORM.MOBILEDEVICE_PLATFORM_ANDROID);
+            bool sourceIsiOS = (sourceDevice.DeviceInfo.OSPlatform == DevicePlatform.iOS);
+            bool destIsiOS = (sourceDevice.DeviceInfo.OSPlatform == DevicePlatform.Android);
             foreach (IVideoFolder folder in sourceVideoMgr.Folders)
             {
                 IVideoFolder destFolder = null;
