@@ -11,7 +11,7 @@ namespace MobileTrans
     {
         public AppStatisticsItem()
         {
-            this.itemCapacitab = DeviceCapacitabilities.App;
+            this.itemCapacitab = DeviceCapacitabilities.AppManagable;
             this.Title = "Apps";
         }
 

@@ -724,7 +724,7 @@ public ConnectController ()
 				return;
 			}
 			
-			if (device.Status == DeviceConnectionStatus.Connected)
+			if (device.Status == DeviceConnectionStatus.Online)
 			{
 				ShowPage(ConnectionPageType.Info);
 				OnDeviceLoaded(EventArgs.Empty);
@@ -735,7 +735,7 @@ public ConnectController ()
 			{
 				ShowPage(ConnectionPageType.Connecting);
 				IDeviceInfo deviceInfo = device.DeviceInfo;
-				DeviceNodeStatus nodeStatus = DeviceNodeStatus.Normal;
+				DeviceNodeStatus nodeStatus = DeviceNodeStatus.OK;
 				// Only an AOA connection uses the interface state the device expects. Every other
 				// mode is handled as Normal.
 				if (device.ConnectionMode == DeviceConnectionMode.AOA)
@@ -744,7 +744,7 @@ public ConnectController ()
 				}
 				else
 				{
-					nodeStatus = DeviceNodeStatus.Normal;
+					nodeStatus = DeviceNodeStatus.OK;
 				}
 				
 				PhoneTransferTrace.Log("TryConnectDevice: nodeStatus = " + 
@@ -754,7 +754,7 @@ public ConnectController ()
 				
 				switch (nodeStatus)
 				{
-					case DeviceNodeStatus.Normal:		// MTP & PTP
+					case DeviceNodeStatus.OK:		// MTP & PTP
 					case DeviceNodeStatus.AndroidADB:	// Android’s MTP
 					case DeviceNodeStatus.AndroidAOADebug:	// Android’s MTP
 						DeviceConnectPrepareStatus prepareStatus = device.ConnectPrepareCheck();
@@ -776,7 +776,7 @@ public ConnectController ()
 								// window.
 								if ((prepareStatus & (DeviceConnectPrepareStatus.MTP_DISABLED))
 								    != (DeviceConnectPrepareStatus.MTP_DISABLED) &&
-								    (deviceInfo as IDeviceNodeInfo).Status == DeviceNodeStatus.Normal && !DeviceHelper.IsPendingInstallEvents(10))
+								    (deviceInfo as IDeviceNodeInfo).Status == DeviceNodeStatus.OK && !DeviceHelper.IsPendingInstallEvents(10))
 								{
 									string deviceversion = string.Format("MacOSX{0}.{1}.{2}", TransUtils.MacOSXVersionMajor(), TransUtils.MacOSXVersionMinor(), TransUtils.MacOSXVersionBugFix());
 									Syromex.CBS.ProductClient.AutoCreatedIncreaseDataCollect("RemindUSBDebug",device.DeviceInfo.Model + "_" + deviceversion);
@@ -797,7 +797,7 @@ public ConnectController ()
 							}
 							// Reached after the tip is closed or skipped. The device has still not
 							// connected, so the error page is shown.
-							if (device != null && device.Status != DeviceConnectionStatus.Connected)
+							if (device != null && device.Status != DeviceConnectionStatus.Online)
 							{//Device has Disconnected
 								OnConnectError();
 							}
@@ -953,7 +953,7 @@ public ConnectController ()
 			using (new NSAutoreleasePool ())
 			{
 				var d = this.device;
-				if (d != null && d.Status != DeviceConnectionStatus.Connected)
+				if (d != null && d.Status != DeviceConnectionStatus.Online)
 				{
 					PhoneTransferTrace.Log("OnDeviceConnectError");
 					
@@ -1043,12 +1043,12 @@ public ConnectController ()
 			Console.WriteLine("OnEndConnected...");
 			// Nothing happens when all devices are being closed or the device did connect. Any
 			// other end state turns into a tip, an error, or both.
-			if (device != null && !DeviceManager.IsClosedAlldevice && device.Status != DeviceConnectionStatus.Connected)
+			if (device != null && !DeviceManager.IsClosedAlldevice && device.Status != DeviceConnectionStatus.Online)
 			{
 				bool showGeneralError = true;
 				switch (device.Status)
 				{
-					case DeviceConnectionStatus.Authorizing:
+					case DeviceConnectionStatus.Auth:
 						switch (device.DeviceInfo.OSPlatform)
 						{
 							// Any platform other than iOS is treated like Android and gets the
@@ -1075,7 +1075,7 @@ public ConnectController ()
 						}
 						break;
 						
-					case DeviceConnectionStatus.PasswordProtection:
+					case DeviceConnectionStatus.Password:
 						IOSUnlockTip();
 						Console.WriteLine("SafeOnEndConnected DeviceConnectionStatus.Password");
 						showGeneralError = !isReadySuccess;
@@ -1086,7 +1086,7 @@ public ConnectController ()
 						}
 						break;
 						
-					case DeviceConnectionStatus.Sleeping:
+					case DeviceConnectionStatus.Sleep:
 						if(transUI.ConnectWindow.AttachedSheet==null)
 						{
 							TransferUIUtil.SharedInstance().DocWindow = transUI.ConnectWindow;
@@ -1254,7 +1254,7 @@ public ConnectController ()
 				waitTask.Cancel();
 				waitTask = null;
 			}
-			waitTask = device.WaitReady(WaitReadyState.TransferReady,
+			waitTask = device.WaitReady(WaitReadyState.Online,
 				                        OnDeviceReady, null);
 			if(transUI.ConnectWindow.AttachedSheet==null)
 			{
@@ -1277,7 +1277,7 @@ public ConnectController ()
 				waitTask.Cancel();
 				waitTask = null;
 			}
-			waitTask = device.WaitReady(WaitReadyState.TransferReady, OnDeviceReady, null);
+			waitTask = device.WaitReady(WaitReadyState.Online, OnDeviceReady, null);
 
 			if(transUI.ConnectWindow.AttachedSheet==null)
 			{
@@ -1299,7 +1299,7 @@ public ConnectController ()
 				waitTask.Cancel();
 				waitTask = null;
 			}
-			waitTask = device.WaitReady(WaitReadyState.TransferReady, OnDeviceReady, null);
+			waitTask = device.WaitReady(WaitReadyState.Online, OnDeviceReady, null);
 			
 			if(transUI.ConnectWindow.AttachedSheet==null)
 			{

@@ -895,7 +895,7 @@ namespace MobileTrans
 			IAsyncTask task;
 			// This blocks the caller, which is the UI click handler, until contacts finish loading
 			// when they are not yet synced.
-			if (device.ContactManager.SyncState != SyncState.Synced)
+			if (device.ContactManager.SyncState != SyncState.Loaded)
 			{
 				task = device.ContactManager.Load(null, null);
 				task.WaitDone();

@@ -156,7 +156,7 @@ namespace MobileTrans
 			            // user agrees to allow installation; any other outcome ends the loop.
 			            while (true)
 			            {
-			                var sApp = destDevice.AppManager.Applications.Install(newFilePath, AppInstallMedia.Sdcard, true, OnAppInstallComplete, null, ref curTask);
+			                var sApp = destDevice.AppManager.Applications.Install(newFilePath, AppInstallMedia.SD, true, OnAppInstallComplete, null, ref curTask);
 			                if (sApp != null && curTask != null)
 			                {
 			                    curTask.ProgressChanged += OnMediaProgress;
@@ -196,7 +196,7 @@ namespace MobileTrans
 		{
 			switch (e.Result)
 			{
-			    case SyncResult.Finished:
+			    case SyncResult.Success:
 			        curItem.Step = DetialStepStates.Finish;
 			        break;
 			    case SyncResult.Cancelled:

@@ -90,7 +90,7 @@ namespace MobileTrans
             {
                 return false;
             }
-            return ((media.MediaType == MediaType.Audio) && (media.Category != MediaCategory.Audiobook));
+            return ((media.MediaType == MediaType.Audio) && (media.Category != MediaCategoryType.AudioBook));
         }
 
         bool isMovieIniOS(IMedia media)
@@ -111,7 +111,7 @@ namespace MobileTrans
             PhoneTransferTrace.Log("[PT] TransferCalllog: sourceMusicMgr.Load");
             // Loads the target only if it is not already synchronized, because the rename check
             // and ClearAll both work on its loaded list.
-            if (destMusicMgr.SyncState != SyncState.Synchronized)
+            if (destMusicMgr.SyncState != SyncState.Loaded)
             {
                 PhoneTransferTrace.Log("[PT]  destDevice.PhotoManager.Load");
                 curTask = destMusicMgr.Load(null, null);
@@ -179,7 +179,7 @@ namespace MobileTrans
             if (destMusicmgr != null)
             {
                 dstplaylists = destMusicmgr.Playlists;
-                if (destMusicmgr.Playlists.SyncState != SyncState.Synchronized)
+                if (destMusicmgr.Playlists.SyncState != SyncState.Loaded)
                 {
                     curTask = destMusicmgr.Playlists.Load(null, null);
                     curTask.WaitDone();
@@ -196,7 +196,7 @@ namespace MobileTrans
             if (sourceDevice.MusicManager.Playlists != null)
             {
                 srclists = sourceDevice.MusicManager.Playlists;
-                if (sourceDevice.MusicManager.Playlists.SyncState != SyncState.Synchronized)
+                if (sourceDevice.MusicManager.Playlists.SyncState != SyncState.Loaded)
                 {
                     curTask = sourceDevice.MusicManager.Playlists.Load(null, null);
                     curTask.WaitDone();

@@ -625,7 +625,7 @@ namespace MobileTrans
                     bool isDone = true;
                     // Only modified contacts are saved and counted in transedCount, so an exact
                     // duplicate costs no device write but still advances progress by one.
-                    if (targetContact.ItemState != DataItemState.Unmodified)
+                    if (targetContact.ItemState != DataItemState.Unchanged)
                     {
                         curTask = targetContact.Save(OnSaveContact, null);
                         if (curTask != null)
@@ -665,7 +665,7 @@ namespace MobileTrans
         {
             switch (e.Result)
             {
-                case SyncResult.Successful:
+                case SyncResult.Success:
                     curItem.Step = DetialStepStates.Finish;
                     break;
                 case SyncResult.Cancelled:
@@ -796,7 +796,7 @@ namespace MobileTrans
             {
                 if (sNote.ItemState != DataItemState.Deleted && !string.IsNullOrEmpty(sNote.Value))
                 {
-                    if ((destCapacitabibities & ContactCapacitabilities.NickName) == ContactCapacitabilities.NickName)
+                    if ((destCapacitabibities & ContactCapacitabilities.MultiNickNames) == ContactCapacitabilities.MultiNickNames)
                     {
                         if (!PropExists(destContact.NickNames, sNote.Value))
                         {
@@ -854,7 +854,7 @@ namespace MobileTrans
                 {
                     bool isFind = false;
 
-                    string itemName = ConvertLabel(sourceDevice, sPN.Name, destDevice, PropertyLabelType.PhoneNumber);
+                    string itemName = ConvertLabel(sourceDevice, sPN.Name, destDevice, PropertyLabelType.Number);
                     if (!string.IsNullOrEmpty(sPN.Value))
                     {
                         string sPNValue = Regex.Replace(sPN.Value, @"[ -]", string.Empty);
@@ -900,7 +900,7 @@ namespace MobileTrans
                 {
                     bool isFind = false;
 
-                    string itemName = ConvertLabel(sourceDevice, src.Name, destDevice, PropertyLabelType.PhoneNumber);
+                    string itemName = ConvertLabel(sourceDevice, src.Name, destDevice, PropertyLabelType.Number);
                     if (!string.IsNullOrEmpty(src.Value))
                     {
                         string value = Regex.Replace(src.Value, @"[ -]", string.Empty);
@@ -981,7 +981,7 @@ namespace MobileTrans
                 {
                     bool isFind = false;
 
-                    string itemName = ConvertLabel(sourceDevice, src.Name, destDevice, PropertyLabelType.IMAddress);
+                    string itemName = ConvertLabel(sourceDevice, src.Name, destDevice, PropertyLabelType.Im);
                     if (!string.IsNullOrEmpty(src.Value))
                     {
                         foreach (IContactNormalProperty dest in destContact.IMAddresses)
@@ -1024,12 +1024,12 @@ namespace MobileTrans
                 {
                     bool isFind = false;
                     string typeName;
-                    string itemName = ConvertLabel(sourceDevice, src.Name, destDevice, PropertyLabelType.Date, out typeName);
+                    string itemName = ConvertLabel(sourceDevice, src.Name, destDevice, PropertyLabelType.Dates, out typeName);
                     foreach (IContactDateProperty dest in destContact.Dates)
                     {
                         string destDateTypeId;
                         string destDateTypeName;
-                        GetContactPropertyType(dest.Name, destDevice, PropertyLabelType.Date, out destDateTypeId, out destDateTypeName);
+                        GetContactPropertyType(dest.Name, destDevice, PropertyLabelType.Dates, out destDateTypeId, out destDateTypeName);
 
                         DateTime srcDateTime = src.Value;
                         if (srcDateTime.Date == dest.Value.Date)
@@ -1122,7 +1122,7 @@ namespace MobileTrans
                 {
                     bool isFind = false;
 
-                    string itemName = ConvertLabel(sourceDevice, src.Name, destDevice, PropertyLabelType.PropSet);
+                    string itemName = ConvertLabel(sourceDevice, src.Name, destDevice, PropertyLabelType.Organization);
                     foreach (IOrganizationProperty dest in destContact.Organizations)
                     {
                         if (TransferUtils.SameText(src.Company, dest.Company)
@@ -1163,7 +1163,7 @@ namespace MobileTrans
                 if (src.ItemState != DataItemState.Deleted)
                 {
                     bool isFind = false;
-                    string itemName = ConvertLabel(sourceDevice, src.Name, destDevice, PropertyLabelType.URL);
+                    string itemName = ConvertLabel(sourceDevice, src.Name, destDevice, PropertyLabelType.WebSites);
                     if (!string.IsNullOrEmpty(src.Value))
                     {
                         foreach (IContactNormalProperty dest in destContact.Websites)
@@ -1201,7 +1201,7 @@ namespace MobileTrans
             {
                 if (sNote.ItemState != DataItemState.Deleted && !string.IsNullOrEmpty(sNote.Value))
                 {
-                    if ((destCapacitabibities & ContactCapacitabilities.Note) == ContactCapacitabilities.Note)
+                    if ((destCapacitabibities & ContactCapacitabilities.MultiNotes) == ContactCapacitabilities.MultiNotes)
                     {
                         if (!PropExists(destContact.Notes, sNote.Value))
                         {
@@ -1404,7 +1404,7 @@ namespace MobileTrans
         {
             foreach (IContactNormalProperty sPN in sSips)
             {
-                string itemName = ConvertLabel(sourceDevice, sPN.Name, destDevice, PropertyLabelType.Sip);
+                string itemName = ConvertLabel(sourceDevice, sPN.Name, destDevice, PropertyLabelType.SipAddress);
 
                 IContactNormalProperty destPN = tContact.Sips.Add(itemName, sPN.Value);
             }
@@ -1464,7 +1464,7 @@ namespace MobileTrans
                 if (sPN.ItemState == DataItemState.Deleted )
                     continue;
 
-                string itemName = ConvertLabel(sourceDevice, sPN.Name, destDevice, PropertyLabelType.PhoneNumber);
+                string itemName = ConvertLabel(sourceDevice, sPN.Name, destDevice, PropertyLabelType.Number);
                 IContactNormalProperty destPN = tContact.PhoneNumbers.Add(itemName, sPN.Value);
                 destPN.Primary = sPN.Primary;
             }
@@ -1480,7 +1480,7 @@ namespace MobileTrans
             {
                 if (sOrg.ItemState != DataItemState.Deleted)
                 {
-                    string itemName = ConvertLabel(sourceDevice, sOrg.Name, destDevice, PropertyLabelType.PropSet);
+                    string itemName = ConvertLabel(sourceDevice, sOrg.Name, destDevice, PropertyLabelType.Organization);
                     IOrganizationProperty orgProp = tContact.Organizations.Add(itemName, sOrg.Company, sOrg.Title);
 
                     orgProp.Symbol = sOrg.Symbol;
@@ -1528,7 +1528,7 @@ namespace MobileTrans
                 if (sIM.ItemState == DataItemState.Deleted)
                     continue;
 
-                string itemName = ConvertLabel(sourceDevice, sIM.Name, destDevice, PropertyLabelType.IMAddress);
+                string itemName = ConvertLabel(sourceDevice, sIM.Name, destDevice, PropertyLabelType.Im);
                 IContactIMProperty imProp = tContact.IMAddresses.Add(itemName, sIM.Value);
                 imProp.ServiceProvider = sIM.ServiceProvider;
             }
@@ -1555,7 +1555,7 @@ namespace MobileTrans
                 if (sWeb.ItemState == DataItemState.Deleted)
                     continue;
 
-                string itemName = ConvertLabel(sourceDevice, sWeb.Name, destDevice, PropertyLabelType.URL);
+                string itemName = ConvertLabel(sourceDevice, sWeb.Name, destDevice, PropertyLabelType.WebSites);
                 IContactNormalProperty webSite = tContact.Websites.Add(itemName, sWeb.Value);
             }
 		}
@@ -1567,7 +1567,7 @@ namespace MobileTrans
                 if (sDate.ItemState == DataItemState.Deleted)
                     continue;
 
-                string itemName = ConvertLabel(sourceDevice, sDate.Name, destDevice, PropertyLabelType.Date);
+                string itemName = ConvertLabel(sourceDevice, sDate.Name, destDevice, PropertyLabelType.Dates);
                 // Unlike the other copy methods, this converts the value and checks no deleted
                 // state.
                 IContactDateProperty formatedDate = tContact.Dates.Add(itemName, Convert.ToDateTime(sDate.Value));
@@ -1698,7 +1698,7 @@ namespace MobileTrans
 				{
 					if(string.Compare(l.LabelName, labelName, true) == 0 || string.Compare(l.Name, name, true) == 0)
 					{
-						if(l.Kind == PropertyLabelKind.Predefined)
+						if(l.Kind == PropertyLabelKind.Preset)
 						{
 							return l.Id.ToString();
 						}

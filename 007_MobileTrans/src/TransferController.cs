@@ -642,7 +642,7 @@ namespace MobileTrans
 		
 		private void LoadDestDeviceFreeSpace()
 		{
-			if (destDevice.StorageInfos.SyncState != SyncState.Successed)
+			if (destDevice.StorageInfos.SyncState != SyncState.Loaded)
 			{
 				this.curTask = destDevice.StorageInfos.Load(null, null);
 				this.curTask.WaitDone();
@@ -657,7 +657,7 @@ namespace MobileTrans
 				}
 			}
 			
-			if (destDevice.StorageInfos.SyncState == SyncState.Successed)
+			if (destDevice.StorageInfos.SyncState == SyncState.Loaded)
 			{
 				this.destFreeSpace = destDevice.StorageInfos.Card.Available;
 			}

@@ -136,7 +136,7 @@ namespace MobileTrans
 		private void SafeUploadComplete( object sender, SyncCompletedEventArgs e)
 		{
 			switch (e.Result) {
-				case SyncResult.Finish:
+				case SyncResult.Success:
 				curItem.Step = DetialStepStates.Finish;
 				break;
 				case SyncResult.Cancelled:

@@ -46,7 +46,7 @@ namespace MobileTrans
 				{
 					foreach(IPhoto media in folder.Items)
 					{
-						if(media.Category == MediaCategoryType.Camera) {
+						if(media.Category == MediaCategoryType.CameraPhoto) {
 							cleanupSpace+= media.Size;
 						}
 					}
@@ -79,7 +79,7 @@ namespace MobileTrans
 			IPhotoManager destin = destDevice.PhotoManager;
 			// The target is loaded only when not already synchronized, so ClearAll below works on
 			// a current list.
-			if(destin.SyncState != SyncState.Syncronized)
+			if(destin.SyncState != SyncState.Loaded)
 			{
 				PhoneTransferTrace.Log("[PT]  destDevice.PhotoManager.Load");
 				curTask = destin.Load(null, "autofix");
@@ -155,7 +155,7 @@ namespace MobileTrans
 			IPhotoFolder destCameraFolder = null;
 			foreach(IPhotoFolder folder in destPhotoManager.Folders)
 			{
-				if(folder.Category == MediaCategoryType.CameraRoll)
+				if(folder.Category == FolderCategory.Camera)
 				{
 					destCameraFolder = folder;
 					break;
@@ -182,7 +182,7 @@ namespace MobileTrans
 				curItem.Step = DetialStepStates.Start;
 				switch(sourceMedia.MediaType)
 				{
-					case MediaType.Photo:
+					case MediaType.Image:
 					{
 						IPhoto destMedia = TransSinglePhoto(sourceMedia, destCameraFolder);
 						if(destMedia != null)	{
@@ -191,7 +191,7 @@ namespace MobileTrans
 						}
 						break;
 					}
-					case MediaType.Movie:
+					case MediaType.Video:
 						TransCameraVideo(sourceMedia);
 						break;
 					default:
@@ -250,7 +250,7 @@ namespace MobileTrans
 					
 					foreach(IPhotoFolder folder in sourcePhotoManager.Folders)
 					{
-						if(folder.Category == MediaCategoryType.CameraRoll)
+						if(folder.Category == FolderCategory.Camera)
 						continue;
 						
 						foreach(IPhoto photo in folder.Items)
@@ -338,7 +338,7 @@ namespace MobileTrans
 				}
 				#endregion
 				// handle camera folder transfer
-				if(folder.Category == MediaCategoryType.Camera) {
+				if(folder.Category == FolderCategory.Camera) {
 					destFolder = destin.Folders.CameraFolder;
 				}
 				else  {
@@ -358,7 +358,7 @@ namespace MobileTrans
 					destFolder = destin.Folders.Add( tmpFolderPath, category);
 				}
 				if(destFolder != null){
-					if(destFolder.ItemState == DataItemState.New) {
+					if(destFolder.ItemState == DataItemState.Added) {
 						curTask = destFolder.Save();
 						// If saving a new folder fails, every item in that folder is marked failed
 						// and progress advanced, then the break also skips all remaining source
@@ -383,10 +383,10 @@ namespace MobileTrans
 						curItem = SubItems[CurrentIndex];
 						curItem.Step = DetialStepStates.Start;
 						switch(sourceMedia.MediaType) {
-							case MediaType.Photo:
+							case MediaType.Image:
 								TransSinglePhoto(sourceMedia, destFolder);
 								break;
-							case MediaType.Movie:
+							case MediaType.Video:
 								TransCameraVideo(sourceMedia);
 								break;
 							default:
@@ -411,7 +411,7 @@ namespace MobileTrans
 			{
 				return;
 			}
-			if(destDevice.VideoManager.SyncState != SyncState.Syncronized)
+			if(destDevice.VideoManager.SyncState != SyncState.Loaded)
 			{
 				curTask = destDevice.VideoManager.Load(null);
 				curTask.WaitDone();
@@ -423,7 +423,7 @@ namespace MobileTrans
 				// The camera folder is created under the target card root when the target has
 				// none.
 				string attrPath = TransferUtils.PathCombile(destDevice.StorageInfos.Card.RootPath, "\t\t\t\tDCIM\\Camera");
-				MediaCategoryType cat = MediaCategoryType.Camera;
+				FolderCategory cat = FolderCategory.Camera;
 				destVideoCamFolder = destDevice.VideoManager.Folders.Add( attrPath, cat);
 			}
 			if(destVideoCamFolder != null)

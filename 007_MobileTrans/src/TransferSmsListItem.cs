@@ -203,7 +203,7 @@ namespace MobileTrans
 			        ISmsItem destSms = destSmsThread.Items.Add(srcSms.SmsType, address, srcSms.Body);
 			
 			        SmsSendState sendState = srcSms.SendState;
-			        if (FixSmsFailedTime && sendState == SmsSendState.SentError)
+			        if (FixSmsFailedTime && sendState == SmsSendState.Fail)
 			        {
 			            sendState = SmsSendState.Draft;
 			        }
@@ -211,7 +211,7 @@ namespace MobileTrans
 			        destSms.SendState = sendState;
 			
 			        // The read flag is copied only for received messages.
-			        if (sendState == SmsSendState.Received)
+			        if (sendState == SmsSendState.InBox)
 			        {
 			            destSms.Read = srcSms.Read;
 			        }
@@ -236,7 +236,7 @@ namespace MobileTrans
 			    if (FixSmsReceivedMissTime)
 			    {
 			        string address = numbers != null && numbers.Length > 0 ? numbers[0] : string.Empty;
-			        var dummyMsg = destSmsThread.Items.Add(SmsType.Sms, address, "Dummy Message");
+			        var dummyMsg = destSmsThread.Items.Add(SmsType.SMS, address, "Dummy Message");
 			        curTask = dummyMsg.Save(null, null);
 			        curTask.WaitDone();
 			        curTask = null;

@@ -35,7 +35,7 @@ namespace MobileTrans
             int startID = groupID + 1;
             foreach (IVideoFolder folder in sourceDevice.VideoManager.Folders)
             {
-                if (folder.Category == MediaCategory.Recording)
+                if (folder.Category == FolderCategory.Recording)
                 {
                     continue;
                 }
@@ -178,7 +178,7 @@ namespace MobileTrans
                     }
                 }
 
-                if (folder.Category == MediaCategory.CameraFolder)
+                if (folder.Category == FolderCategory.Camera)
                 {
                     destFolder = destVideoMgr.Folders.CameraFolder;
                 }
@@ -189,7 +189,7 @@ namespace MobileTrans
 
                 if (destFolder == null)
                 {
-                    MediaCategory destFolderCategory = folder.Category;
+                    FolderCategory destFolderCategory = folder.Category;
                     string destFolderCreatePath = destFolderPath;
 
                     // Across platforms the source path does not apply on the target, so the folder
@@ -204,7 +204,7 @@ namespace MobileTrans
 
                 if (destFolder != null)
                 {
-                    if (destFolder.ItemState == DataItemState.New)
+                    if (destFolder.ItemState == DataItemState.Added)
                     {
                         curTask = destFolder.Save(null, null);
                         // If a new folder fails to save, its items are marked failed and counted
@@ -257,7 +257,7 @@ namespace MobileTrans
             IVideoManager destMovieMgr = destDevice.VideoManager;
             PhoneTransferTrace.Log("[PT] TransferMovie: sourceMovieMgr.Load");
 
-            if (destMovieMgr != null && destMovieMgr.SyncState != SyncState.Synchronized)
+            if (destMovieMgr != null && destMovieMgr.SyncState != SyncState.Loaded)
             {
                 PhoneTransferTrace.Log("[PT]  destDevice.destMovieMgr.Load");
                 curTask = destMovieMgr.Load(null, null);
