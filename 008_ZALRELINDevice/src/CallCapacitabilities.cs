@@ -23,6 +23,7 @@ namespace ZALRELIN.Device
         /// <summary>
         /// 支持来电通知
         /// </summary>
-        CallInNotify = 0x8
+        CallInNotify = 0x8,
+        ClearCallLog = 0x10
     }
 }

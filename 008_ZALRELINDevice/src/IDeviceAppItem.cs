@@ -34,9 +34,9 @@ namespace ZALRELIN.Device
 
         bool IsSystem { get; }
         /// <summary>
-        /// FileAttribute is not Flags; values combine by bits, for example Full is 15.
+        /// The app's flags (installing, moving...), the same flags as a media item's.
         /// </summary>
-        FileAttribute Attributes { get; }
+        MediaFlags Attributes { get; }
         AppAttributes AppAttributes { get; }
         AppInstallMedia InstallMedia { get; }
 

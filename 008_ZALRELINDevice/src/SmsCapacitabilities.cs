@@ -13,7 +13,10 @@ namespace ZALRELIN.Device
 		Folders = 2,
 		MMS = 8,
 		MultiRecipients = 0x10,
-		SendMsg = 0x20
+		SendMsg = 0x20,
+		Receive = 0x40,
+		AddToDevice = 0x80,
+		DeleteFromDevice = 0x100
 	}
 
 }

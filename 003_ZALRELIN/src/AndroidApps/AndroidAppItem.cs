@@ -13,7 +13,7 @@ using ZALRELIN.Device;
 using ZALRELIN.Device.Android;
 using ZALRELIN.Device.Android.Protocols;
 using ZALRELIN.Device.Android.Protocols.Packets;
-using ZALRELIN.Device.Android.Protocols.Packets.AppResponse;
+using static ZALRELIN.Device.Android.Protocols.Packets.AppResponse;
 
 namespace AndroidApps
 {

@@ -15,7 +15,7 @@ namespace AndroidApps
         AndroidDevice _device;
         const CallCapacitabilities SupportedCapacitabilities = 
             CallCapacitabilities.ClearCallLog |
-            CallCapacitabilities.Dialer;
+            CallCapacitabilities.Call;
 
         CallLogList _callItems;
 

@@ -72,9 +72,9 @@ namespace AndroidApps
             base.Cancel();
         }
 
-        protected override bool Execute()
+        protected override bool Work()
         {
-            OnProgressChanged(0);
+            SetProgress(0);
             if (deviceSerial != null)
             {
                 FileInfo fileInfo = new FileInfo(apkPath);
@@ -82,7 +82,7 @@ namespace AndroidApps
                 // the progress division below.
                 if (!fileInfo.Exists || fileInfo.Length == 0)
                 {
-                    OnProgressChanged(100);
+                    SetProgress(100);
                     OnSyncCompleted(SyncResult.Failed);
                     return false;
                 }
@@ -162,7 +162,7 @@ namespace AndroidApps
                             // gives 100, shown as 90.
                             int progress = (int)((Environment.TickCount - startTick) * 60000L / fileLength);
                             progress = Math.Min(90, progress);
-                            OnProgressChanged(progress);
+                            SetProgress(progress);
                             t.WaitDone(200);
                         }
                         result = t.ResultStr;
@@ -341,12 +341,12 @@ namespace AndroidApps
         protected virtual void OnSyncCompleted(ZALRELIN.Device.SyncCompletedEventArgs e)
         {
             if (e.Result == ZALRELIN.Device.SyncResult.Succeed)
-                OnProgressChanged(100);
+                SetProgress(100);
             if (completedHandler != null)
                 completedHandler.Invoke(this, e);
             if (callerCompletedHandler != null)
                 callerCompletedHandler.Invoke(this, e);
-            base.OnSyncCompleted(e.Result == ZALRELIN.Device.SyncResult.Succeed);
+            base.Complete(e.Result == ZALRELIN.Device.SyncResult.Succeed);
         }
     }
 
@@ -364,9 +364,9 @@ namespace AndroidApps
             this.apkSize = apkSize;
         }
 
-        protected override void Execute(object userState)
+        protected override void Work(object userState)
         {
-            OnProgressChanged(0);
+            SetProgress(0);
             if (DeviceSerial != null)
             {
                 int startTick = Environment.TickCount;
@@ -400,7 +400,7 @@ namespace AndroidApps
                         {
                             int progress = (int)((Environment.TickCount - startTick) * 60000L / apkSize);
                             progress = Math.Min(90, progress);
-                            OnProgressChanged(progress);
+                            SetProgress(progress);
                             task.WaitDone(200);
                         }
                         // The adb output goes to ErrorText, while result is still empty.

@@ -35,7 +35,7 @@ namespace AndroidApps
             AddBatteryHandler();
         }
 
-        public AndroidDeviceInfo(AndroidDevice device, string mac, string brand, string model, string isn, DevicePlatform osPlatform)
+        public AndroidDeviceInfo(AndroidDevice device, string mac, string brand, string model, string isn, A.DevicePlatform osPlatform)
             : base(String.Empty)
         {
             this._device = device;
@@ -182,7 +182,7 @@ namespace AndroidApps
             IDeviceInfo other = obj as IDeviceInfo;
             if (other == null) return base.Equals(obj);
 
-            if (other.OSPlatform == DevicePlatform.Unknown || other.OSPlatform == this.OSPlatform)
+            if (other.OSPlatform == A.DevicePlatform.Unknown || other.OSPlatform == this.OSPlatform)
             {
                 if (!string.IsNullOrEmpty(PSN))
                     return string.Compare(PSN, other.PSN, true /*ignor case*/) == 0;

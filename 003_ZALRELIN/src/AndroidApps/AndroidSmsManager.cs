@@ -16,7 +16,7 @@ namespace AndroidApps
     internal class AndroidSmsManager : ISmsManager, IDefaultSMSAppManager, IMobileClearAll
     {
         private AndroidDevice m_owner;
-        private const SmsCapacitabilities m_Capacitabilities = SmsCapacitabilities.Send | SmsCapacitabilities.Receive | SmsCapacitabilities.AddToDevice | SmsCapacitabilities.DeleteFromDevice;
+        private const SmsCapacitabilities m_Capacitabilities = SmsCapacitabilities.SendMsg | SmsCapacitabilities.Receive | SmsCapacitabilities.AddToDevice | SmsCapacitabilities.DeleteFromDevice;
         private SmsThreadList m_smsThreads;
         private const string m_tagSms = "/msg/body[@ns='sms']";
         private SmsThread m_allSms;

@@ -40,9 +40,9 @@ namespace AndroidApps
 		/// With a null serial nothing is reported back: no completion and no callback, only 0%
 		/// progress.
 		/// </summary>
-		protected override void RunUninstall(object userState)
+		protected override void Work(object userState)
 		{
-			OnProgressChanged(0);
+			SetProgress(0);
 			if (_deviceSN != null)
 			{
 				int tickCount = Environment.TickCount;
@@ -67,7 +67,7 @@ namespace AndroidApps
 							// 1500*100/3000 = 50. The long math avoids overflow.
 							int num = (int)((long)(Environment.TickCount - tickCount) * 100L / 3000L);
 							num = Math.Min(90, num);
-							OnProgressChanged(num);
+							SetProgress(num);
 							task.WaitDone(200);
 						}
 						_str = task.ResultStr;
@@ -158,12 +158,12 @@ namespace AndroidApps
 		/// </summary>
 		protected virtual void Complete(SyncCompletedEventArgs e)
 		{
-			OnProgressChanged(100);
+			SetProgress(100);
 			if (_syncCompleted != null)
 			{
 				_syncCompleted.Invoke(this, e);
 			}
-			DoCompleted(e.Result == SyncResult.Ok);
+			Complete(e.Result == SyncResult.Ok);
 		}
 	}
 }

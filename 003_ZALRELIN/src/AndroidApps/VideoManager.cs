@@ -83,7 +83,7 @@ namespace AndroidApps
 		{
 			get
 			{
-				return EPEncodeParams.Build(this.device.DeviceInfo.ScreenSize, MediaType.Video, DevicePlatform.Android);
+				return EPEncodeParams.Build(this.device.DeviceInfo.ScreenSize, MediaType.Video, A.DevicePlatform.Android);
 			}
 		}
 
@@ -162,7 +162,7 @@ namespace AndroidApps
 						{
 							Video video = (Video)folder.Items[i];
 							folder.Items.ListRemoveAt(i);
-							if ((video.Attributes & DataItemAttributes.ExistDatabaseRecordInDevice) == DataItemAttributes.ExistDatabaseRecordInDevice)
+							if ((video.Attributes & MediaFlags.ExistDatabaseRecordInDevice) == MediaFlags.ExistDatabaseRecordInDevice)
 							{
 								videosByPath.Add(video.Path.ToLower(), video);
 							}

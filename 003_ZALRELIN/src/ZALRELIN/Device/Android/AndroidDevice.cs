@@ -80,7 +80,7 @@ namespace ZALRELIN.Device.Android
 			m_DeviceInfo.IMEI = IMEI;
 			m_DeviceInfo.SerialNumber = IMEI;
 		}
-        public AndroidDevice(string ipAddress, string manufacturer, string model, string IMEI, DevicePlatform platform)
+        public AndroidDevice(string ipAddress, string manufacturer, string model, string IMEI, A.DevicePlatform platform)
             : this()
         {
             m_WiFiAddress = ipAddress;
@@ -1272,7 +1272,7 @@ namespace ZALRELIN.Device.Android
 			/// Connect runs synchronously on the task thread. Progress starts at 10, and connect
 			/// steps are mapped to percentages while the handler is attached.
 			/// </summary>
-			protected override bool Run()
+			protected override bool Work()
 			{
 				UpdateProgress(10);
 				m_Device.ConnectStepChanged += OnConnectStepChanged;
@@ -1301,7 +1301,7 @@ namespace ZALRELIN.Device.Android
 				if (progress > m_Progress)
 				{
 					m_Progress = progress;
-					base.ReportProgress(progress);
+					base.SetProgress(progress);
 				}
 			}
 

@@ -107,7 +107,7 @@ namespace ZALRELIN.Device.Android
 
         public IEncodeParams EncodeParams
         {
-            get { return ZALRELIN.Conversion.EPEncodeParams.BuildAudioEncodeParams(AndroidApps.DevicePlatform.Android); }
+            get { return ZALRELIN.Conversion.EPEncodeParams.BuildAudioEncodeParams(A.DevicePlatform.Android); }
         }
 
         #endregion

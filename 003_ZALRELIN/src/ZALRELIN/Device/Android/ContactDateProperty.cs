@@ -3,7 +3,7 @@ using System.Globalization;
 using System.Resources;
 using ZALRELIN.Device.Android.Protocols;
 using ZALRELIN.Device.Android.Protocols.Packets;
-using ZALRELIN.Device.Android.Protocols.Packets.ContactResponse;
+using static ZALRELIN.Device.Android.Protocols.Packets.ContactResponse;
 
 namespace ZALRELIN.Device.Android {
     /// <summary>

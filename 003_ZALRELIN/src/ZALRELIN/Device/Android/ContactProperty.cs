@@ -1,7 +1,6 @@
 using System;
 using ZALRELIN.Device.Android.Protocols.Packets;
-using ZALRELIN.Utilities;
-using ZALRELIN.Device.Android.Protocols.Packets.ContactResponse;
+using static ZALRELIN.Device.Android.Protocols.Packets.ContactResponse;
 using AndroidApps;
 
 namespace ZALRELIN.Device.Android

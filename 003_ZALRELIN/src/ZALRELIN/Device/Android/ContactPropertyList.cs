@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using ZALRELIN.Device.Android.Protocols.Packets.ContactResponse;
+using static ZALRELIN.Device.Android.Protocols.Packets.ContactResponse;
 using ZALRELIN.Device.Android.Protocols.Packets;
 using ZALRELIN.Device.Android.Protocols;
 using AndroidApps;
@@ -11,7 +11,7 @@ namespace ZALRELIN.Device.Android
     /// <summary>
     /// Implement <see cref="IContactGroupPropertyList"/>
     /// </summary>
-    public class ContactGroupPropertyList : DataItemList<ContactGroupProperty, IContactGroupProperty>, IContactGroupPropertyList
+    public class ContactGroupPropertyList : DataItemList<ContactGroupProperty, IContactGroupProperty>, IContactGroupPropertyList, IContactPropertyCollection
     {
         private ContactManager2 m_contact;
         /// <summary>
@@ -115,7 +115,7 @@ namespace ZALRELIN.Device.Android
     /// <summary>
     /// Implement <see cref="IContactNormalPropertyList"/>
     /// </summary>
-    public class ContactNormalPropertyList : DataItemList<ContactNormalProperty, IContactNormalProperty>, IContactNormalPropertyList
+    public class ContactNormalPropertyList : DataItemList<ContactNormalProperty, IContactNormalProperty>, IContactNormalPropertyList, IContactPropertyCollection
     {
         public ContactNormalPropertyList() { }
 
@@ -191,7 +191,7 @@ namespace ZALRELIN.Device.Android
     /// <summary>
     /// Implement <see cref="IContactIMPropertyList"/>
     /// </summary>
-    public class ContactIMPropertyList : DataItemList<ContactIMProperty, IContactIMProperty>, IContactIMPropertyList
+    public class ContactIMPropertyList : DataItemList<ContactIMProperty, IContactIMProperty>, IContactIMPropertyList, IContactPropertyCollection
     {
         public ContactIMPropertyList() { }
 
@@ -263,7 +263,7 @@ namespace ZALRELIN.Device.Android
     /// <summary>
     /// Implement <see cref="IContactAddressPropertyList"/>
     /// </summary>
-    public class ContactAddressPropertyList : DataItemList<AddressProperty, IAddressProperty>, IContactAddressPropertyList
+    public class ContactAddressPropertyList : DataItemList<AddressProperty, IAddressProperty>, IContactAddressPropertyList, IContactPropertyCollection
     {
         public ContactAddressPropertyList() { }
         public ContactAddressPropertyList(IEnumerable<IAddressProperty> collection)
@@ -336,7 +336,7 @@ namespace ZALRELIN.Device.Android
     /// <summary>
     /// Implement <see cref="IContactStringPropertyList"/>
     /// </summary>
-    public class ContactStringPropertyList : DataItemList<StringProperty, IContactStringProperty>, IContactStringPropertyList
+    public class ContactStringPropertyList : DataItemList<StringProperty, IContactStringProperty>, IContactStringPropertyList, IContactPropertyCollection
     {
         public ContactStringPropertyList() { }
 
@@ -398,7 +398,7 @@ namespace ZALRELIN.Device.Android
     /// <summary>
     /// Implement <see cref="IContactOrganizationPropertyList"/>
     /// </summary>
-    public class ContactOrganizationPropertyList : DataItemList<OrganizationProperty, IOrganizationProperty>, IContactOrganizationPropertyList
+    public class ContactOrganizationPropertyList : DataItemList<OrganizationProperty, IOrganizationProperty>, IContactOrganizationPropertyList, IContactPropertyCollection
     {
         public ContactOrganizationPropertyList() { }
         public ContactOrganizationPropertyList(IEnumerable<IOrganizationProperty> collection)
@@ -474,7 +474,7 @@ namespace ZALRELIN.Device.Android
     /// <summary>
     /// Implement <see cref="IContactDatePropertyList"/>
     /// </summary>
-    public class ContactDatePropertyList : DataItemList<ContactDateProperty, IContactDateProperty>, IContactDatePropertyList
+    public class ContactDatePropertyList : DataItemList<ContactDateProperty, IContactDateProperty>, IContactDatePropertyList, IContactPropertyCollection
     {
         public ContactDatePropertyList() { }
         public ContactDatePropertyList(IEnumerable<IContactDateProperty> collection)

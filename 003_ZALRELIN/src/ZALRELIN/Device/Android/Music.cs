@@ -5,7 +5,7 @@ using System.Drawing;
 using AndroidApps;
 using ZALRELIN.Device.Android.Protocols;
 using ZALRELIN.Device.Android.Protocols.Packets;
-using ZALRELIN.Device.Android.Protocols.Packets.MediaScanResponse;
+using static ZALRELIN.Device.Android.Protocols.Packets.MediaScanResponse;
 
 namespace ZALRELIN.Device.Android
 {

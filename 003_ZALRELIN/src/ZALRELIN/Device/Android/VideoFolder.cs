@@ -28,10 +28,10 @@ namespace ZALRELIN.Device.Android
 		
 		private AndroidApps.VideoManager manager;
 		private VideoList items;
-		private AndroidApps.FolderCategory category;
+		private FolderCategory category;
 		private FolderAttributes attributes;
 		
-		internal VideoFolder(AndroidApps.VideoManager manager, string path, AndroidApps.FolderCategory category, FolderAttributes attributes)
+		internal VideoFolder(AndroidApps.VideoManager manager, string path, FolderCategory category, FolderAttributes attributes)
 		{
 			this.manager = manager;
 			// Id 0 means the folder has no device record. Save then skips updates, and a delete is
@@ -51,7 +51,7 @@ namespace ZALRELIN.Device.Android
 			base.Record.title = System.IO.Path.GetFileName(path);
 			// An Undefined category gets id 3. The node constructor maps id 3 back to Undefined,
 			// so the two stay in step.
-			if (category == AndroidApps.FolderCategory.Undefined)
+			if (category == FolderCategory.Undefined)
 			{
 				base.Record.id = 3;
             }
@@ -60,18 +60,18 @@ namespace ZALRELIN.Device.Android
 			this.items = new VideoList(this);
 		}
 
-		internal VideoFolder(AndroidApps.VideoManager manager, MediaFolderNode node, string path, AndroidApps.FolderCategory category)
+		internal VideoFolder(AndroidApps.VideoManager manager, MediaFolderNode node, string path, FolderCategory category)
 		{
 			this.manager = manager;
 			base.Record.FromNode(node, path);
 			if (base.Record.id == 3)
 			{
-				this.category = AndroidApps.FolderCategory.Undefined;
+				this.category = FolderCategory.Undefined;
 				this.attributes = FolderAttributes.None;
 			}
 			else
 			{
-				this.category = AndroidApps.FolderCategory.Video;
+				this.category = FolderCategory.Video;
 				this.attributes = FolderAttributes.Useable | FolderAttributes.UnChangable;
 			}
 			this.items = new VideoList(this);
@@ -128,7 +128,7 @@ namespace ZALRELIN.Device.Android
 			get { return base.Record.path; }
 		}
 
-		public AndroidApps.FolderCategory Category
+		public FolderCategory Category
 		{
 			get { return this.category; }
 		}

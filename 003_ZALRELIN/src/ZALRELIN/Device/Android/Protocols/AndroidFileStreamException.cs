@@ -4,7 +4,6 @@ namespace ZALRELIN.Device.Android.Protocols
     using ZALRELIN.Device.Android;
     using System.Net.Sockets;
     using ZALRELIN.Device;
-    using ZALRELIN.Query;
     using ZALRELIN.Device.Android.Protocols.Packets;
     using System.Runtime.InteropServices.ComTypes;
 

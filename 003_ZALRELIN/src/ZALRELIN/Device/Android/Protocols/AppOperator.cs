@@ -50,7 +50,7 @@ namespace ZALRELIN.Device.Android.Protocols
         /// devicePackagePath is a path on the phone, not on the desktop, so the package must
         /// already be copied to the device before this is sent.
         /// </summary>
-        public static IIQAsyncResult InstallApp(Session session, string devicePackagePath, AppInstallLocation location, IQResponseEventHandler callback,
+        public static IIQAsyncResult InstallApp(Session session, string devicePackagePath, AppInstallMedia location, IQResponseEventHandler callback,
             SyncCompletedHandler completed, object userState)
         {
             return session.SendIQPacket(new IQPacket(IQPacketType.set, new AppQuery(MediaAction.add, devicePackagePath, location)), callback,

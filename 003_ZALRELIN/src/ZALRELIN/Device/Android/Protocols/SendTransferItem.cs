@@ -324,10 +324,10 @@ namespace ZALRELIN.Device.Android.Protocols
     public class SendAppTransferItem : SendTransferItem
     {
         private InstallAppResponse installResult;
-        private AppInstallLocation installLocation;
+        private AppInstallMedia installLocation;
         private IAsyncTask installDoneTask = null;
 
-        public SendAppTransferItem(Stream sourceStream, string destPath, AppInstallLocation instalLocation, bool ownedSourceStream)
+        public SendAppTransferItem(Stream sourceStream, string destPath, AppInstallMedia instalLocation, bool ownedSourceStream)
             : base(sourceStream, destPath, ownedSourceStream)
         {
             this.installLocation = instalLocation;

@@ -14,8 +14,6 @@ namespace ZALRELIN.Device.Android.Protocols
 	using System.Xml;
 
     using ZALRELIN.Device.Android.Protocols.Packets;
-    using ZALRELIN.Device.Android.Protocols.IO;
-    using ZALRELIN.Device.Android.Adb;
 	using ZALRELIN.Configuration;
 	using ZALRELIN.Device.Android;
 

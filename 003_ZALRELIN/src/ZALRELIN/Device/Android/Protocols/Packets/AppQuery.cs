@@ -9,7 +9,7 @@ namespace ZALRELIN.Device.Android.Protocols.Packets
         public AppNode item;
         public MediaAction action;
 
-        public AppQuery(MediaAction action, string packagePath, AppInstallLocation location)
+        public AppQuery(MediaAction action, string packagePath, AppInstallMedia location)
             : base("installedappinfo")
         {
             this.action = action;
@@ -22,7 +22,7 @@ namespace ZALRELIN.Device.Android.Protocols.Packets
         {
             public string sourcedir;
             /// <summary>
-            /// A location of 0 is not written; only other AppInstallLocation values reach the
+            /// A location of 0 is not written; only other AppInstallMedia values reach the
             /// packet.
             /// </summary>
             [DefaultValue(0)]
