@@ -40,6 +40,7 @@ namespace ZALRELIN.Device
         /// <summary>
         /// 完成
         /// </summary>
-        Finished
+        Finished,
+        GetDaemonDevice
     }
 }

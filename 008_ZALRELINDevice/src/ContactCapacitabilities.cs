@@ -39,6 +39,9 @@ namespace ZALRELIN.Device
         /// <summary>
         /// IM提供商
         /// </summary>
-        IMProviders = 0x80
+        IMProviders = 0x80,
+        MoultipleEmail = 0x100,
+        MoultipleAddress = 0x200,
+        MoultiplePhoto = 0x400
     }
 }

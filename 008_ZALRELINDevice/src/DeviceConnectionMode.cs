@@ -24,6 +24,14 @@ namespace ZALRELIN.Device
         /// <summary>
         /// 串口
         /// </summary>
-        SerialPort=4
+        SerialPort=4,
+        /// <summary>
+        /// No connection
+        /// </summary>
+        None=-1,
+        /// <summary>
+        /// Through the phone's root user data
+        /// </summary>
+        RootUserData=5
     }
 }

@@ -9,7 +9,9 @@ namespace ZALRELIN.Device
 		Batch = 1,
 		Smart = 2,
 		All = 3,
-		Transaction = 4
+		Transaction = 4,
+		Load = 8,
+		Save = 16
 	}
 
 	[Flags]

@@ -6,7 +6,8 @@ namespace ZALRELIN.Device
 	public enum WaitReadyState
 	{
 		Exists = 1,
-		Online = 2
+		Online = 2,
+		Bootloader = 3
 	}
 
 }

@@ -298,7 +298,7 @@ namespace AndroidApps
         {
             get
             {
-                return (AppAttributes & AppAttributes.System) == AppAttributes.System;
+                return (AppAttributes & AppAttributes.IsSystem) == AppAttributes.IsSystem;
             }
         }
 
@@ -309,7 +309,7 @@ namespace AndroidApps
         {
             get
             {
-                return (AppAttributes & AppAttributes.Self) == AppAttributes.Self;
+                return (AppAttributes & AppAttributes.IsDaemon) == AppAttributes.IsDaemon;
             }
         }
 
@@ -320,7 +320,7 @@ namespace AndroidApps
         {
             get
             {
-                return (AppAttributes & AppAttributes.Running) == AppAttributes.Running;
+                return (AppAttributes & AppAttributes.IsRunning) == AppAttributes.IsRunning;
             }
         }
 
@@ -334,7 +334,7 @@ namespace AndroidApps
                 bool opted = Record.IsExtStorage;
                 if (opted)
                 {
-                    return AppInstallMedia.SDCard;
+                    return AppInstallMedia.SD;
                 }
 
                 return AppInstallMedia.Memory;
@@ -429,14 +429,14 @@ namespace AndroidApps
 
             _attributes |= MediaFlags.InstallingOrUninstalling;
 
-            IDaemonManager client = _device.Device.AgentServer;
+            IDaemonManager client = _device.Device.Daemon;
 
             // Root counts only when the device reports root and the agent both exists and holds
             // root power; a missing agent means not rooted.
             bool isRooted = _device.Device.DeviceInfo.HasRoot && client != null && client.HasRootPower;
 
             //use Wi-Fi or using system application or device rooted
-            if (_device.Device.ConnectionMode != DeviceConnectionMode.Usb ||
+            if (_device.Device.ConnectionMode != DeviceConnectionMode.USB ||
                 isRooted ||
                 this.IsSystem)
             {
@@ -469,7 +469,7 @@ namespace AndroidApps
                 if (rsp.item != null)
                 {
                     // An item destroyed while the request was pending must not be refreshed.
-                    if (this.ItemState != DataItemState.Destroyed)
+                    if (this.ItemState != DataItemState.Detached)
                     {
                         Record.LoadFromAppNode(rsp.item);
 
@@ -497,7 +497,7 @@ namespace AndroidApps
         {
             // Over USB adb installs the local file directly; every other connection mode uploads
             // the package through the transfer manager first.
-            if (_device.Device.ConnectionMode == DeviceConnectionMode.Usb)
+            if (_device.Device.ConnectionMode == DeviceConnectionMode.USB)
             {
                 _attributes |= MediaFlags.InstallingOrUninstalling;
 
@@ -556,7 +556,7 @@ namespace AndroidApps
             // this item's own state has been updated.
             task.Tag = completed;
 
-            _device.Device.ItemTransferManager.AddSendTask(task, new SyncCompletedHandler(OnTransferCompleted), userState);
+            _device.Device.Transfers.AddSendTask(task, new SyncCompletedHandler(OnTransferCompleted), userState);
 
             return task;
         }
@@ -567,7 +567,7 @@ namespace AndroidApps
 
             _attributes &= ~MediaFlags.MovingMedia;
 
-            if (e.Result == SyncResult.Completed)
+            if (e.Result == SyncResult.Success)
             {
                 // A null stream with an empty size only refreshes the stored icon; the wait is
                 // capped at 20 seconds.
@@ -589,7 +589,7 @@ namespace AndroidApps
 
             _attributes &= ~MediaFlags.InstallingOrUninstalling;
 
-            if (e.Result == SyncResult.Completed)
+            if (e.Result == SyncResult.Success)
             {
                 try
                 {
@@ -631,8 +631,8 @@ namespace AndroidApps
 
         private string GetInstallFolder(bool isExternalMemoryExist)
         {
-            string memPath = _device.Device.StorageInfos.MemoryPath;
-            string cardPath = _device.Device.StorageInfos.CardPath;
+            string memPath = _device.Device.StorageInfos.Memory.RootPath;
+            string cardPath = _device.Device.StorageInfos.Card.RootPath;
 
             string path;
 
@@ -674,7 +674,7 @@ namespace AndroidApps
 
             _attributes &= ~MediaFlags.InstallingOrUninstalling;
 
-            if (e.Result == SyncResult.Completed)
+            if (e.Result == SyncResult.Success)
             {
                 if (task.InstallResult != null && task.InstallResult.item != null)
                 {
@@ -768,7 +768,7 @@ namespace AndroidApps
                     InstallAppResponse rsp = e.GetResponse<InstallAppResponse>();
                     if (rsp.item != null)
                     {
-                        if (this.ItemState != DataItemState.Destroyed)
+                        if (this.ItemState != DataItemState.Detached)
                         {
                             if (rsp.item.icon != null)
                             {
@@ -804,7 +804,7 @@ namespace AndroidApps
                     if (e.State == IQResponseType.response)
                     {
                         InstallAppResponse rsp = e.GetResponse<InstallAppResponse>();
-                        if (rsp.item != null && this.ItemState != DataItemState.Destroyed)
+                        if (rsp.item != null && this.ItemState != DataItemState.Detached)
                         {
                             Record.LoadFromAppNode(rsp.item);
                         }
@@ -823,7 +823,7 @@ namespace AndroidApps
         {
             // Reads from the package's device path, so Path must already have been loaded from the
             // device.
-            return this._device.Device.ItemTransferManager.AddReceiveTask(
+            return this._device.Device.Transfers.AddReceiveTask(
                 this.Path, destStream, false, completed, userState);
         }
 
@@ -836,7 +836,7 @@ namespace AndroidApps
         /// <returns></returns>
         public IAsyncTask Read(string destPath, SyncCompletedHandler completed, object userState)
         {
-            return this._device.Device.ItemTransferManager.AddReceiveFileTask(this.Path, destPath, completed, userState);
+            return this._device.Device.Transfers.AddReceiveFileTask(this.Path, destPath, completed, userState);
         }
 
         internal void ClearPendingFlag()
@@ -861,11 +861,11 @@ namespace AndroidApps
             }
             else //requesting
             {
-                IDaemonManager client = _device.Device.AgentServer;
+                IDaemonManager client = _device.Device.Daemon;
                 bool isRooted = _device.Device.DeviceInfo.HasRoot && client != null && client.HasRootPower;
 
                 //using Wi-Fi or system application or device rooted
-                if (_device.Device.ConnectionMode == DeviceConnectionMode.Wifi ||
+                if (_device.Device.ConnectionMode == DeviceConnectionMode.WiFi ||
                     isRooted ||
                     this.IsSystem)
                 {
@@ -893,7 +893,7 @@ namespace AndroidApps
                                     break;
                             }
 
-                        }), schCallback, schState, this, SyncItemAction.Remove);
+                        }), schCallback, schState, this, SyncItemAction.Delete);
                 }
                 else //using adb shell over USB
                 {
@@ -1042,22 +1042,22 @@ namespace AndroidApps
 
                 if (string.Equals(PackageName2, DaemonConfig.AppPackage, StringComparison.InvariantCultureIgnoreCase))
                 {
-                    Attributes2 |= AppAttributes.Self;
+                    Attributes2 |= AppAttributes.IsDaemon;
                 }
 
                 if (node.issystem != 0)
                 {
-                    Attributes2 |= AppAttributes.System;
+                    Attributes2 |= AppAttributes.IsSystem;
                 }
 
                 if (node.isrunning != 0)
                 {
-                    Attributes2 |= AppAttributes.Running;
+                    Attributes2 |= AppAttributes.IsRunning;
                 }
 
                 if (node.iscanmove == 0)
                 {
-                    Attributes2 |= AppAttributes.CannotMove;
+                    Attributes2 |= AppAttributes.CanntMove;
                 }
 
                 IsExtStorage = node.isextstorage != 0;

@@ -134,7 +134,7 @@ namespace AndroidApps
                     }
                     // -s asks adb to place the app on the SD card; -r keeps existing app data when
                     // replacing.
-                    if (installMedia == AppInstallMedia.SDCard)
+                    if (installMedia == AppInstallMedia.SD)
                     {
                         command += " -s \"" + appPath + "\"";
                     }
@@ -223,7 +223,7 @@ namespace AndroidApps
                         {
                             if (s.StartsWith("success", StringComparison.CurrentCultureIgnoreCase))
                             {
-                                OnSyncCompleted(SyncResult.Succeed);
+                                OnSyncCompleted(SyncResult.Success);
                                 return true;
                             }
                             else if (s.StartsWith("failure "))
@@ -340,13 +340,13 @@ namespace AndroidApps
         /// </summary>
         protected virtual void OnSyncCompleted(ZALRELIN.Device.SyncCompletedEventArgs e)
         {
-            if (e.Result == ZALRELIN.Device.SyncResult.Succeed)
+            if (e.Result == ZALRELIN.Device.SyncResult.Success)
                 SetProgress(100);
             if (completedHandler != null)
                 completedHandler.Invoke(this, e);
             if (callerCompletedHandler != null)
                 callerCompletedHandler.Invoke(this, e);
-            base.Complete(e.Result == ZALRELIN.Device.SyncResult.Succeed);
+            base.Complete(e.Result == ZALRELIN.Device.SyncResult.Success);
         }
     }
 
@@ -374,11 +374,11 @@ namespace AndroidApps
                 {
                     StringBuilder errorBuilder = new StringBuilder();
                     string command = "shell pm install -r ";
-                    if (InstallMedia == AppInstallMedia.SDCard)
+                    if (InstallMedia == AppInstallMedia.SD)
                     {
                         command += " -s \"" + ApkPath + "\"";
                     }
-                    else if (InstallMedia == AppInstallMedia.Internal)
+                    else if (InstallMedia == AppInstallMedia.Memory)
                     {
                         command += " -f \"" + ApkPath + "\"";
                     }
@@ -420,7 +420,7 @@ namespace AndroidApps
                         }
                         else if (result.Contains("success"))
                         {
-                            OnSyncCompleted(SyncResult.Succeed);
+                            OnSyncCompleted(SyncResult.Success);
                             return;
                         }
 

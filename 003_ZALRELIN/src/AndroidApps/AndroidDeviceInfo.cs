@@ -21,7 +21,7 @@ namespace AndroidApps
             : base(baseinfo)
         {
             this._device = device;
-            SyncState = SyncState.Unknown;
+            SyncState = SyncState.None;
             SerialNumber = this.PSN;
             AddBatteryHandler();
         }
@@ -31,7 +31,7 @@ namespace AndroidApps
         {
             this._device = device;
             base.Id = id;
-            SyncState = SyncState.Unknown;
+            SyncState = SyncState.None;
             AddBatteryHandler();
         }
 
@@ -46,7 +46,7 @@ namespace AndroidApps
             base.Model = model;
             base.IMEI = isn;
             base.OSPlatform = osPlatform;
-            SyncState = SyncState.Unknown;
+            SyncState = SyncState.None;
             AddBatteryHandler();
         }
 
@@ -215,7 +215,7 @@ namespace AndroidApps
                 DeviceDriverInstallState d = DriverInstallState;
                 try
                 {
-                    DriverInstallState = DeviceDriverInstallState.installing;
+                    DriverInstallState = DeviceDriverInstallState.Installing;
                     AdbHelper.KillAllAdbs();
                     bRetry = true;
                 }
@@ -377,7 +377,7 @@ namespace AndroidApps
 
         internal void ResetSyncState()
         {
-            SyncState = SyncState.Unknown;
+            SyncState = SyncState.None;
         }
 
 
@@ -424,9 +424,9 @@ namespace AndroidApps
             if (bodyInfo != null && bodyInfo.item != null)
             {
                 string level = bodyInfo.item.batterylevel;
-                // The wire status is one-based: status 1 maps to the first BatteryChargeState
+                // The wire status is one-based: status 1 maps to the first A.BatteryState
                 // value.
-                BatteryChargeState state = (BatteryChargeState)(bodyInfo.item.batterystatus - 1);
+                A.BatteryState state = (A.BatteryState)(bodyInfo.item.batterystatus - 1);
                 BatteryStatus = state;
                 if (!String.IsNullOrEmpty(level))
                 {
@@ -449,7 +449,7 @@ namespace AndroidApps
         public override IAsyncTask Load(SyncCompletedHandler callback, object userState)
         {
             // The state stays Updating until LoadProcessor sets AnalyzeInformation or Failed.
-            SyncState = SyncState.Updating;
+            SyncState = SyncState.Loading;
 
             IAsyncTask task = _device.Session.SendIQPacket(new IQPacket(IQPacketType.get, new IQQuery("deviceinfo")),
                 new IQResponseEventHandler(LoadProcessor),
@@ -462,7 +462,7 @@ namespace AndroidApps
         {
             if (e.State == IQResponseType.response)
             {
-                SyncState = SyncState.AnalyzeInformation;
+                SyncState = SyncState.Loaded;
 
                 DeviceinfoResponse.DeviceInfoNode response = e.GetResponse<DeviceinfoResponse>().deviceinfo;
                 if (response != null)
@@ -579,7 +579,7 @@ namespace AndroidApps
             }
             else
             {
-                SyncState = SyncState.Failed;
+                SyncState = SyncState.Error;
             }
             {
                 SyncCompletedEventArgs f = e.ToSyncCompletedEventArgs(_device, this);

@@ -132,7 +132,7 @@ namespace AndroidApps
 			// Null or empty names fall back to Normal instead of throwing in Path.GetExtension.
 			if (string.IsNullOrEmpty(fileName))
 			{
-				return MediaType.Normal;
+				return MediaType.Unknown;
 			}
 			// "clip.Mp4" becomes "MP4"; a name with no extension gives "", which matches no list
 			// and yields Normal.
@@ -151,7 +151,7 @@ namespace AndroidApps
 			{
 				return MediaType.Image;
 			}
-			return MediaType.Normal;
+			return MediaType.Unknown;
 		}
 
 		/// <summary>
@@ -203,9 +203,9 @@ namespace AndroidApps
 
 		public IAsyncTask MoveFile(string srcFileName, string destFileName, bool copy, SyncCompletedHandler completed, object userState)
 		{
-			// A single request serves both actions: copy selects FileAction.Copy, otherwise the
+			// A single request serves both actions: copy selects FileAction.copy, otherwise the
 			// source is moved.
-			return this.device.Session.SendIQPacket(new IQPacket(IQPacketType.@set, new CopyFileQuery((!copy) ? FileAction.Move : FileAction.Copy, srcFileName, destFileName)), completed, userState);
+			return this.device.Session.SendIQPacket(new IQPacket(IQPacketType.@set, new CopyFileQuery((!copy) ? FileAction.move : FileAction.copy, srcFileName, destFileName)), completed, userState);
 		}
 
 		/// <summary>

@@ -54,7 +54,7 @@ namespace AndroidApps
 				FTPQuery fTPQuery = (FTPQuery)args.UserState;
 				// Over USB the phone's ports are not reachable directly, so both the command and
 				// data ports are forwarded through adb; the results are not checked.
-				if (this.device.ConnectionMode == DeviceConnectionMode.Usb)
+				if (this.device.ConnectionMode == DeviceConnectionMode.USB)
 				{
 					bool b = AdbHelper.Forward(this.device, fTPQuery.item.cmdport, this.device.DeviceInfo.PSN);
 					bool b2 = AdbHelper.Forward(this.device, fTPQuery.item.dataport, this.device.DeviceInfo.PSN);

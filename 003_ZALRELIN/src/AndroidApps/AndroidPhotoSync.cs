@@ -17,7 +17,7 @@ namespace AndroidApps
 
         private AndroidDevice _device;
         private PhotoFolderList _folders;
-        private SyncState _status = SyncState.Sleep;
+        private SyncState _status = SyncState.None;
         /// <summary>
         /// Extensions are listed without a leading dot.
         /// </summary>
@@ -54,9 +54,9 @@ namespace AndroidApps
                 return count;
             }
         }
-        public MobileSyncMethods SupportSyncMethods { get { return MobileSyncMethods.PageSyncLoad | MobileSyncMethods.PageSyncSave; } }
+        public MobileSyncMethods SupportSyncMethods { get { return MobileSyncMethods.Load | MobileSyncMethods.Save; } }
         public SyncState SyncState { get { return _status; } }
-        public MobileSyncSupports SyncSupports { get { return MobileSyncSupports.ListSync | MobileSyncSupports.PageSync; } }
+        public MobileSyncSupports SyncSupports { get { return MobileSyncSupports.ReadWrite | MobileSyncSupports.ReadWrite; } }
         public string[] SupportFileExtensions { get { return s_supportExtensions; } }
         public IEncodeParams EncodeParams { get { return null; } }
         public int SyncVersion { get { return _folders.SyncVersion; } }
@@ -67,7 +67,7 @@ namespace AndroidApps
 
         internal void ResetSync()
         {
-            _status = SyncState.Sleep;
+            _status = SyncState.None;
             _folders.ListClear();
         }
 
@@ -90,7 +90,7 @@ namespace AndroidApps
 
         public IAsyncTask Save(SyncCompletedHandler allCompleted, SyncItemCompletedHandler itemCompleted, object userState)
         {
-            _status = SyncState.Writing;
+            _status = SyncState.Saving;
 
             //Write
             MultiIQQueryTask task = new MultiIQQueryTask(_device.Session, _WriteCompleted, allCompleted, userState);
@@ -114,7 +114,7 @@ namespace AndroidApps
         private void _WriteCompleted(object sender, SyncCompletedEventArgs e)
         {
             // A failed save leaves the state at Writing.
-            if (e.Result == SyncResult.Success) _status = SyncState.Completed;
+            if (e.Result == SyncResult.Success) _status = SyncState.Loaded;
         }
 
         #endregion
@@ -236,7 +236,7 @@ namespace AndroidApps
                         // the empty-folder sweep.
                         if (_folders.Count == 0)
                         {
-                            string folderPath = _device.StorageInfos.ExternalStoragePath;
+                            string folderPath = _device.StorageInfos.sdcardRoot;
                             defer = _folders.Find(folderPath);
                             if (defer == null)
                             {
@@ -264,7 +264,7 @@ namespace AndroidApps
                 // the response's own flag.
                 if (e.IsLastPage)
                 {
-                    _status = SyncState.Completed;
+                    _status = SyncState.Loaded;
                 }
             }
             else
@@ -290,7 +290,7 @@ namespace AndroidApps
                 // After a successful clear all local folders are dropped without per-item changes;
                 // a failed clear leaves state unchanged.
                 _folders.ListClear();
-                _status = SyncState.Completed;
+                _status = SyncState.Loaded;
             }
         }
 

@@ -126,7 +126,7 @@ namespace AndroidApps
                     IAsyncTask task = this.CommandSession.SendIQPacket(
                                         new IQPacket(IQPacketType.set,
                                         new AppInfoQuery(MediaAction.smsapp, value)),
-                                        null, null);
+                                        (IQResponseEventHandler)null, null);
                 }
             }
         }
@@ -140,7 +140,7 @@ namespace AndroidApps
             {
                 // The flat list is only trusted once fully synced; otherwise the count is summed
                 // from the loaded threads.
-                if (m_allSms.Items.SyncState == SyncState.Complete)
+                if (m_allSms.Items.SyncState == SyncState.Loaded)
                     return m_allSms.Items.Count;
                 
                 int count = 0;
@@ -219,11 +219,11 @@ namespace AndroidApps
                                if (e.State == IQResponseType.response)
                                {
                                    m_smsThreads.ListClear();
-                                   this.m_smsThreads.SyncState = SyncState.Complete;
+                                   this.m_smsThreads.SyncState = SyncState.Loaded;
                                }
                                else
                                {
-                                   this.m_smsThreads.SyncState = SyncState.Failure;
+                                   this.m_smsThreads.SyncState = SyncState.Error;
                                }
                            }, completed, userState);
         }
@@ -244,7 +244,7 @@ namespace AndroidApps
             if (packet.Id.StartsWith("PC"))
                 return;
 
-            SmsDirection direction = SmsDirection.Received;
+            SmsDirection direction = SmsDirection.Inbox;
 
             //  update sms thread list
             ZALRELIN.Device.Android.SmsItem smsItem = null;
@@ -274,7 +274,7 @@ namespace AndroidApps
                 thread.MessageCount++;
                 thread.Snippet = smsItem.Body;
                 thread.Time = smsItem.Time;
-                if (direction == SmsDirection.Received)
+                if (direction == SmsDirection.Inbox)
                 {
                     thread.UnReadCount++;
                     thread.AllRead = false;
@@ -295,7 +295,7 @@ namespace AndroidApps
             this.m_allSms.MessageCount++;
             this.m_allSms.Snippet = newSmsItem.Body;
             this.m_allSms.Time = newSmsItem.Time;
-            if (direction == SmsDirection.Received)
+            if (direction == SmsDirection.Inbox)
             {
                 this.m_allSms.UnReadCount++;
                 this.m_allSms.AllRead = false;

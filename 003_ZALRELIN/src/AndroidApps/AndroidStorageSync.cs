@@ -55,7 +55,7 @@ namespace AndroidApps
                     // The "shared" state is ignored, so the event only fires for changes into or
                     // out of other states. mountState is not updated here; it changes only when a
                     // Load reply arrives.
-                    if ((this.mountState != body.media.state) && (body.media.state != MediaMountState.shared))
+                    if ((this.mountState != body.media.state) && (body.media.state != MediaMountState.Shared))
                     {
                         this.OnMountedChanged();
                     }
@@ -77,7 +77,7 @@ namespace AndroidApps
         /// </summary>
         internal void ResetSync()
         {
-            this.syncState = SyncState.Dirty;
+            this.syncState = SyncState.None;
             this.resetCount++;
         }
 
@@ -87,7 +87,7 @@ namespace AndroidApps
         /// </summary>
         public IAsyncTask Load(SyncCompletedHandler callback, object userState)
         {
-            this.syncState = SyncState.Updating;
+            this.syncState = SyncState.Loading;
             return OthersOperator.GetStorageInfo(this.session, new IQResponseEventHandler(this.OnStorageInfoResponse), callback, userState);
         }
 
@@ -135,17 +135,17 @@ namespace AndroidApps
                     // unmounted.
                     if (response.storageinfo.sdtotal > 0L)
                     {
-                        this.mountState = MediaMountState.mounted;
+                        this.mountState = MediaMountState.Mounted;
                     }
                     else
                     {
-                        this.mountState = MediaMountState.unmounted;
+                        this.mountState = MediaMountState.Unmounted;
                     }
                 }
                 // The version also goes up when the reply has no storage info, so callers see a
                 // finished sync even if no figures changed.
                 this.syncVersion++;
-                this.syncState = SyncState.Synced;
+                this.syncState = SyncState.Loaded;
             }
             else
             {
@@ -159,12 +159,12 @@ namespace AndroidApps
         /// </summary>
         public bool EnsureLoaded()
         {
-            if (this.syncState != SyncState.Synced)
+            if (this.syncState != SyncState.Loaded)
             {
                 IAsyncTask task = this.Load(null, null);
                 bool flag = task.WaitDone(-1);
             }
-            return (this.syncState == SyncState.Synced);
+            return (this.syncState == SyncState.Loaded);
         }
 
         public SyncState SyncState =>
@@ -174,7 +174,7 @@ namespace AndroidApps
             this.syncVersion;
 
         public MobileSyncSupports SyncSupports =>
-            MobileSyncSupports.MobileStorage;
+            MobileSyncSupports.Read;
 
         public IStorageSpaceInfo Memory =>
             this.memoryInfo;

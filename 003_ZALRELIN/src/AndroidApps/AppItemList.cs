@@ -22,7 +22,7 @@ namespace AndroidApps
         }
 
         public SyncState SyncState { get { return _mSyncState; } }
-        public MobileSyncMethods SupportSyncMethods { get { return MobileSyncMethods.ListArgument; } }
+        public MobileSyncMethods SupportSyncMethods { get { return MobileSyncMethods.Batch; } }
         public MobileSyncSupports SyncSupports { get { return MobileSyncSupports.Read | MobileSyncSupports.Write; } }
 
         internal void Reset()
@@ -100,7 +100,7 @@ namespace AndroidApps
 
         public IAsyncTask Load(int pageSize, SyncPageReadHandler pageComplated, SyncCompletedHandler callback, Object userState)
         {
-            _mSyncState = SyncState.Syncing;
+            _mSyncState = SyncState.Loading;
             return AppOperator.GetAppList(_manager.Session, pageSize, (sender, e) =>
             {
                 if (e.State == IQResponseType.response)
@@ -121,11 +121,11 @@ namespace AndroidApps
                     }
                     if (e.IsLastPage) 
                     {
-                        _mSyncState = SyncState.Completed;
+                        _mSyncState = SyncState.Loaded;
                     }
                 }
                 else
-                    _mSyncState = SyncState.Failed;
+                    _mSyncState = SyncState.Error;
             }, pageComplated, callback, userState);
         }
 

@@ -104,8 +104,8 @@ namespace AndroidApps
 
 						if (callback != null)
 						{
-							callback(this, new SyncItemCompletedEventArgs(userState, this, SyncResult.Succeeded, 0, String.Empty,
-								SyncItemAction.Remove));
+							callback(this, new SyncItemCompletedEventArgs(userState, this, SyncResult.Success, 0, String.Empty,
+								SyncItemAction.Delete));
 						}
 					}
 					else
@@ -116,7 +116,7 @@ namespace AndroidApps
 					// no task.
 					break;
 
-				case DataItemState.Updated:
+				case DataItemState.Modified:
 					return this.CreateSyncTask(MediaAction.update, null, callback, userState);
 			}
 
@@ -175,7 +175,7 @@ namespace AndroidApps
 				this.Time2 = ConvertHelper.FromUnixSeconds(call.time);
 				// Duration arrives as milliseconds, e.g. 90000 becomes 1 minute 30 seconds.
 				this.Duration2 = TimeSpan.FromMilliseconds((double)call.duration);
-				this.CallKind = call.type;
+				this.CallKind = (CallType)call.type;
 				this.ContactId2 = call.contactid;
 			}
 
@@ -188,13 +188,13 @@ namespace AndroidApps
 				switch (state)
 				{
 					case DataItemState.Added:
-					case DataItemState.Updated:
+					case DataItemState.Modified:
 						call.number = this.Number2;
 						call.time = ConvertHelper.ToUnixMilliseconds(this.Time2);
 						// The cast truncates fractions of a millisecond.
 						call.duration = (Int64)this.Duration2.TotalMilliseconds;
 						call.name = this.ContactName2;
-						call.type = this.CallKind;
+						call.type = (CallLogType)this.CallKind;
 						call.contactid = this.ContactId2;
 						break;
 				}

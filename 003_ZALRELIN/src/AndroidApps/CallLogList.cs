@@ -22,7 +22,7 @@ namespace AndroidApps
 
 		public MobileSyncMethods SupportSyncMethods
 		{
-			get { return MobileSyncMethods.FromMobileToComputer | MobileSyncMethods.FromComputerToMobile; }
+			get { return MobileSyncMethods.Load | MobileSyncMethods.Save; }
 		}
 
 		public SyncState SyncState
@@ -32,7 +32,7 @@ namespace AndroidApps
 
 		public MobileSyncSupports SyncSupports
 		{
-			get { return MobileSyncSupports.None | MobileSyncSupports.ClearPari; }
+			get { return MobileSyncSupports.None | MobileSyncSupports.ReadWrite; }
 		}
 
 		internal void ResetSync()
@@ -105,7 +105,7 @@ namespace AndroidApps
 		private void SaveCompletedHandler(Object sender, SyncCompletedEventArgs e)
 		{
 			// On failure the state stays Saving; nothing here sets Error.
-			if (e.Result == SyncResult.Succeeded)
+			if (e.Result == SyncResult.Success)
 			{
 				this.state = SyncState.Loaded;
 			}

@@ -77,18 +77,18 @@ namespace AndroidApps
 
 		public MobileSyncSupports SyncSupports
 		{
-			get { return MobileSyncSupports.None | MobileSyncSupports.ClearPari; }
+			get { return MobileSyncSupports.None | MobileSyncSupports.ReadWrite; }
 		}
 
 		public ContactCapacitabilities Capacitabibities
 		{
 			get
 			{
-				return ContactCapacitabilities.Group
+				return ContactCapacitabilities.Groups
 					 | ContactCapacitabilities.MoultipleEmail
 					 | ContactCapacitabilities.MoultipleAddress
 					 | ContactCapacitabilities.MoultiplePhoto
-					 | ContactCapacitabilities.SupportNickName;
+					 | ContactCapacitabilities.MultiNickNames;
 			}
 		}
 
@@ -147,7 +147,7 @@ namespace AndroidApps
 
 		private void LoadCompletedHandler(Object sender, SyncCompletedEventArgs e)
 		{
-			if (e.Result == SyncResult.Succeeded)
+			if (e.Result == SyncResult.Success)
 			{
 				this.state = SyncState.Loaded;
 			}
@@ -178,7 +178,7 @@ namespace AndroidApps
 
 		private void ClearAllCompletedHandler(Object sender, SyncCompletedEventArgs e)
 		{
-			if (e.Result == SyncResult.Succeeded)
+			if (e.Result == SyncResult.Success)
 			{
 				// After a successful wipe the empty lists count as loaded, so no reload is needed.
 				this.state = SyncState.Loaded;

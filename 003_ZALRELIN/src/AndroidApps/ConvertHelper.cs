@@ -299,9 +299,9 @@ namespace AndroidApps
         }
 
         public static ZALRELIN.Device.SyncResult ToSyncResult(IQResponseType type) =>
-            ((type == IQResponseType.error) ? SyncResult.Error : ((type == IQResponseType.response) ? SyncResult.Ok : ((type == IQResponseType.timeout) ? SyncResult.Timeout : SyncResult.None)));
+            ((type == IQResponseType.error) ? SyncResult.Failed : ((type == IQResponseType.response) ? SyncResult.Success : ((type == IQResponseType.timeout) ? SyncResult.Timeout : SyncResult.Unknown)));
 
         public static MediaAction ToMediaAction(DataItemState state) =>
-            ((state == DataItemState.Added) ? MediaAction.add : ((state == DataItemState.Changed) ? MediaAction.update : ((state == DataItemState.Deleted) ? MediaAction.remove : MediaAction.none)));
+            ((state == DataItemState.Added) ? MediaAction.add : ((state == DataItemState.Modified) ? MediaAction.update : ((state == DataItemState.Deleted) ? MediaAction.remove : MediaAction.none)));
     }
 }

@@ -133,11 +133,11 @@ internal class DaemonManager2 : IDaemonManager{
     /// <returns></returns>
     internal bool InstallDaemonApp()
     {
-        device.ReportConnectStep(ConnectionStep.InstallDaemon);
+        device.ReportConnectStep(ConnectionStep.UpdateDaemon);
         AppInstallTask installer=AdbHelper.InstallApp(
             device,
             newDaemonPath,
-            AppInstallMedia.APK_DEVICE_INTERNAL_STORAGE, true, null ,null, null);
+            AppInstallMedia.Memory, true, null ,null, null);
 
         currentTask=installer;
         bool isSuccess;
@@ -160,13 +160,13 @@ internal class DaemonManager2 : IDaemonManager{
         currentTask = null;
 
         /// set version for fix issue for java daemon app;
-        if (e.Result == SyncResult.ok) {
+        if (e.Result == SyncResult.Success) {
             versionCode = newDaemonVersionCode;
 
             versionName = newDaemonVersionName;
 
             /// when update daemon version, should update daemon info to cache.
-            this.device.DeviceInfo.DaemonVersionName = newDaemonVersionName;
+            this.device.DeviceInfo.DaemonVersion = newDaemonVersionName;
         }
     }
 
@@ -197,7 +197,7 @@ internal class DaemonManager2 : IDaemonManager{
         this.isNewProtocol=current_daemon_version>324; ///before 5.2.1 is old daemon;
 
         if(  current_daemon_version < newDaemonVersionCode){
-            device.ReportConnectStep(ConnectionStep.InstallDaemon);
+            device.ReportConnectStep(ConnectionStep.UpdateDaemon);
 
             Trace.WriteLine(string.Format("CurrentDaemon Version: {0}, found new daemon Version: {1}", current_daemon_version, newDaemonVersionCode));
 
@@ -227,7 +227,7 @@ internal class DaemonManager2 : IDaemonManager{
                     isUnMarketOk=device.AppManager.IsAllowUnMarketInstall;
 
                     if(!isUnMarketOk){
-                        device.ReportConnectStep(ConnectionStep.SettingUnMarket);
+                        device.ReportConnectStep(ConnectionStep.NeedAllowUnknownSource);
                         continue;
                     }else{
                         break;
@@ -237,7 +237,7 @@ internal class DaemonManager2 : IDaemonManager{
                 if(isUnMarketOk || device.AppManager.IsAllowUnMarketInstall){
                     using(FileStream fs=new FileStream(newDaemonPath,FileMode.Open,FileAccess.Read,FileShare.ReadWrite)){
                         AndroidAppItem installer=(AndroidAppItem)device.AppManager.Applications.Install(
-                            fs, Path.GetFileName(newDaemonPath), AppInstallMedia.APK_AUTO, true, this.OnDaemonInstallCompleted, null, out currentTask);
+                            fs, Path.GetFileName(newDaemonPath), AppInstallMedia.Auto, true, this.OnDaemonInstallCompleted, null, out currentTask);
 
                         if(currentTask != null)
                         {
@@ -367,7 +367,7 @@ internal class DaemonManager2 : IDaemonManager{
         ///for root daemon issue;
         device.ReleaseSession();
         Trace.WriteLine("Install daemon...");
-        return AdbHelper.InstallApp(device, daemonPath, AppInstallMedia.APK_DEVICE_INTERNAL_STORAGE, true, completed, null, null);
+        return AdbHelper.InstallApp(device, daemonPath, AppInstallMedia.Memory, true, completed, null, null);
     }
 
     public bool UnInstallOldDaemon(){ ///only for old daemon name;

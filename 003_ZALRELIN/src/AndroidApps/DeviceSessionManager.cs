@@ -126,7 +126,7 @@ namespace AndroidApps
                 m_session.Dispose();
             }
             // Forwards exist only in USB mode; a port of zero means nothing was forwarded.
-            if (m_connMode == DeviceConnectionMode.Usb)
+            if (m_connMode == DeviceConnectionMode.USB)
             {// unforward port if exist
                 try
                 {
@@ -162,11 +162,11 @@ namespace AndroidApps
 
         public bool ConnectByAddress(string targetIP)
         {
-            return Connect(targetIP, DeviceConnectionMode.Ethernet, null);
+            return Connect(targetIP, DeviceConnectionMode.WiFi, null);
         }
         public bool ConnectViaAdb(string serial)
         {
-            return Connect("127.0.0.1", DeviceConnectionMode.Usb, serial);
+            return Connect("127.0.0.1", DeviceConnectionMode.USB, serial);
         }
         /// <summary>
         /// Does nothing if a session is already running and reports success for it.
@@ -178,7 +178,7 @@ namespace AndroidApps
             {
                 m_connMode = connMode;
                 bool forwarded;
-                if (m_connMode == DeviceConnectionMode.Usb)
+                if (m_connMode == DeviceConnectionMode.USB)
                 {
                     m_serial = serial;
                     // Forward may change m_commandPort to the local port it actually used, which
@@ -249,7 +249,7 @@ namespace AndroidApps
         /// </summary>
         private void OnReplacePort(object sender, int port)
         {
-            if (m_connMode == DeviceConnectionMode.Usb)
+            if (m_connMode == DeviceConnectionMode.USB)
             {
                 bool ret = AdbHelper.Forward(this.m_owner, port, m_serial);
             }
@@ -313,7 +313,7 @@ namespace AndroidApps
                         m_uidIndex = uidIndex;
                     }
 
-                    if (m_connMode == DeviceConnectionMode.Usb)
+                    if (m_connMode == DeviceConnectionMode.USB)
                     {
                         // localPort may be changed by Forward, and the resulting value becomes
                         // m_filePort.
@@ -340,7 +340,7 @@ namespace AndroidApps
                     {
                         task.Cancel();
                     }
-                    if (m_connMode == DeviceConnectionMode.Usb)
+                    if (m_connMode == DeviceConnectionMode.USB)
                     {
                         bool removed = AdbHelper.UnForward(m_owner, m_filePort, m_serial);
                     }

@@ -80,14 +80,14 @@ namespace AndroidApps
 						{
 							base.ErrorCode = 3;
 							base.ErrorText = "device offline";
-							Complete(SyncResult.Fail);
+							Complete(SyncResult.Failed);
 							return;
 						}
 						if (_str.Contains("device not found"))
 						{
 							base.ErrorCode = 4;
 							base.ErrorText = "device not found";
-							Complete(SyncResult.Fail);
+							Complete(SyncResult.Failed);
 							return;
 						}
 						string[] array = _str.Split(new string[1]
@@ -98,7 +98,7 @@ namespace AndroidApps
 						{
 							if (text3.StartsWith("success", StringComparison.CurrentCultureIgnoreCase))
 							{
-								Complete(SyncResult.Ok);
+								Complete(SyncResult.Success);
 								return;
 							}
 							// Matched after lower-casing, so "Failure
@@ -133,11 +133,11 @@ namespace AndroidApps
 					}
 					// Reached for any output without a success line, including when a failure line
 					// has been parsed.
-					Complete(SyncResult.Fail);
+					Complete(SyncResult.Failed);
 				}
 				catch (AdbDeviceOfflineException exception)
 				{
-					Complete(SyncResult.Fail, exception);
+					Complete(SyncResult.Failed, exception);
 				}
 			}
 		}
@@ -163,7 +163,7 @@ namespace AndroidApps
 			{
 				_syncCompleted.Invoke(this, e);
 			}
-			Complete(e.Result == SyncResult.Ok);
+			Complete(e.Result == SyncResult.Success);
 		}
 	}
 }

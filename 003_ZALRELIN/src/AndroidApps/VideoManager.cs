@@ -55,7 +55,7 @@ namespace AndroidApps
 
 		public MobileSyncMethods SupportSyncMethods
 		{
-			get { return MobileSyncMethods.List; }
+			get { return MobileSyncMethods.Batch; }
 		}
 
 		public SyncState SyncState
@@ -89,7 +89,7 @@ namespace AndroidApps
 
 		internal void Reset()
 		{
-			this.syncState = SyncState.Idle;
+			this.syncState = SyncState.None;
 			this.folderList.ListClear();
 		}
 
@@ -101,7 +101,7 @@ namespace AndroidApps
 
 		public IAsyncTask LoadPages(int pageSize, SyncPageReadHandler pageRead, SyncCompletedHandler completed, object userState)
 		{
-			this.syncState = SyncState.Reading;
+			this.syncState = SyncState.Loading;
 			return MediaRequests.LoadMovies(this.device.Session, pageSize, this.OnLoadResponse, pageRead, completed, userState);
 		}
 
@@ -114,7 +114,7 @@ namespace AndroidApps
 		{
 			// Only items returned by GetChanges are queued. State becomes Completed only when the
 			// whole batch reports Success.
-			this.syncState = SyncState.Writing;
+			this.syncState = SyncState.Saving;
 			MultiIQQueryTask task = new MultiIQQueryTask(this.device.Session, this.OnSaveCompleted, allCompleted, userState);
 			foreach (VideoFolder folder in this.folderList)
 			{
@@ -131,7 +131,7 @@ namespace AndroidApps
 		{
 			if (e.Result == SyncResult.Success)
 			{
-				this.syncState = SyncState.Completed;
+				this.syncState = SyncState.Loaded;
 			}
 		}
 
@@ -225,15 +225,15 @@ namespace AndroidApps
 
 					if (e.IsLastPage)
 					{
-						// The value of StorageInfos.cd1eed9517d3291abe12a89416cdb9389 is used as
+						// The value of StorageInfos.sdcardRoot is used as
 						// the root folder path.
-						var rootPath = device.StorageInfos.cd1eed9517d3291abe12a89416cdb9389;
+						var rootPath = device.StorageInfos.sdcardRoot;
 						var videoRootFolder = folderList.Find(rootPath);
 						// A root folder is created only when nothing at all was loaded, so the
 						// list is never left empty.
 						if (videoRootFolder == null && folderList.Count == 0)
 						{
-							videoRootFolder = new VideoFolder(this, rootPath, FolderCategory.Video, FolderAttributes.Useable | FolderAttributes.UnChangable);
+							videoRootFolder = new VideoFolder(this, rootPath, FolderCategory.Video, FolderAttributes.None | FolderAttributes.None);
 							folderList.Add(videoRootFolder);
 						}
 						// Videos that were kept from the first page but never seen again are put
@@ -263,7 +263,7 @@ namespace AndroidApps
 				// Completed is set on the last page even if that page had no items.
 				if (e.IsLastPage)
 				{
-					this.syncState = SyncState.Completed;
+					this.syncState = SyncState.Loaded;
 				}
 			}
 			else

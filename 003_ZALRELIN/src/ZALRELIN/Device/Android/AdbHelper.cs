@@ -608,7 +608,7 @@ namespace ZALRELIN.Device.Android
 					SyncCallbackState callbackState = (SyncCallbackState)e.UserState;
 					if (callbackState.callback != null)
 					{
-						SyncResult result = SyncResult.Ok;
+						SyncResult result = SyncResult.Success;
 						if (e.Cancelled)
 						{
 							result = SyncResult.Cancelled;
@@ -617,7 +617,7 @@ namespace ZALRELIN.Device.Android
 						{
 							// wait-for-device prints nothing on success, so any output counts as
 							// failure.
-							result = SyncResult.Fail;
+							result = SyncResult.Failed;
 						}
 						callbackState.callback(sender, new SyncCompletedEventArgs(callbackState.userState, result, 0, string.Empty));
 					}

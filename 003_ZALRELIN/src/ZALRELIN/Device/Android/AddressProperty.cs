@@ -56,12 +56,12 @@ namespace ZALRELIN.Device.Android {
                 AddressItem node = new AddressItem();
                 node.id = this.id;
                 switch (state) {
-                    case DataItemState.Insert:
+                    case DataItemState.Added:
                         node.state = DataUpdateState.Add;
                         // The jump to the Update case is what fills the fields for an Add; without
                         // it the phone would get an Add with only an id.
-                        goto case DataItemState.Update;
-                    case DataItemState.Update:
+                        goto case DataItemState.Modified;
+                    case DataItemState.Modified:
                         node.name = this.name;
                         node.address = this.address;
                         node.country = this.country;
@@ -72,7 +72,7 @@ namespace ZALRELIN.Device.Android {
                         node.pobox = this.pobox;
                         node.neighborhood = this.extendedData;
                         break;
-                    case DataItemState.Delete:
+                    case DataItemState.Deleted:
                         node.state = DataUpdateState.Remove;
                         break;
                 }

@@ -62,7 +62,7 @@ namespace ZALRELIN.Device.Android
 		public AndroidDevice(DeviceBaseInfo info)
 			:this()
 		{
-			m_ConnectionMode = DeviceConnectionMode.AndroidUsbNormal;
+			m_ConnectionMode = DeviceConnectionMode.USB;
 			m_DeviceInfo = new AndroidDeviceInfo(this, info);
 		}
 
@@ -74,7 +74,7 @@ namespace ZALRELIN.Device.Android
 			:this()
 		{
             m_WiFiAddress = ipAddress;
-			m_ConnectionMode = DeviceConnectionMode.AndroidWiFi;
+			m_ConnectionMode = DeviceConnectionMode.WiFi;
 			m_DeviceInfo = new AndroidDeviceInfo(this, info, IMEI);
             m_DeviceInfo.WiFiAddress = ipAddress;
 			m_DeviceInfo.IMEI = IMEI;
@@ -84,7 +84,7 @@ namespace ZALRELIN.Device.Android
             : this()
         {
             m_WiFiAddress = ipAddress;
-            m_ConnectionMode = DeviceConnectionMode.AndroidWiFi;
+            m_ConnectionMode = DeviceConnectionMode.WiFi;
             m_DeviceInfo = new AndroidDeviceInfo(this, ipAddress, manufacturer, model, IMEI, platform);
         }
 
@@ -142,7 +142,7 @@ namespace ZALRELIN.Device.Android
 		/// </summary>
 		public bool IsOnline
 		{
-			get { return this.Status == DeviceConnectionStatus.Connected; }
+			get { return this.Status == DeviceConnectionStatus.Online; }
         }
 
 		/// <summary>
@@ -198,11 +198,11 @@ namespace ZALRELIN.Device.Android
         {
             get
             {
-                DeviceCapacitabilities capacitabilities = DeviceCapacitabilities.AppManager | DeviceCapacitabilities.CalendarManager | DeviceCapacitabilities.ContactManager | DeviceCapacitabilities.MusicManager | DeviceCapacitabilities.PhotosManager | DeviceCapacitabilities.SmsManager | DeviceCapacitabilities.StorageInfos | DeviceCapacitabilities.FileManager | DeviceCapacitabilities.VideoManager;
+                DeviceCapacitabilities capacitabilities = DeviceCapacitabilities.AppManagable | DeviceCapacitabilities.Calender | DeviceCapacitabilities.Contact | DeviceCapacitabilities.Music | DeviceCapacitabilities.Photo | DeviceCapacitabilities.Sms | DeviceCapacitabilities.Memory | DeviceCapacitabilities.FileManagable | DeviceCapacitabilities.Video;
                 // The media library capability is advertised only for USB connections.
-                if (m_ConnectionMode == DeviceConnectionMode.AndroidUsbNormal)
+                if (m_ConnectionMode == DeviceConnectionMode.USB)
                 {
-                    capacitabilities |= DeviceCapacitabilities.MediaLibManager;
+                    capacitabilities |= DeviceCapacitabilities.Media;
                 }
                 return capacitabilities;
             }
@@ -527,7 +527,7 @@ namespace ZALRELIN.Device.Android
                 {
                     return device.m_DeviceInfo.IMEI == m_DeviceInfo.IMEI;
                 }
-                else if (device.ConnectionMode == this.ConnectionMode && this.ConnectionMode == DeviceConnectionMode.AndroidUsbNormal)
+                else if (device.ConnectionMode == this.ConnectionMode && this.ConnectionMode == DeviceConnectionMode.USB)
                 {
                     return string.Compare(device.m_DeviceInfo.Id, m_DeviceInfo.Id, StringComparison.InvariantCultureIgnoreCase) == 0;
                 }
@@ -552,7 +552,7 @@ namespace ZALRELIN.Device.Android
             // closes and reopens sessions on purpose.
             if (m_Status != DeviceConnectionStatus.Connecting)
             {
-                m_Status = DeviceConnectionStatus.Disconnected;
+                m_Status = DeviceConnectionStatus.Offline;
                 OnDisconnected(e);
             }
 		}
@@ -659,24 +659,24 @@ namespace ZALRELIN.Device.Android
         {
             // USB prepare status starts by assuming adb is installed, and adds the debug interface
             // and handler flags only when the expected interface node is found.
-            if (m_ConnectionMode == DeviceConnectionMode.AndroidUsbNormal)
+            if (m_ConnectionMode == DeviceConnectionMode.USB)
             {
-                DeviceConnectPrepareStatus prepareStatus = DeviceConnectPrepareStatus.InUSBMode | DeviceConnectPrepareStatus.IsInstallAdb;
+                DeviceConnectPrepareStatus prepareStatus = DeviceConnectPrepareStatus.DeviceInterfaceOk | DeviceConnectPrepareStatus.SoftwareOk;
 
                 IDeviceNodeInfo adbDevice = m_DeviceInfo.FindExpectInterface();
                 if (adbDevice != null)
                 {
-                    prepareStatus |= DeviceConnectPrepareStatus.IsInstallDebugInterface;
-                    prepareStatus |= DeviceConnectPrepareStatus.IsInstallDebugHandler;
+                    prepareStatus |= DeviceConnectPrepareStatus.DriverOk;
+                    prepareStatus |= DeviceConnectPrepareStatus.ServiceOk;
 
                     // The extra handler check applies only when both the device node and the adb
                     // interface node are available.
-                    if (m_DeviceInfo.Status == DeviceNodeStatus.Available && adbDevice.Status == DeviceNodeStatus.Available)
+                    if (m_DeviceInfo.Status == DeviceNodeStatus.OK && adbDevice.Status == DeviceNodeStatus.OK)
                     {
                         if (m_DeviceInfo.VID != 0x18D1 && m_DeviceInfo.VID != 0x04E8
                             || adbDevice.ClassGuid == NativeMethods.AndroidWinUSBClassId)
                         {
-                            prepareStatus |= DeviceConnectPrepareStatus.IsInstallDebugHandler;
+                            prepareStatus |= DeviceConnectPrepareStatus.ServiceOk;
                         }
                     }
                 }
@@ -684,7 +684,7 @@ namespace ZALRELIN.Device.Android
             }
 
             // Non-USB modes report every prepare step as satisfied.
-            return DeviceConnectPrepareStatus.InUSBMode | DeviceConnectPrepareStatus.IsInstallAdb | DeviceConnectPrepareStatus.IsInstallDebugInterface | DeviceConnectPrepareStatus.IsInstallDebugHandler;
+            return DeviceConnectPrepareStatus.DeviceInterfaceOk | DeviceConnectPrepareStatus.SoftwareOk | DeviceConnectPrepareStatus.DriverOk | DeviceConnectPrepareStatus.ServiceOk;
         }
 
 		public bool Connect()
@@ -707,7 +707,7 @@ namespace ZALRELIN.Device.Android
 			OnBeginConnected(EventArgs.Empty);
 			try
 			{
-				if (m_ConnectionMode == DeviceConnectionMode.AndroidUsbNormal)
+				if (m_ConnectionMode == DeviceConnectionMode.USB)
 				{
 					return this.ConnectUsb();
 				}
@@ -786,7 +786,7 @@ namespace ZALRELIN.Device.Android
 							{
 								break;
 							}
-							ReportConnectStep(ConnectionStep.RebootDaemon);
+							ReportConnectStep(ConnectionStep.StartDaemon);
 							if (m_DaemonManager.Start())
 							{
 								if (connectionCancelled)
@@ -821,7 +821,7 @@ namespace ZALRELIN.Device.Android
                                     }
                                     if (m_Session.CommandSession.InSession)
 									{
-										ReportConnectStep(ConnectionStep.QueryDeviceInfo);
+										ReportConnectStep(ConnectionStep.Loading);
 										// The storage load is kept in m_WorkingTask so that
 										// CancelConnect can cancel it while this thread waits for
 										// up to 20 seconds.
@@ -833,8 +833,8 @@ namespace ZALRELIN.Device.Android
 												break;
 											}
 											m_WorkingTask = null;
-											m_Status = DeviceConnectionStatus.Connected;
-											ReportConnectStep(ConnectionStep.ConnectedCompleted);
+											m_Status = DeviceConnectionStatus.Online;
+											ReportConnectStep(ConnectionStep.Finished);
 											OnConnected(EventArgs.Empty);
 											return true;
 										}
@@ -896,11 +896,11 @@ namespace ZALRELIN.Device.Android
                             continue;
                         }
                     }
-					m_Status = DeviceConnectionStatus.DeviceOffline;
+					m_Status = DeviceConnectionStatus.Offline;
 				}
 				catch (DeviceNeedAuthException)
 				{
-					m_Status = DeviceConnectionStatus.NeedAuth;
+					m_Status = DeviceConnectionStatus.Auth;
 				}
 				catch (DeviceNotFoundException)
 				{
@@ -917,7 +917,7 @@ namespace ZALRELIN.Device.Android
 			// DeviceOffline and NeedAuth are left as they are for the caller to read.
 			if (m_Status == DeviceConnectionStatus.Connecting)
 			{
-				m_Status = DeviceConnectionStatus.Disconnected;
+				m_Status = DeviceConnectionStatus.Offline;
 			}
 
             return false;
@@ -957,7 +957,7 @@ namespace ZALRELIN.Device.Android
 						{
 							break;
 						}
-						ReportConnectStep(ConnectionStep.QueryDeviceInfo);
+						ReportConnectStep(ConnectionStep.Loading);
 						IAsyncTask task = StorageInfos.Load(null, null);
 						if (task.WaitDone(20 * 1000))
 						{
@@ -965,8 +965,8 @@ namespace ZALRELIN.Device.Android
 							{
 								break;
 							}
-							m_Status = DeviceConnectionStatus.Connected;
-							ReportConnectStep(ConnectionStep.ConnectedCompleted);
+							m_Status = DeviceConnectionStatus.Online;
+							ReportConnectStep(ConnectionStep.Finished);
 							OnConnected(EventArgs.Empty);
 							return true;
 						}
@@ -982,7 +982,7 @@ namespace ZALRELIN.Device.Android
 			}
 			// Unlike the USB path, every Wi-Fi failure ends as Disconnected, whatever happened
 			// along the way.
-			m_Status = DeviceConnectionStatus.Disconnected;
+			m_Status = DeviceConnectionStatus.Offline;
 			return false;
 		}
 
@@ -1057,7 +1057,7 @@ namespace ZALRELIN.Device.Android
 			{
 				if (this.IsOnline)
 				{
-					if (m_ConnectionMode == DeviceConnectionMode.AndroidUsbNormal)
+					if (m_ConnectionMode == DeviceConnectionMode.USB)
 					{
 						try
 						{
@@ -1095,7 +1095,7 @@ namespace ZALRELIN.Device.Android
 		public bool Eject()
 		{
             this.DisConnect();
-            if (m_ConnectionMode == DeviceConnectionMode.AndroidUsbNormal)
+            if (m_ConnectionMode == DeviceConnectionMode.USB)
             {
                 // This busy-waits for up to 3 seconds for the disconnect event to clear IsOnline.
                 // TickCount subtraction still works across its wraparound.
@@ -1130,7 +1130,7 @@ namespace ZALRELIN.Device.Android
 		public Bitmap GetScreenshot()
 		{
 			// Screenshots are only taken over USB. Wi-Fi connections always return null.
-			if (m_ConnectionMode != DeviceConnectionMode.AndroidUsbNormal)
+			if (m_ConnectionMode != DeviceConnectionMode.USB)
 			{
 				return null;
 			}
@@ -1213,7 +1213,7 @@ namespace ZALRELIN.Device.Android
 
 		private void OnDisconnected(EventArgs e)
 		{
-            m_Status = DeviceConnectionStatus.Disconnected;
+            m_Status = DeviceConnectionStatus.Offline;
 			if (DisConnected != null)
 			{
 				DisConnected(this, e);
@@ -1312,22 +1312,22 @@ namespace ZALRELIN.Device.Android
 					case ConnectionStep.StopDaemon:
 						UpdateProgress(20);
 						break;
-					case ConnectionStep.RebootDaemon:
+					case ConnectionStep.StartDaemon:
 						UpdateProgress(30);
 						break;
 					case ConnectionStep.GetDaemonDevice:
 						UpdateProgress(40);
 						break;
-					case ConnectionStep.InstallDaemon:
+					case ConnectionStep.UpdateDaemon:
 						UpdateProgress(60);
 						break;
 					case ConnectionStep.StartSession:
 						UpdateProgress(70);
 						break;
-					case ConnectionStep.QueryDeviceInfo:
+					case ConnectionStep.Loading:
 						UpdateProgress(80);
 						break;
-					case ConnectionStep.ConnectedCompleted:
+					case ConnectionStep.Finished:
 						UpdateProgress(100);
 						break;
 				}

@@ -58,7 +58,7 @@ namespace ZALRELIN.Device.Android
 
         public MobileSyncMethods SupportSyncMethods
         {
-            get { return MobileSyncMethods.ReadAndWrite; }
+            get { return MobileSyncMethods.Load | MobileSyncMethods.Save; }
         }
 
         public SyncState SyncState
@@ -74,7 +74,7 @@ namespace ZALRELIN.Device.Android
 
         public MobileSyncSupports SyncSupports
         {
-            get { return MobileSyncSupports.AddItemsOnly | MobileSyncSupports.DeleteAllOnly; }
+            get { return MobileSyncSupports.ReadWrite | MobileSyncSupports.Write; }
         }
 
         public string[] SupportFileExtensions
@@ -142,7 +142,7 @@ namespace ZALRELIN.Device.Android
         }
         public IAsyncTask Load(int pageSize, SyncPageReadHandler pageCompleted, SyncCompletedHandler completed, object userState)
         {
-            SyncState = SyncState.Reading;
+            SyncState = SyncState.Loading;
             return AndroidApps.MediaRequests.LoadMusics(device.Session, pageSize, OnMediaLoadPageCompleted, pageCompleted, completed, userState);
         }
 
@@ -156,7 +156,7 @@ namespace ZALRELIN.Device.Android
         }
         public IAsyncTask Save(SyncCompletedHandler allcompleted, SyncItemCompletedHandler itemCompleted, object userState)
         {
-            SyncState = SyncState.Writing;
+            SyncState = SyncState.Saving;
             MultiIQQueryTask task = new MultiIQQueryTask(device.Session, OnSaveAllCompleted, allcompleted, userState);
             foreach (Music file in musics.GetChanges())
             {
@@ -168,8 +168,8 @@ namespace ZALRELIN.Device.Android
 
         private void OnSaveAllCompleted(object sender, SyncCompletedEventArgs e)
         {
-            if (e.Result == SyncResult.OK)
-                SyncState = SyncState.SyncOK;
+            if (e.Result == SyncResult.Success)
+                SyncState = SyncState.Loaded;
         }
 
         #endregion
@@ -280,12 +280,12 @@ namespace ZALRELIN.Device.Android
 
                 if (e.IsLastPage)
                 {
-                    SyncState = SyncState.SyncOK;
+                    SyncState = SyncState.Loaded;
                 }
             }
             else
             {
-                SyncState = SyncState.Failure;
+                SyncState = SyncState.Error;
             }
         }
         #endregion
@@ -321,7 +321,7 @@ namespace ZALRELIN.Device.Android
             {
                 // Blocks the request thread until playlists are loaded if they are not already in
                 // sync, then saves the cleared list synchronously.
-                if (((IMobileReadSync)this.Playlists).SyncState != SyncState.SyncOK)
+                if (((IMobileReadSync)this.Playlists).SyncState != SyncState.Loaded)
                 {
                     // 状态不对，需要重新取得
                     IAsyncTask loadTask = ((IMobileReadSync)this.Playlists).Load(null, null);
@@ -345,14 +345,14 @@ namespace ZALRELIN.Device.Android
                 playlists.ListClear();
 
                 // 排除同步
-                this.playlists.SyncState = SyncState.SyncOK;
+                this.playlists.SyncState = SyncState.Loaded;
             }
             else
             {
                 // 清空失败
                 playlists.ListClear();
                 // 排除同步
-                this.playlists.SyncState = SyncState.SyncOK;
+                this.playlists.SyncState = SyncState.Loaded;
             }
         }
 
@@ -361,7 +361,7 @@ namespace ZALRELIN.Device.Android
         {
             // Local lists are cleared only when both device removals succeed. On failure, local
             // data is left as it was.
-            if (e.Result == SyncResult.OK)
+            if (e.Result == SyncResult.Success)
             {
                 musics.ListClear();
                 playlists.ListClear();
@@ -370,7 +370,7 @@ namespace ZALRELIN.Device.Android
                 genres.Clear();
                 // 由于没有保存该记录的导入结果，不能设置为SyncOK，后续会出错，只能设置同为SyncOK
                 // 下次，导入完成后，又会回到正常状态
-                this.SyncState = SyncState.SyncOK;
+                this.SyncState = SyncState.Loaded;
             }
         }
 

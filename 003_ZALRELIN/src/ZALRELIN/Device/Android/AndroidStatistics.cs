@@ -49,7 +49,7 @@ namespace ZALRELIN.Device.Android
 
         public MobileSyncSupports SyncSupports
         {
-            get { return MobileSyncSupports.Rawdata; }
+            get { return MobileSyncSupports.Read; }
         }
 
         public IStatItem Contacts
@@ -125,7 +125,7 @@ namespace ZALRELIN.Device.Android
             // until the next response arrives.
             _syncVersion++;
 
-            _syncState = SyncState.WaitResponse;
+            _syncState = SyncState.Loading;
 
             _contactsStat.Reset();
             _smsStat.Reset();
@@ -170,7 +170,7 @@ namespace ZALRELIN.Device.Android
                 // The version goes up even when deviceinfo is missing and the previous values are
                 // kept.
                 _syncVersion++;
-                _syncState = SyncState.Success;
+                _syncState = SyncState.Loaded;
             }
             else
             {

@@ -18,7 +18,7 @@ namespace ZALRELIN.Device.Android
     string _query;
     bool _overwrite;
     
-    internal AppRemoveQueryTask(AndroidApps.AndroidAppItem target, string method, string query, bool overwrite, SyncItemCompletedHandler handler, object userState) : base(null, null, userState)
+    internal AppRemoveQueryTask(AndroidApps.AndroidAppItem target, string method, string query, bool overwrite, SyncItemCompletedHandler handler, object userState) : base(null, (IQResponseEventHandler)null, userState)
     {
       this._query = query;
       this._method = method;
@@ -60,13 +60,13 @@ namespace ZALRELIN.Device.Android
           _target.AcceptChanges();
           state = IQResponseType.response;
           break;
-        case SyncResult.Cancel:
+        case SyncResult.Cancelled:
           state = IQResponseType.cancelled;
           break;
         case SyncResult.Timeout:
           state = IQResponseType.timeout;
           break;
-        case SyncResult.Error:
+        case SyncResult.Failed:
         default:
     			state = IQResponseType.error;
           break;

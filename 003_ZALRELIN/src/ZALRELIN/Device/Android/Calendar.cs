@@ -208,7 +208,7 @@ namespace ZALRELIN.Device.Android
             // Deleted sends no handler because nothing comes back to merge.
             switch (this.ItemState)
             {
-                case DataItemState.New:
+                case DataItemState.Added:
                     return this.BuildNewTask(
                         MediaAction.add, this.Response, completed, userState);
                 case DataItemState.Deleted:
@@ -225,7 +225,7 @@ namespace ZALRELIN.Device.Android
                             if(completed != null)
                                 completed(this, new SyncItemCompletedEventArgs(
                                     userState, this, SyncResult.Success, 0, 
-                                    String.Empty, SyncItemAction.Remove));
+                                    String.Empty, SyncItemAction.Delete));
                         }
                         break;
                     }
@@ -315,7 +315,7 @@ namespace ZALRELIN.Device.Android
             CalendarEventNode node = this.Record.ToNode(this.ItemState);
             switch (this.ItemState)
             {
-                case DataItemState.New:
+                case DataItemState.Added:
                 case DataItemState.Modified:
                     node.reminders = this.reminders.ToNode(this.ItemState);
                     node.attendees = this.attendees.ToNode(this.ItemState);
@@ -364,7 +364,7 @@ namespace ZALRELIN.Device.Android
 				this.starttime				= ConvertHelper.FromUnixSeconds(node.starttime);
 				this.endtime				= ConvertHelper.FromUnixSeconds(node.endtime);
 
-				this.repeat					= node.repeat;
+				this.repeat					= (CalendarEventRepeatType)node.repeat;
 				this.repeatuntiltime		= node.repeatuntiltime;
 				this.accountname			= node.accountname;
 				this.accounttype			= node.accounttype;
@@ -372,7 +372,7 @@ namespace ZALRELIN.Device.Android
 				this.hasalarm				= node.hasalarm;
 				this.visibility				= node.visibility;
 
-				this.status					= node.status;
+				this.status					= (CalendarEventStatus)node.status;
 				this.timezone				= node.timezone;
 				// The duration travels as a string and is parsed here and formatted back in
 				// ToNode.
@@ -390,7 +390,7 @@ namespace ZALRELIN.Device.Android
 				node.id						= this.id;
                 switch (state)
                 {
-                    case DataItemState.New:
+                    case DataItemState.Added:
                     case DataItemState.Modified:
                         node.name = this.name;
 				        node.place = this.place;
@@ -401,7 +401,7 @@ namespace ZALRELIN.Device.Android
 				        node.starttime = ConvertHelper.ToUnixMilliseconds(this.starttime);
 				        node.endtime = ConvertHelper.ToUnixMilliseconds(this.endtime); 
 				        
-				        node.repeat = this.repeat;
+				        node.repeat = (EventRepeatType)this.repeat;
 				        node.repeatuntiltime = this.repeatuntiltime;
 				        node.accountname = this.accountname;
 				        node.accounttype = this.accounttype;
@@ -409,7 +409,7 @@ namespace ZALRELIN.Device.Android
 				        node.hasalarm = this.hasalarm;
 				        node.visibility = this.visibility;
 				        
-				        node.status = this.status;
+				        node.status = (EventStatus)this.status;
 				        node.timezone = this.timezone;
 				        node.duration = ConvertHelper.FormatDuration(this.duration);
 				        node.transparency = this.transparency;
@@ -462,7 +462,7 @@ namespace ZALRELIN.Device.Android
             node.id = this.Id;
             switch (this.ItemState)
             {
-                case DataItemState.New:
+                case DataItemState.Added:
                     node.state = DataUpdateState.Add;
                     node.minutes = this.Minutes;
                     break;
@@ -619,7 +619,7 @@ namespace ZALRELIN.Device.Android
             node.id = this.Id;
             switch (this.ItemState)
             {
-                case DataItemState.New:
+                case DataItemState.Added:
                     node.state = DataUpdateState.Add;
                     node.name = this.Name;
                     node.email = this.Email;

@@ -20,18 +20,18 @@ namespace ZALRELIN.Device.Android
 
 		public MobileSyncMethods SupportSyncMethods { get { return MobileSyncMethods.All; } }
 		public SyncState SyncState { get { return powerState; } }
-		public MobileSyncSupports SyncSupports { get { return MobileSyncSupports.All; } }
+		public MobileSyncSupports SyncSupports { get { return MobileSyncSupports.ReadWrite; } }
 
 		internal void Reset()
 		{
-			powerState = SyncState.NotSync;
+			powerState = SyncState.None;
 			ListClear();
 		}
 
 		#region IMobileListSync pattern
 		public IAsyncTask Load(SyncCompletedHandler completed, object userState)
 		{
-			powerState = SyncState.Syncing;
+			powerState = SyncState.Loading;
 			return calendarManager.Session.SendIQPacket(new IQPacket(IQPacketType.get, new IQQuery("event")), loadResponse, completed, userState);
 		}
 
@@ -54,10 +54,10 @@ namespace ZALRELIN.Device.Android
 						item.AcceptChanges();
 					}
 				}
-				powerState = SyncState.Success;
+				powerState = SyncState.Loaded;
 			}
 			else
-				powerState = SyncState.Fail;
+				powerState = SyncState.Error;
 		}
 		public IAsyncTask Save(SyncCompletedHandler completed, object userState)
 		{
@@ -70,7 +70,7 @@ namespace ZALRELIN.Device.Android
 		/// </summary>
 		public IAsyncTask Save(SyncCompletedHandler allCompleted, SyncItemCompletedHandler itemCompleted, object userState)
 		{
-			powerState = SyncState.Updating;
+			powerState = SyncState.Loading;
 			MultiIQQueryTask task = new MultiIQQueryTask(calendarManager.Session, multiIQQueryHandler, allCompleted, userState);
 			foreach (var item in GetChanges())
 				task.Add(item.GetSaveTask(itemCompleted, userState));
@@ -82,7 +82,7 @@ namespace ZALRELIN.Device.Android
     void multiIQQueryHandler(object sender, SyncCompletedEventArgs e)
     {
     	if (e.Result == SyncResult.Success)
-    		powerState = SyncState.Success;
+    		powerState = SyncState.Loaded;
     }
 		#endregion
 

@@ -54,10 +54,10 @@ namespace ZALRELIN.Device.Android
 		{
 			switch (base.ItemState)
 			{
-				case DataItemState.Add:
+				case DataItemState.Added:
 					return getIQQueryTask(MediaAction.add, saveResponse, completed, userState);
 
-				case DataItemState.Remove:
+				case DataItemState.Deleted:
 					if (Id != 0)
 						return getIQQueryTask(MediaAction.remove, null, completed, userState);
 					else
@@ -68,7 +68,7 @@ namespace ZALRELIN.Device.Android
 					}
 					break;
 
-				case DataItemState.Update:
+				case DataItemState.Modified:
 					return getIQQueryTask(MediaAction.update, saveResponse, completed, userState);
 			}
 			return null;
@@ -130,7 +130,7 @@ namespace ZALRELIN.Device.Android
 			{
 				CalendarNode node = new CalendarNode();
 				node.id = id;
-				if (state == DataItemState.Add || state == DataItemState.Update)
+				if (state == DataItemState.Added || state == DataItemState.Modified)
 				{
 					node.calendarname = name;
 					node.accountname = accountname;
@@ -154,18 +154,18 @@ namespace ZALRELIN.Device.Android
 
 		public MobileSyncMethods SupportSyncMethods { get { return MobileSyncMethods.All; } }
 		public SyncState SyncState { get { return powerState;	} }
-		public MobileSyncSupports SyncSupports { get { return MobileSyncSupports.All; } }
+		public MobileSyncSupports SyncSupports { get { return MobileSyncSupports.ReadWrite; } }
 
 		internal void Reset()
 		{
-			powerState = SyncState.NotSync;
+			powerState = SyncState.None;
 			ListClear();
 		}
 
 		#region IMobileListSync pattern
 		public IAsyncTask Load(SyncCompletedHandler completed, object userState)
 		{
-			powerState = SyncState.Syncing;
+			powerState = SyncState.Loading;
 			return calendarManager.Session.SendIQPacket(new IQPacket(IQPacketType.get, new IQQuery("calendar")), loadResponse, completed, userState);
 		}
 
@@ -189,10 +189,10 @@ namespace ZALRELIN.Device.Android
 						item.AcceptChanges();
 					}
 				}
-				powerState = SyncState.Success;
+				powerState = SyncState.Loaded;
 			}
 			else
-				powerState = SyncState.Fail;
+				powerState = SyncState.Error;
 		}
 
 		/// <summary>
@@ -201,7 +201,7 @@ namespace ZALRELIN.Device.Android
 		/// </summary>
 		public IAsyncTask Save(SyncCompletedHandler allCompleted, SyncItemCompletedHandler itemCompleted, object userState)
 		{
-			powerState = SyncState.Updating;
+			powerState = SyncState.Loading;
 			MultiIQQueryTask task = new MultiIQQueryTask(calendarManager.Session, multiIQQueryHandler, allCompleted, userState);
 			foreach (var cal in GetChanges())
 				task.Add(cal.GetSaveTask(itemCompleted, userState));
@@ -216,7 +216,7 @@ namespace ZALRELIN.Device.Android
 		void multiIQQueryHandler(object sender, SyncCompletedEventArgs e)
 		{
 			if (e.Result == SyncResult.Success)
-				powerState = SyncState.Success;
+				powerState = SyncState.Loaded;
 		}
 
 		public IAsyncTask Save(SyncCompletedHandler allCompleted, object userState)

@@ -108,7 +108,7 @@ namespace ZALRELIN.Device.Android
                     // NamelessItem and register no label.
                     phoneNumbers.Add(new ContactNormalProperty(numberNode));
                     //检查遍历到的电话号码类型在标签集合中是否已经添加，如果没有，就将其添加进来
-                    IContactPropertyLabel label = factory.LabelCollection.CheckAdd(numberNode.name, PropertyLabelType.PhoneNumber);
+                    IContactPropertyLabel label = factory.LabelCollection.CheckAdd(numberNode.name, PropertyLabelType.Number);
                 }
                 phoneNumbers.AcceptChanges();
             }
@@ -120,7 +120,7 @@ namespace ZALRELIN.Device.Android
                 {
                     emails.Add(new ContactNormalProperty(emailNode));
                     //检查遍历到的电子邮箱类型在标签集合中是否已经添加，如果没有，就将其添加进来
-                    factory.LabelCollection.CheckAdd(emailNode.name, PropertyLabelType.EmailAddress);
+                    factory.LabelCollection.CheckAdd(emailNode.name, PropertyLabelType.Email);
                 }
                 emails.AcceptChanges();
             }
@@ -132,7 +132,7 @@ namespace ZALRELIN.Device.Android
                 {
                     iMAddresses.Add(new ContactIMProperty(imNode));
                     //检查遍历到的 IM 账户类型在标签集合中是否已经添加，如果没有，就将其添加进来
-                    factory.LabelCollection.CheckAdd(imNode.name, PropertyLabelType.IMAddress);
+                    factory.LabelCollection.CheckAdd(imNode.name, PropertyLabelType.Im);
                 }
                 iMAddresses.AcceptChanges();
             }
@@ -145,7 +145,7 @@ namespace ZALRELIN.Device.Android
                     //将地址添加进来
                     addresses.Add(new AddressProperty(adrsNode));
                     //并检查遍历到的 地址类型 在标签集合中是否已经添加，如果没有，就将其添加进来
-                    IContactPropertyLabel label = factory.LabelCollection.CheckAdd(adrsNode.name, PropertyLabelType.PostalAddress);
+                    IContactPropertyLabel label = factory.LabelCollection.CheckAdd(adrsNode.name, PropertyLabelType.Address);
                 }
                 addresses.AcceptChanges();
             }
@@ -157,7 +157,7 @@ namespace ZALRELIN.Device.Android
                 {
                     organizations.Add(new OrganizationProperty(orgNode));
                     //检查遍历到的组织类型在标签集合中是否已经添加，如果没有，就将其添加进来
-                    IContactPropertyLabel label = factory.LabelCollection.CheckAdd(orgNode.name, PropertyLabelType.OrganizationType);
+                    IContactPropertyLabel label = factory.LabelCollection.CheckAdd(orgNode.name, PropertyLabelType.Organization);
                 }
                 organizations.AcceptChanges();
             }
@@ -201,7 +201,7 @@ namespace ZALRELIN.Device.Android
                 {
                     dates.Add(new ContactDateProperty(dateNode));
 
-                    factory.LabelCollection.CheckAdd(dateNode.name, PropertyLabelType.Date);
+                    factory.LabelCollection.CheckAdd(dateNode.name, PropertyLabelType.Dates);
                 }
                 dates.AcceptChanges();
             }
@@ -535,8 +535,8 @@ namespace ZALRELIN.Device.Android
             switch (action)
             {
                 case DataItemAction.Add:
-                case DataItemAction.Remove:
-                case DataItemAction.Replace:
+                case DataItemAction.Delete:
+                case DataItemAction.Change:
                     {
                         // Only Unchanged is promoted. An Added or Removed contact keeps its state,
                         // so a later edit does not turn a pending add into an update.
@@ -607,7 +607,7 @@ namespace ZALRELIN.Device.Android
         /// <returns>
         /// 如果联系人被标记为 DataItemState.Added，返回发送添加请求的任务。
         /// 如果状态为 DataItemState.Modified，返回发送更新请求的任务。
-        /// 如果状态为 DataItemState.Removed 且 Id 不为 0，返回发送删除请求的任务；Id 为 0 时直接接受更改并以错误结果调用 completed，返回 null。
+        /// 如果状态为 DataItemState.Deleted 且 Id 不为 0，返回发送删除请求的任务；Id 为 0 时直接接受更改并以错误结果调用 completed，返回 null。
         /// 其它状态返回 null。
         /// </returns>
         public IQQueryTask GetSaveTask(SyncItemCompletedHandler completed, object userState)
@@ -617,15 +617,15 @@ namespace ZALRELIN.Device.Android
                 case DataItemState.Added:
                     return GetSaveTask(MediaAction.add, new IQResponseEventHandler(OnAppendContactQueryExecuted), completed, userState);
 
-                case DataItemState.Removed:
+                case DataItemState.Deleted:
                     // Id 0 means the phone never assigned a record id, so there is nothing to
                     // delete on the device. The removal is accepted locally and completed reports
-                    // SyncResult.Error with code 0.
+                    // SyncResult.Failed with code 0.
                     if (this.Id == 0)
                     {
                         base.AcceptChanges();
                         if (completed != null)
-                            completed(this, new SyncItemCompletedEventArgs(userState, this, SyncResult.Error, 0, String.Empty, SyncItemAction.Save));
+                            completed(this, new SyncItemCompletedEventArgs(userState, this, SyncResult.Failed, 0, String.Empty, SyncItemAction.Change));
                     }
                     else
                     {
@@ -874,7 +874,7 @@ namespace ZALRELIN.Device.Android
 
                 serializer.SerializeToNewChild(Node, typeof(ContactNode), recnewNode, recoldNode);
             }
-            else if (this.ItemState == DataItemState.Removed)
+            else if (this.ItemState == DataItemState.Deleted)
             {
                 // A Removed contact serializes Record directly. Since ToNode(Record) with state
                 // Removed keeps only the id, the removed child node carries little else.
@@ -932,7 +932,7 @@ namespace ZALRELIN.Device.Android
                     numberList.Add(number.Record.ToNode(number.ItemState));
                     // Building a request also registers labels that were typed locally, so the
                     // shared label list stays in step with outgoing data.
-                    IContactPropertyLabel label = factory.LabelCollection.CheckAdd(number.Name, PropertyLabelType.PhoneNumber);
+                    IContactPropertyLabel label = factory.LabelCollection.CheckAdd(number.Name, PropertyLabelType.Number);
                 }
                 if (numberList.Count > 0)
                     node.numbers = numberList.ToArray();
@@ -944,7 +944,7 @@ namespace ZALRELIN.Device.Android
                 foreach (ContactNormalProperty email in this.emails.GetSubChanges(state))
                 {
                     emailList.Add(email.Record.ToNode(email.ItemState));
-                    factory.LabelCollection.CheckAdd(email.Name, PropertyLabelType.EmailAddress);
+                    factory.LabelCollection.CheckAdd(email.Name, PropertyLabelType.Email);
                 }
                 if (emailList.Count > 0)
                     node.emails = emailList.ToArray();
@@ -956,7 +956,7 @@ namespace ZALRELIN.Device.Android
                 foreach (ContactIMProperty iMAddresse in this.iMAddresses.GetSubChanges(state))
                 {
                     iMList.Add(iMAddresse.Record.ToNode(iMAddresse.ItemState));
-                    IContactPropertyLabel label = factory.LabelCollection.CheckAdd(iMAddresse.Name, PropertyLabelType.IMAddress);
+                    IContactPropertyLabel label = factory.LabelCollection.CheckAdd(iMAddresse.Name, PropertyLabelType.Im);
                 }
                 if (iMList.Count > 0)
                     node.ims = iMList.ToArray();
@@ -970,7 +970,7 @@ namespace ZALRELIN.Device.Android
                 {
                     addreList.Add(adrsItem.Record.ToNode(adrsItem.ItemState));
                     //检查遍历到的地址类型在标签集合中是否已经添加，如果没有，就将其添加进来
-                    IContactPropertyLabel label = factory.LabelCollection.CheckAdd(adrsItem.Name, PropertyLabelType.PostalAddress);
+                    IContactPropertyLabel label = factory.LabelCollection.CheckAdd(adrsItem.Name, PropertyLabelType.Address);
                 }
                 if (addreList.Count > 0)
                     node.addresses = addreList.ToArray();
@@ -984,7 +984,7 @@ namespace ZALRELIN.Device.Android
                 {
                     organStrucList.Add(organItem.Record.ToNode(organItem.ItemState));
                     //检查遍历到的组织类型在标签集合中是否已经添加，如果没有，就将其添加进来
-                    IContactPropertyLabel label = factory.LabelCollection.CheckAdd(organItem.Name, PropertyLabelType.OrganizationType);
+                    IContactPropertyLabel label = factory.LabelCollection.CheckAdd(organItem.Name, PropertyLabelType.Organization);
                 }
                 if (organStrucList.Count > 0)
                     node.organizations = organStrucList.ToArray();
@@ -1036,7 +1036,7 @@ namespace ZALRELIN.Device.Android
                 {
                     dateList.Add(dateItem.Record.ToNode(dateItem.ItemState));
                     //检查遍历到的日期类型在标签集合中是否已经添加，如果没有，就将其添加进来
-                    IContactPropertyLabel label = factory.LabelCollection.CheckAdd(dateItem.Name, PropertyLabelType.Date);
+                    IContactPropertyLabel label = factory.LabelCollection.CheckAdd(dateItem.Name, PropertyLabelType.Dates);
                 }
                 if (dateList.Count > 0)
                     node.dates = dateList.ToArray();

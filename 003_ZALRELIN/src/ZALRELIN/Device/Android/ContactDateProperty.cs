@@ -39,17 +39,17 @@ namespace ZALRELIN.Device.Android {
                 TextItem node = new TextItem();
                 node.id = this.id;
                 switch (state) {
-                    case DataItemState.Insert:
+                    case DataItemState.Added:
                         node.state = DataUpdateState.Add;
-                        goto case DataItemState.Update;
-                    case DataItemState.Update:
+                        goto case DataItemState.Modified;
+                    case DataItemState.Modified:
                         node.name = this.name;
                         node.primary = this.primary ? 1 : 0;
                         // Only the date part is sent; a time of day is dropped. For example, 5
                         // March 2010 14:30 becomes "2010-03-05".
                         node.value = this.value.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
                         break;
-                    case DataItemState.Delete:
+                    case DataItemState.Deleted:
                         node.state = DataUpdateState.Remove;
                         break;
                 }

@@ -66,8 +66,8 @@ namespace ZALRELIN.Device.Android {
                 ContactGroupNode node = new ContactGroupNode();
                 node.id = this.id;
                 switch (state) {
-                    case DataItemState.Insert:
-                    case DataItemState.Update:
+                    case DataItemState.Added:
+                    case DataItemState.Modified:
                         node.systemid = this.systemid;
                         node.name = this.name;
                         node.note = this.note;
@@ -184,19 +184,19 @@ namespace ZALRELIN.Device.Android {
         /// </summary>
         public IQQueryTask GetSaveTask(SyncItemCompletedHandler completed, object userState) {
             switch (this.ItemState) {
-                case DataItemState.Insert:
+                case DataItemState.Added:
                     // Only an insert wires Save_Response, because only an add gets back a new id
                     // to take.
                     return this.Save(MediaAction.add, new IQResponseEventHandler(Save_Response), completed, userState);
-                case DataItemState.Delete:
+                case DataItemState.Deleted:
                     if (this.Id == 0) {
                         this.AcceptChanges();
                         if (completed != null)
-                            completed(this, new SyncItemCompletedEventArgs(userState, this, SyncResult.Complete, 0, String.Empty, SyncItemAction.Add));
+                            completed(this, new SyncItemCompletedEventArgs(userState, this, SyncResult.Success, 0, String.Empty, SyncItemAction.Add));
                     } else
                         return this.Save(MediaAction.remove, null, completed, userState);
                     break;
-                case DataItemState.Update:
+                case DataItemState.Modified:
                     if (this.Id == 0)
                         this.RejectChanges();
                     else

@@ -15,7 +15,7 @@ namespace ZALRELIN.Device.Android
     {
         ContactManager2 _mgr;
         AndroidDevice _device;
-        SyncState _state = SyncState.unload;
+        SyncState _state = SyncState.None;
         static int _devid;
 
         internal ContactList(ContactManager2 mgr, AndroidDevice device)
@@ -38,7 +38,7 @@ namespace ZALRELIN.Device.Android
 
         public MobileSyncSupports SyncSupports
         {
-            get { return MobileSyncSupports.New | MobileSyncSupports.Update; }
+            get { return MobileSyncSupports.Write | MobileSyncSupports.Write; }
         }
 
         #endregion
@@ -49,7 +49,7 @@ namespace ZALRELIN.Device.Android
         /// </summary>
         public bool EnsureLoad()
         {
-            if (_state != SyncState.loaded)
+            if (_state != SyncState.Loaded)
             {
                 IAsyncTask task = Load(null, null);
                 return task.WaitDone(-1);
@@ -70,7 +70,7 @@ namespace ZALRELIN.Device.Android
         {
             // The state becomes loading before the request is sent. HandleContactResponse later
             // moves it to loaded or failed.
-            _state = SyncState.loading;
+            _state = SyncState.Loading;
             IQPacket packet = new IQPacket(IQPacketType.get, new ContactQuery(MediaAction.sync, pageSize));
             return _device.Session.SendIQPacket(packet, new IQResponseEventHandler(HandleContactResponse), pageCompleted, completed, userState);
         }
@@ -131,11 +131,11 @@ namespace ZALRELIN.Device.Android
 
                 e.SyncItems = pageList;
                 // The list is marked loaded after every successful page, not only the last one.
-                _state = SyncState.loaded;
+                _state = SyncState.Loaded;
             }
             else
             {
-                _state = SyncState.failed;
+                _state = SyncState.Error;
             }
         }
         #endregion
@@ -151,7 +151,7 @@ namespace ZALRELIN.Device.Android
         {
             // Only contacts reported by GetChanges are sent, one save task each. With no changes,
             // the task starts empty.
-            _state = SyncState.saving;
+            _state = SyncState.Saving;
             MultiIQQueryTask task = new MultiIQQueryTask(_device.Session, OnSaveCompleted, allCompleted, userState);
             foreach (Contact item in GetChanges())
             {
@@ -165,8 +165,8 @@ namespace ZALRELIN.Device.Android
         private void OnSaveCompleted(object sender, SyncCompletedEventArgs e)
         {
             // On failure the state stays saving, because only success changes it here.
-            if (e.Result == SyncResult.success)
-                _state = SyncState.loaded;
+            if (e.Result == SyncResult.Success)
+                _state = SyncState.Loaded;
         }
 
         #endregion
@@ -288,7 +288,7 @@ namespace ZALRELIN.Device.Android
     {
         ContactManager2 _mgr;
         AndroidDevice _device;
-        SyncState _state = SyncState.unload;
+        SyncState _state = SyncState.None;
         Dictionary<int, ContactGroup> _groupDict;
 
         /// <summary>
@@ -315,7 +315,7 @@ namespace ZALRELIN.Device.Android
 
         public MobileSyncSupports SyncSupports
         {
-            get { return MobileSyncSupports.New | MobileSyncSupports.Update; }
+            get { return MobileSyncSupports.Write | MobileSyncSupports.Write; }
         }
 
         #endregion
@@ -324,7 +324,7 @@ namespace ZALRELIN.Device.Android
 
         public IAsyncTask Load(SyncCompletedHandler callback, object userState)
         {
-            _state = SyncState.loading;
+            _state = SyncState.Loading;
             // Groups are loaded through AccountGroupLoader. The response is handled by
             // HandleGroupResponse.
             return AccountGroupLoader.LoadGroups(_device.Session, HandleGroupResponse, callback, userState);
@@ -349,11 +349,11 @@ namespace ZALRELIN.Device.Android
                     }
                 }
 
-                _state = SyncState.loaded;
+                _state = SyncState.Loaded;
             }
             else
             {
-                _state = SyncState.failed;
+                _state = SyncState.Error;
             }
         }
 
@@ -454,7 +454,7 @@ namespace ZALRELIN.Device.Android
             // Only changed groups are saved. Unlike ContactList, a failed save sets the state to
             // failed.
             MultiIQQueryTask task = new MultiIQQueryTask(_device.Session, OnSaveCompleted, allCompleted, userState);
-            _state = SyncState.saving;
+            _state = SyncState.Saving;
             foreach (ContactGroup item in GetChanges())
             {
                 task.Add(item.GetSaveTask(itemCompleted, userState));
@@ -466,10 +466,10 @@ namespace ZALRELIN.Device.Android
 
         private void OnSaveCompleted(object sender, SyncCompletedEventArgs e)
         {
-            if (e.Result == SyncResult.success)
-                _state = SyncState.loaded;
+            if (e.Result == SyncResult.Success)
+                _state = SyncState.Loaded;
             else
-                _state = SyncState.failed;
+                _state = SyncState.Error;
         }
         #endregion
 
@@ -502,7 +502,7 @@ namespace ZALRELIN.Device.Android
     public class ContactAccountList : List<IContactAccount>, IContactAccountList
     {
         AndroidDevice _device;
-        SyncState _state = SyncState.unload;
+        SyncState _state = SyncState.None;
         /// <summary>
         /// Bumped on every successful account load. It serves as this list's SyncVersion.
         /// </summary>
@@ -536,12 +536,12 @@ namespace ZALRELIN.Device.Android
 
         public MobileSyncSupports SyncSupports
         {
-            get { return MobileSyncSupports.New; }
+            get { return MobileSyncSupports.Write; }
         }
 
         public IAsyncTask Load(SyncCompletedHandler callback, object userState)
         {
-            _state = SyncState.loading;
+            _state = SyncState.Loading;
             return AccountGroupLoader.LoadAccounts(_device.Session, HandleAccountResponse, callback, userState);
         }
 
@@ -562,11 +562,11 @@ namespace ZALRELIN.Device.Android
                 }
 
                 _version++;
-                _state = SyncState.loaded;
+                _state = SyncState.Loaded;
             }
             else
             {
-                _state = SyncState.failed;
+                _state = SyncState.Error;
             }
         }
 

@@ -47,9 +47,9 @@ namespace ZALRELIN.Device.Android
                 item.id = id;
                 switch (state)
                 {
-                    case DataItemState.Inserted:
+                    case DataItemState.Added:
                     case DataItemState.Modified:
-                        if (state == DataItemState.Inserted) { item.state = DataUpdateState.Add; }
+                        if (state == DataItemState.Added) { item.state = DataUpdateState.Add; }
                         item.id = id;
                         item.groupid = groupid;
                         break;
@@ -165,9 +165,9 @@ namespace ZALRELIN.Device.Android
                 item.id = id;                
                 switch (state)
                 {
-                    case DataItemState.Inserted:
+                    case DataItemState.Added:
                     case DataItemState.Modified:
-                        if ( state == DataItemState.Inserted ){ item.state = DataUpdateState.Add; }
+                        if ( state == DataItemState.Added ){ item.state = DataUpdateState.Add; }
                         item.name = name;
                         item.value = value;
                         item.primary = primary;
@@ -189,9 +189,9 @@ namespace ZALRELIN.Device.Android
                 item.id = id;
                 switch (state)
                 {
-                    case DataItemState.Inserted:
+                    case DataItemState.Added:
                     case DataItemState.Modified:
-                        if (state == DataItemState.Inserted) { item.state = DataUpdateState.Add; }
+                        if (state == DataItemState.Added) { item.state = DataUpdateState.Add; }
                         item.value = value;
                         break;
                     case DataItemState.Deleted:
@@ -373,9 +373,9 @@ namespace ZALRELIN.Device.Android
                 item.id = id;
                 switch (state)
                 {
-                    case DataItemState.Inserted:
+                    case DataItemState.Added:
                     case DataItemState.Modified:
-                        if (state == DataItemState.Inserted) { item.state = DataUpdateState.Add; }
+                        if (state == DataItemState.Added) { item.state = DataUpdateState.Add; }
                         item.name = name;
                         // When the label is empty, the provider is sent in its place, so a
                         // provider-only entry still carries a name.
@@ -399,9 +399,9 @@ namespace ZALRELIN.Device.Android
                 item.id = id;
                 switch (state)
                 {
-                    case DataItemState.Inserted:
+                    case DataItemState.Added:
                     case DataItemState.Modified:
-                        if (state == DataItemState.Inserted) { item.state = DataUpdateState.Add; }
+                        if (state == DataItemState.Added) { item.state = DataUpdateState.Add; }
                         item.value = value;
                         break;
                     case DataItemState.Deleted:
@@ -449,7 +449,7 @@ namespace ZALRELIN.Device.Android
                 item.id = id;
                 switch (state)
                 {
-                    case DataItemState.Inserted:
+                    case DataItemState.Added:
                         item.state = DataUpdateState.Add;
                         item.value = value;
                         break;

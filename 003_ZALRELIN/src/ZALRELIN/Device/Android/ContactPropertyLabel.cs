@@ -11,65 +11,65 @@ namespace ZALRELIN.Device.Android {
     /// </summary>
     public class ContactPropertyLabelList : List<IContactPropertyLabel>, IContactPropertyLabelList {
         public ContactPropertyLabelList() {
-            this.Add(1, "Home", ML.GetText("INF_Home", "Home"), PropertyLabelType.@string);
-            this.Add(2, "Mobile", ML.GetText("INF_Mobile", "Mobile"), PropertyLabelType.@string);
+            this.Add(1, "Home", ML.GetText("INF_Home", "Home"), PropertyLabelType.Number);
+            this.Add(2, "Mobile", ML.GetText("INF_Mobile", "Mobile"), PropertyLabelType.Number);
             // A second entry with id 2 lets "Cell" and "Mobile" both resolve to the same phone id.
             // Find by id returns whichever comes first, here "Mobile".
-            this.Add(2, "Cell", ML.GetText("INF_Mobile", "Cell"), PropertyLabelType.@string);
-            this.Add(3, "Work", ML.GetText("INF_Work", "Work"), PropertyLabelType.@string);
-            this.Add(4, "Work Fax", ML.GetText("INF_WorkFax", "Work Fax"), PropertyLabelType.@string);
-            this.Add(5, "Home Fax", ML.GetText("INF_HomeFax", "Home Fax"), PropertyLabelType.@string);
-            this.Add(6, "Pager", ML.GetText("INF_Pager", "Pager"), PropertyLabelType.@string);
-            this.Add(7, "Other", ML.GetText("INF_Other", "Other"), PropertyLabelType.@string);
-            this.Add(8, "Callback", ML.GetText("INF_CallBack", "Callback"), PropertyLabelType.@string);
-            this.Add(9, "Car", ML.GetText("INF_Car", "Car"), PropertyLabelType.@string);
-            this.Add(10, "Company Main", ML.GetText("INF_CompanyMain", "Company Main"), PropertyLabelType.@string);
-            this.Add(11, "Isdn", ML.GetText("INF_Isdn", "Isdn"), PropertyLabelType.@string);
-            this.Add(12, "Main", ML.GetText("INF_Main", "Main"), PropertyLabelType.@string);
-            this.Add(13, "Other Fax", ML.GetText("INF_OtherFax", "Other Fax"), PropertyLabelType.@string);
-            this.Add(14, "Radio", ML.GetText("INF_Radio", "Radio"), PropertyLabelType.@string);
-            this.Add(15, "Telex", ML.GetText("INF_Telex", "Telex"), PropertyLabelType.@string);
-            this.Add(16, "TTY TDD", ML.GetText("INF_TTYTDD", "TTY TDD"), PropertyLabelType.@string);
-            this.Add(17, "Work Mobile", ML.GetText("INF_WorkMobile", "Work Mobile"), PropertyLabelType.@string);
-            this.Add(18, "Work Pager", ML.GetText("INF_WorkPager", "Work Pager"), PropertyLabelType.@string);
-            this.Add(19, "Assistant", ML.GetText("INF_Assistant", "Assistant"), PropertyLabelType.@string);
-            this.Add(20, "MMS", ML.GetText("INF_MMS", "MMS"), PropertyLabelType.@string);
+            this.Add(2, "Cell", ML.GetText("INF_Mobile", "Cell"), PropertyLabelType.Number);
+            this.Add(3, "Work", ML.GetText("INF_Work", "Work"), PropertyLabelType.Number);
+            this.Add(4, "Work Fax", ML.GetText("INF_WorkFax", "Work Fax"), PropertyLabelType.Number);
+            this.Add(5, "Home Fax", ML.GetText("INF_HomeFax", "Home Fax"), PropertyLabelType.Number);
+            this.Add(6, "Pager", ML.GetText("INF_Pager", "Pager"), PropertyLabelType.Number);
+            this.Add(7, "Other", ML.GetText("INF_Other", "Other"), PropertyLabelType.Number);
+            this.Add(8, "Callback", ML.GetText("INF_CallBack", "Callback"), PropertyLabelType.Number);
+            this.Add(9, "Car", ML.GetText("INF_Car", "Car"), PropertyLabelType.Number);
+            this.Add(10, "Company Main", ML.GetText("INF_CompanyMain", "Company Main"), PropertyLabelType.Number);
+            this.Add(11, "Isdn", ML.GetText("INF_Isdn", "Isdn"), PropertyLabelType.Number);
+            this.Add(12, "Main", ML.GetText("INF_Main", "Main"), PropertyLabelType.Number);
+            this.Add(13, "Other Fax", ML.GetText("INF_OtherFax", "Other Fax"), PropertyLabelType.Number);
+            this.Add(14, "Radio", ML.GetText("INF_Radio", "Radio"), PropertyLabelType.Number);
+            this.Add(15, "Telex", ML.GetText("INF_Telex", "Telex"), PropertyLabelType.Number);
+            this.Add(16, "TTY TDD", ML.GetText("INF_TTYTDD", "TTY TDD"), PropertyLabelType.Number);
+            this.Add(17, "Work Mobile", ML.GetText("INF_WorkMobile", "Work Mobile"), PropertyLabelType.Number);
+            this.Add(18, "Work Pager", ML.GetText("INF_WorkPager", "Work Pager"), PropertyLabelType.Number);
+            this.Add(19, "Assistant", ML.GetText("INF_Assistant", "Assistant"), PropertyLabelType.Number);
+            this.Add(20, "MMS", ML.GetText("INF_MMS", "MMS"), PropertyLabelType.Number);
 
-            this.Add(1, "Home", ML.GetText("INF_Home", "Home"), PropertyLabelType.address);
-            this.Add(2, "Work", ML.GetText("INF_Work", "Work"), PropertyLabelType.address);
-            this.Add(3, "Other", ML.GetText("INF_Other", "Other"), PropertyLabelType.address);
-            this.Add(4, "Mobile", ML.GetText("INF_Mobile", "Mobile"), PropertyLabelType.address);
+            this.Add(1, "Home", ML.GetText("INF_Home", "Home"), PropertyLabelType.Address);
+            this.Add(2, "Work", ML.GetText("INF_Work", "Work"), PropertyLabelType.Address);
+            this.Add(3, "Other", ML.GetText("INF_Other", "Other"), PropertyLabelType.Address);
+            this.Add(4, "Mobile", ML.GetText("INF_Mobile", "Mobile"), PropertyLabelType.Address);
 
-            this.Add(0, "AIM", ML.GetText("INF_AIM", "AIM"), PropertyLabelType.tag);
-            this.Add(1, "MSN", ML.GetText("INF_MSN", "MSN"), PropertyLabelType.tag);
-            this.Add(2, "Yahoo", ML.GetText("INF_Yahoo", "Yahoo"), PropertyLabelType.tag);
-            this.Add(3, "Skype", ML.GetText("INF_Skype", "Skype"), PropertyLabelType.tag);
-            this.Add(4, "QQ", ML.GetText("INF_QQ", "QQ"), PropertyLabelType.tag);
-            this.Add(5, "Google Talk", ML.GetText("INF_GoogleTalk", "Google Talk"), PropertyLabelType.tag);
-            this.Add(6, "ICQ", ML.GetText("INF_ICQ", "ICQ"), PropertyLabelType.tag);
-            this.Add(7, "Jabber", ML.GetText("INF_Jabber", "Jabber"), PropertyLabelType.tag);
-            this.Add(8, "Netmeeting", ML.GetText("INF_Netmeeting", "Netmeeting"), PropertyLabelType.tag);
+            this.Add(0, "AIM", ML.GetText("INF_AIM", "AIM"), PropertyLabelType.IMProviders);
+            this.Add(1, "MSN", ML.GetText("INF_MSN", "MSN"), PropertyLabelType.IMProviders);
+            this.Add(2, "Yahoo", ML.GetText("INF_Yahoo", "Yahoo"), PropertyLabelType.IMProviders);
+            this.Add(3, "Skype", ML.GetText("INF_Skype", "Skype"), PropertyLabelType.IMProviders);
+            this.Add(4, "QQ", ML.GetText("INF_QQ", "QQ"), PropertyLabelType.IMProviders);
+            this.Add(5, "Google Talk", ML.GetText("INF_GoogleTalk", "Google Talk"), PropertyLabelType.IMProviders);
+            this.Add(6, "ICQ", ML.GetText("INF_ICQ", "ICQ"), PropertyLabelType.IMProviders);
+            this.Add(7, "Jabber", ML.GetText("INF_Jabber", "Jabber"), PropertyLabelType.IMProviders);
+            this.Add(8, "Netmeeting", ML.GetText("INF_Netmeeting", "Netmeeting"), PropertyLabelType.IMProviders);
 
-            this.Add(1, "Anniversary", ML.GetText("INF_Anniversary", "Anniversary"), PropertyLabelType.date);
+            this.Add(1, "Anniversary", ML.GetText("INF_Anniversary", "Anniversary"), PropertyLabelType.Dates);
             // Entries are out of id order; order matters only to first-match lookups and to
             // GetLabels.
-            this.Add(3, "Birthday", ML.GetText("INF_Birthday", "Birthday"), PropertyLabelType.date);
-            this.Add(2, "Other", ML.GetText("INF_Other", "Other"), PropertyLabelType.date);
+            this.Add(3, "Birthday", ML.GetText("INF_Birthday", "Birthday"), PropertyLabelType.Dates);
+            this.Add(2, "Other", ML.GetText("INF_Other", "Other"), PropertyLabelType.Dates);
 
-            this.Add(1, "Home", ML.GetText("INF_Home", "Home"), PropertyLabelType.email);
-            this.Add(2, "Work", ML.GetText("INF_Work", "Work"), PropertyLabelType.email);
-            this.Add(3, "Other", ML.GetText("INF_Other", "Other"), PropertyLabelType.email);
+            this.Add(1, "Home", ML.GetText("INF_Home", "Home"), PropertyLabelType.Email);
+            this.Add(2, "Work", ML.GetText("INF_Work", "Work"), PropertyLabelType.Email);
+            this.Add(3, "Other", ML.GetText("INF_Other", "Other"), PropertyLabelType.Email);
 
-            this.Add(1, "Work", ML.GetText("INF_Work", "Work"), PropertyLabelType.organization);
-            this.Add(2, "Other", ML.GetText("INF_Other", "Other"), PropertyLabelType.organization);
+            this.Add(1, "Work", ML.GetText("INF_Work", "Work"), PropertyLabelType.Organization);
+            this.Add(2, "Other", ML.GetText("INF_Other", "Other"), PropertyLabelType.Organization);
 
-            this.Add(1, "Home", ML.GetText("INF_Home", "Home"), PropertyLabelType.relationship);
-            this.Add(2, "Work", ML.GetText("INF_Work", "Work"), PropertyLabelType.relationship);
-            this.Add(3, "Other", ML.GetText("INF_Other", "Other"), PropertyLabelType.relationship);
+            this.Add(1, "Home", ML.GetText("INF_Home", "Home"), PropertyLabelType.Im);
+            this.Add(2, "Work", ML.GetText("INF_Work", "Work"), PropertyLabelType.Im);
+            this.Add(3, "Other", ML.GetText("INF_Other", "Other"), PropertyLabelType.Im);
         }
 
         /// <summary>
-        /// Labels added with PropertyLabelKind.Custom are found only by name lookups that include
+        /// Labels added with PropertyLabelKind.User are found only by name lookups that include
         /// Custom.
         /// </summary>
         public ContactPropertyLabel Add(int id, string labelName, string dispName, PropertyLabelType labelType, PropertyLabelKind kind) {
@@ -85,7 +85,7 @@ namespace ZALRELIN.Device.Android {
         }
 
         public ContactPropertyLabel Add(int id, string labelName, string dispName, PropertyLabelType labelType) {
-            return this.Add(id, labelName, dispName, labelType, PropertyLabelKind.System);
+            return this.Add(id, labelName, dispName, labelType, PropertyLabelKind.Preset);
         }
 
         public IContactPropertyLabel Find(int id, PropertyLabelType type) {
@@ -107,12 +107,12 @@ namespace ZALRELIN.Device.Android {
             if (Int32.TryParse(idName, out id))
                 return this.Find(id, type);
             else
-                return this.Find(idName, type, PropertyLabelKind.System | PropertyLabelKind.Custom);
+                return this.Find(idName, type, PropertyLabelKind.Preset | PropertyLabelKind.User);
         }
 
         public IContactPropertyLabel Find(string name, PropertyLabelType type, PropertyLabelKind kind) {
             foreach (IContactPropertyLabel tag in this) {
-                // Type and kind are tested as flags, so PropertyLabelType.all matches any label
+                // Type and kind are tested as flags, so PropertyLabelType.All matches any label
                 // type. The name match ignores case.
                 if ((tag.LabelType & type) != 0 && (tag.Kind & kind) != 0) {
                     if (String.Compare(name, tag.LabelName, true) == 0)
@@ -131,9 +131,9 @@ namespace ZALRELIN.Device.Android {
             int id = 0;
             if (!String.IsNullOrEmpty(name)) {
                 if (!int.TryParse(name, out id)) {
-                    IContactPropertyLabel customTag = this.Find(name, PropertyLabelType.all, PropertyLabelKind.Custom);
+                    IContactPropertyLabel customTag = this.Find(name, PropertyLabelType.All, PropertyLabelKind.User);
                     if (customTag == null)
-                        customTag = this.Add(id, name, name, PropertyLabelType.all, PropertyLabelKind.Custom);
+                        customTag = this.Add(id, name, name, PropertyLabelType.All, PropertyLabelKind.User);
                     return customTag;
                 }
             }

@@ -89,7 +89,7 @@ namespace ZALRELIN.Device.Android {
         }
 
         public MediaCategoryType Category {
-            get { return MediaCategoryType.Image; }
+            get { return MediaCategoryType.Photo; }
         }
 
         public void Load(Packets.MediaScanResponse.MediaNode node) {
@@ -119,7 +119,7 @@ namespace ZALRELIN.Device.Android {
         public IQQueryTask GetSaveTask(SyncItemCompletedHandler completed, object userState) {
             IQQueryTask task = null;
             switch (this.ItemState) {
-                case DataItemState.ToRemove:
+                case DataItemState.Deleted:
                     // An id of 0 means the device never received this photo, so removing it needs
                     // no protocol request; the change is accepted locally and the callback reports
                     // Deleted at once.
@@ -128,10 +128,10 @@ namespace ZALRELIN.Device.Android {
                     else {
                         this.AcceptChanges();
                         if (completed != null)
-                            completed(this, new SyncItemCompletedEventArgs(userState, this, SyncResult.Success, 0, String.Empty, SyncItemAction.Deleted));
+                            completed(this, new SyncItemCompletedEventArgs(userState, this, SyncResult.Success, 0, String.Empty, SyncItemAction.Delete));
                     }
                     break;
-                case DataItemState.ToUpdate:
+                case DataItemState.Modified:
                     // Updates are only sent for photos the device already knows; a ToUpdate item
                     // with id 0 yields no task, and Save then returns null.
                     if (this.Id != 0)
@@ -200,7 +200,7 @@ namespace ZALRELIN.Device.Android {
             if (e.Result == SyncResult.Success) {
                 // Scan results are only applied while a change is pending, so a photo already
                 // accepted is not reloaded.
-                if (this.ItemState != DataItemState.NoChanges) {
+                if (this.ItemState != DataItemState.Unchanged) {
                     // The device scan result carries the id, size and times assigned on the
                     // device; without it the photo keeps its local values.
                     if (task.ScanResult != null && task.ScanResult.mediascanner != null)
@@ -268,7 +268,7 @@ namespace ZALRELIN.Device.Android {
                 this.path = node.path;
                 this.extension = System.IO.Path.GetExtension(node.path).TrimStart('.');
                 this.filesize = node.size;
-                this.orientation = node.orientation;
+                this.orientation = (PhotoOrientation)node.orientation;
                 this.addedTime = ConvertHelper.FromUnixTimestamp(node.addtime);
                 this.modifiedTime = ConvertHelper.FromUnixTimestamp(node.lastmodified);
             }
@@ -279,15 +279,15 @@ namespace ZALRELIN.Device.Android {
                 switch (state) {
                     // A create sends the full record with times in Unix milliseconds; an update
                     // sends only the new name; every other state sends only the id.
-                    case DataItemState.ToCreate:
+                    case DataItemState.Added:
                         node.path = this.path;
                         node.size = this.filesize;
-                        node.orientation = this.orientation;
+                        node.orientation = (Packets.ImageOrientation)this.orientation;
                         node.addtime = ConvertHelper.ToUnixMilliseconds(this.addedTime);
                         node.lastmodified = ConvertHelper.ToUnixMilliseconds(this.modifiedTime);
                         node.name = this.name;
                         break;
-                    case DataItemState.ToUpdate:
+                    case DataItemState.Modified:
                         node.name = this.name;
                         break;
                 }
@@ -316,7 +316,7 @@ namespace ZALRELIN.Device.Android {
                     if (photoDir.Category == FolderCategory.Camera)
                         return photoDir;
                 }
-                PhotoFolder folder = new PhotoFolder(medium, ConvertHelper.CombinePath(medium.Device.StorageInfos.Card.RootPath, "DCIM/Camera"), FolderCategory.Camera, FolderAttributes.System | FolderAttributes.Dir);
+                PhotoFolder folder = new PhotoFolder(medium, ConvertHelper.CombinePath(medium.Device.StorageInfos.Card.RootPath, "DCIM/Camera"), FolderCategory.Camera, FolderAttributes.None | FolderAttributes.None);
                 this.ListAdd(folder);
                 folder.AcceptChanges();
                 return folder;
@@ -325,7 +325,7 @@ namespace ZALRELIN.Device.Android {
 
         public IPhotoFolder Add(String path, FolderCategory category) {
             // Folders added this way are marked System and ReadOnly.
-            PhotoFolder folder = new PhotoFolder(medium, path, category, FolderAttributes.System | FolderAttributes.Dir | FolderAttributes.ReadOnly);
+            PhotoFolder folder = new PhotoFolder(medium, path, category, FolderAttributes.None | FolderAttributes.None | FolderAttributes.None);
             this.Add(folder);
             return folder;
         }

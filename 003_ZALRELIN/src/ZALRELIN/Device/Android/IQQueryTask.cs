@@ -264,10 +264,10 @@ namespace ZALRELIN.Device.Android
                     return SyncItemAction.Delete;
 
                 case DataItemState.Modified:
-                    return SyncItemAction.Update;
+                    return SyncItemAction.Change;
             }
 
-            return SyncItemAction.Normal;
+            return SyncItemAction.None;
         }
     }
 }

@@ -250,7 +250,7 @@ namespace ZALRELIN.Device.Android
             this.attributes &= ~MediaFlags.New;
             this.attributes &= ~MediaFlags.Synchronizing;
 
-            if (e.Result == SyncResult.OK)
+            if (e.Result == SyncResult.Success)
             {
                 // A track already Unchanged has nothing to accept, so the scan result is not
                 // applied to it.
@@ -334,14 +334,14 @@ namespace ZALRELIN.Device.Android
         {
             switch (this.ItemState)
             {
-                case DataItemState.Removed:
+                case DataItemState.Deleted:
                     if (this.Id == 0)
                     {
                         AcceptChanges();
 
                         if (completed != null)
                             completed(this, new SyncItemCompletedEventArgs(
-                                userState, this, SyncResult.OK, 0, string.Empty, SyncItemAction.Remove));
+                                userState, this, SyncResult.Success, 0, string.Empty, SyncItemAction.Delete));
                     }
                     else
                     {
@@ -350,7 +350,7 @@ namespace ZALRELIN.Device.Android
                             completed, userState);
                     }
                     break;
-                case DataItemState.Changed:
+                case DataItemState.Modified:
                     if (this.Id != 0)
                     {
                         return GetSaveTaskCore(
@@ -450,8 +450,8 @@ namespace ZALRELIN.Device.Android
             public string artist;
             public string genre;
             public int year;
-            public MediaType type = MediaType.Music;
-            public MediaCategoryType cateType = MediaCategoryType.All;
+            public MediaType type = MediaType.Audio;
+            public MediaCategoryType cateType = MediaCategoryType.Music;
 
             public MusicRecord()
             {
@@ -542,15 +542,15 @@ namespace ZALRELIN.Device.Android
                 node.id = id;
                 switch (state)
                 {
-                    case DataItemState.New:
+                    case DataItemState.Added:
                         node.name = name;
                         node.path = path;
                         node.duration = (long)(duration * 1000);
                         node.size = fileSize;
                         node.addtime = ConvertHelper.ToUnixTimestampMs(addedTime);
                         node.lastmodified = ConvertHelper.ToUnixTimestampMs(modifiedTime);
-                        goto case DataItemState.Changed;
-                    case DataItemState.Changed:
+                        goto case DataItemState.Modified;
+                    case DataItemState.Modified:
                         node.name = name;
                         // A null category is left out of the node, while an empty string is still
                         // sent.

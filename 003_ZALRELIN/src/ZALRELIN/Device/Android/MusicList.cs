@@ -30,7 +30,7 @@ namespace ZALRELIN.Device.Android
 
         public IAudio Add(string fileName)
         {
-            return Add(fileName, MediaCategoryType.All);
+            return Add(fileName, MediaCategoryType.Music);
         }
 
         /// <summary>
@@ -40,7 +40,7 @@ namespace ZALRELIN.Device.Android
         public IAudio Add(string destFileName, MediaCategoryType category)
         {
             string path = destFileName;
-            string rootDir = manager.Device.StorageInfos.DefaultStorageDirectory;
+            string rootDir = manager.Device.StorageInfos.sdcardRoot;
             if (String.IsNullOrEmpty(Path.GetDirectoryName(destFileName)))
             {
                 // No path in source path, combine dest path

@@ -51,10 +51,10 @@ namespace ZALRELIN.Device.Android {
                 OrganizationItem node = new OrganizationItem();
                 node.id = this.id;
                 switch (state) {
-                    case DataItemState.Insert:
+                    case DataItemState.Added:
                         node.state = DataUpdateState.Add;
-                        goto case DataItemState.Update;
-                    case DataItemState.Update:
+                        goto case DataItemState.Modified;
+                    case DataItemState.Modified:
                         node.name = this.name;
                         node.company = this.company;
                         node.department = this.department;
@@ -64,7 +64,7 @@ namespace ZALRELIN.Device.Android {
                         node.phoneticname = this.pronunciation;
                         node.officelocation = this.officelocation;
                         break;
-                    case DataItemState.Delete:
+                    case DataItemState.Deleted:
                         node.state = DataUpdateState.Remove;
                         break;
                 }

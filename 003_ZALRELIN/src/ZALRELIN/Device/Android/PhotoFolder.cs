@@ -43,14 +43,14 @@ namespace ZALRELIN.Device.Android
 		/// Folders built from a bare path default to readable, writeable and new-added, so a reload
 		/// keeps them until a response item claims them.
 		/// </summary>
-		internal PhotoFolder(AndroidPhotoSync syncManager, string folderPath, FolderCategory category) : this(syncManager, folderPath, category, FolderAttributes.Readable | FolderAttributes.Writeable | FolderAttributes.NewAdded) { }
+		internal PhotoFolder(AndroidPhotoSync syncManager, string folderPath, FolderCategory category) : this(syncManager, folderPath, category, FolderAttributes.None | FolderAttributes.CanModify | FolderAttributes.NewAdded) { }
 		internal PhotoFolder(AndroidPhotoSync syncManager, string folderPath, FolderCategory category, FolderAttributes flags)
 		{
 			_syncManager = syncManager;
 			_category = category;
 
 			Record.id = 0;
-			string parent = syncManager.Device.StorageInfos.ExternalStoragePath;
+			string parent = syncManager.Device.StorageInfos.sdcardRoot;
 			// An empty path means the folder is the external storage root itself. A path with no
 			// parent is treated as relative to that root.
 			if (String.IsNullOrEmpty(folderPath)) Record.path = folderPath = parent;
@@ -76,7 +76,7 @@ namespace ZALRELIN.Device.Android
 			if (Record.id != 3)
 			{
 				_category = FolderCategory.None;
-				_attributes = FolderAttributes.Readable | FolderAttributes.Writeable;
+				_attributes = FolderAttributes.None | FolderAttributes.CanModify;
 			}
 			else
 			{
@@ -177,17 +177,17 @@ namespace ZALRELIN.Device.Android
 			// null.
 			switch (ItemState)
 			{
-				case DataItemState.Remove: 
+				case DataItemState.Deleted: 
 					// A folder with id 0 was never on the phone, so removal just accepts the
 					// change locally and reports success without a request.
 					if (Id != 0) task = GetCreateUpdateTask(MediaAction.remove, _ReadIQResponseHandler, completed, userState);
 					else
 					{
 						AcceptChanges();
-						if (completed != null) completed(this, new SyncItemCompletedEventArgs(userState, this, SyncResult.Success, 0, String.Empty, SyncItemAction.Remove));
+						if (completed != null) completed(this, new SyncItemCompletedEventArgs(userState, this, SyncResult.Success, 0, String.Empty, SyncItemAction.Delete));
 					}
 					break;
-				case DataItemState.New:
+				case DataItemState.Added:
 					task = GetCreateUpdateTask(MediaAction.add, _WriteIQResponseHandler, completed, userState);
 					break;
 				case DataItemState.Modified: 

@@ -93,7 +93,7 @@ namespace ZALRELIN.Device.Android
 
         public PlaylistKind Kind
         {
-            get { return PlaylistKind.Playlist; }
+            get { return PlaylistKind.Customer; }
         }
 
         public MediaFlags Attributes
@@ -142,7 +142,7 @@ namespace ZALRELIN.Device.Android
                 case DataItemState.Added:
                     task = GetTask(MediaAction.add, AddResponseHandler, completed, userState);
                     break;
-                case DataItemState.Removed:
+                case DataItemState.Deleted:
                     // An Id of 0 is taken to mean the phone never knew this playlist, so no remove
                     // request is sent.
                     if (Id != 0)
@@ -153,7 +153,7 @@ namespace ZALRELIN.Device.Android
                     {
                         AcceptChanges();
                         if (completed != null)
-                            completed(this, new SyncItemCompletedEventArgs(userState, this, SyncResult.OK, 0, String.Empty, SyncItemAction.Delete));
+                            completed(this, new SyncItemCompletedEventArgs(userState, this, SyncResult.Success, 0, String.Empty, SyncItemAction.Delete));
                     }
                     break;
                 case DataItemState.Modified:

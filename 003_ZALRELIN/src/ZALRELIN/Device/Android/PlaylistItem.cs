@@ -48,7 +48,7 @@ namespace ZALRELIN.Device.Android
                     case DataItemState.Modified:
                         node.order = order;
                         break;
-                    case DataItemState.Removed:
+                    case DataItemState.Deleted:
                         node.state = DataUpdateState.Remove;
                         break;
                 }

@@ -44,11 +44,11 @@ namespace ZALRELIN.Device.Android
             switch (e.Action)
             {
                 case DataItemAction.Add:
-                case DataItemAction.Modified:
-                case DataItemAction.Remove:
+                case DataItemAction.Change:
+                case DataItemAction.Delete:
                     // Only an Unmodified owner is switched. An Added or Removed owner keeps its
                     // state, so an added playlist still sends an add.
-                    if (owner.ItemState == DataItemState.Unmodified)
+                    if (owner.ItemState == DataItemState.Unchanged)
                         owner.SetModified();
                     break;
             }

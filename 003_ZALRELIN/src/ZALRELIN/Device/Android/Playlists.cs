@@ -24,7 +24,7 @@ namespace ZALRELIN.Device.Android
 
         public MobileSyncMethods SupportSyncMethods
         {
-            get { return MobileSyncMethods.GetSet; }
+            get { return MobileSyncMethods.Load | MobileSyncMethods.Save; }
         }
 
         public SyncState SyncState
@@ -39,7 +39,7 @@ namespace ZALRELIN.Device.Android
 
         public MobileSyncSupports SyncSupports
         {
-            get { return MobileSyncSupports.SetUpload | MobileSyncSupports.SetDownload; }
+            get { return MobileSyncSupports.Write | MobileSyncSupports.Read; }
         }
 
         /// <summary>
@@ -47,7 +47,7 @@ namespace ZALRELIN.Device.Android
         /// </summary>
         public void Reset()
         {
-            state = SyncState.Init;
+            state = SyncState.None;
             ListClear();
         }
 
@@ -57,7 +57,7 @@ namespace ZALRELIN.Device.Android
 
         public IAsyncTask Load(SyncCompletedHandler callback, object userState)
         {
-            state = SyncState.LoadExecute;
+            state = SyncState.Loading;
             return AndroidApps.MediaRequests.LoadPlaylists(device.Session, LoadResponseHandler, callback, userState);
         }
 
@@ -84,11 +84,11 @@ namespace ZALRELIN.Device.Android
                         item.AcceptChanges();
                     }
                 }
-                state = SyncState.LoadComplete;
+                state = SyncState.Loaded;
             }
             else
             {
-                state = SyncState.LoadFailed;
+                state = SyncState.Error;
             }
         }
 
@@ -108,7 +108,7 @@ namespace ZALRELIN.Device.Android
         /// </summary>
         public IAsyncTask Save(SyncCompletedHandler allCompleted, SyncItemCompletedHandler callback, object userState)
         {
-            state = SyncState.SaveExecute;
+            state = SyncState.Saving;
             MultiIQQueryTask task = new MultiIQQueryTask(device.Session, SaveCompleted, allCompleted, userState);
 
             foreach (Playlist playlist in GetChanges())
@@ -130,13 +130,13 @@ namespace ZALRELIN.Device.Android
         /// </summary>
         void SaveCompleted(object sender, SyncCompletedEventArgs e)
         {
-            if (e.Result == SyncResult.OK)
+            if (e.Result == SyncResult.Success)
             {
-                state = SyncState.LoadComplete;
+                state = SyncState.Loaded;
             }
             else
             {
-                state = SyncState.LoadFailed;
+                state = SyncState.Error;
             }
         }
 

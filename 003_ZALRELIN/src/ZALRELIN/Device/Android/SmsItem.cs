@@ -199,7 +199,7 @@ namespace ZALRELIN.Device.Android
                     return CreateUpdateTask(
                         MediaAction.add, OnAdded,
                         completed, userState);
-                case DataItemState.Removed:
+                case DataItemState.Deleted:
                     {
                         // A message with id 0 is treated as absent on the phone: the removal is
                         // accepted locally and reported as deleted without a request.
@@ -209,7 +209,7 @@ namespace ZALRELIN.Device.Android
                             if (completed != null)
                             {
                                 completed(this, new SyncItemCompletedEventArgs(userState,
-                                    this, SyncResult.Succeed, 0, string.Empty, SyncItemAction.Deleted));
+                                    this, SyncResult.Success, 0, string.Empty, SyncItemAction.Delete));
                             }
                             return null;
                         }
@@ -217,7 +217,7 @@ namespace ZALRELIN.Device.Android
                         MediaAction.remove, null,
                         completed, userState);
                     }
-                case DataItemState.Changed:
+                case DataItemState.Modified:
                     return CreateUpdateTask(
                         MediaAction.update, OnUpdated,
                         completed, userState);
@@ -277,7 +277,7 @@ namespace ZALRELIN.Device.Android
                 new MsgPacket(MsgPacketType.chat, body);
             // Marked pending before sending; progress and the response move it to queued,
             // succeeded or failed.
-            this.SendState = SmsSendState.SendPending;
+            this.SendState = SmsSendState.Pending;
             IAsyncTask task =
                 session.SendMsgPacket(packet, OnSendResponse, completed);
             task.ProgressChanged += OnSendProgressChanged;
@@ -290,11 +290,11 @@ namespace ZALRELIN.Device.Android
             // sets Queued, so both ranges give the same state.
             if (e.ProgressPercentage < 100 && e.ProgressPercentage >= 50)
             {
-                this.SendState = SmsSendState.SendQueued;
+                this.SendState = SmsSendState.Sending;
             }
             else if (e.ProgressPercentage >= 25)
             {
-                this.SendState = SmsSendState.SendQueued;
+                this.SendState = SmsSendState.Sending;
             }
         }
 
@@ -348,7 +348,7 @@ namespace ZALRELIN.Device.Android
                 thread.Device.
                     RaiseSmsNotification(
                     new SmsNotificationEventArgs((ISmsThread)thread,
-                    this, this.Number, displayName, this.Body, SmsDirection.Receive));
+                    this, this.Number, displayName, this.Body, SmsDirection.Inbox));
             }
         }
 
@@ -360,12 +360,12 @@ namespace ZALRELIN.Device.Android
             if (e.State == MsgResponseType.notify)
             {
                 ReceiveSmsMsgBody body = e.GetBody<ReceiveSmsMsgBody>();
-                this.SendState = SmsSendState.SendSucceed;
+                this.SendState = SmsSendState.Sent;
                 ReceiveMessage(body);
             }
             else
             {
-                this.SendState = SmsSendState.SendFaild;
+                this.SendState = SmsSendState.Fail;
             }
             if (e.UserState is SyncCompletedHandler)
             {
@@ -400,7 +400,7 @@ namespace ZALRELIN.Device.Android
                 // The phone sends time in Unix seconds, while ToNode writes milliseconds; the two
                 // units differ.
                 this.time = ConvertHelper.FromUnixSeconds(node.time);
-                this.sendstate = node.type;
+                this.sendstate = (SmsSendState)node.type;
                 this.threadid = node.threadid;
                 // Any nonzero value counts as true; 0 means false.
                 this.locked = (node.locked == 0)?false:true;
@@ -420,18 +420,18 @@ namespace ZALRELIN.Device.Android
                         node.state = DataUpdateState.Add;
                         // Added falls through to Changed so new messages carry the full field set
                         // along with the Add state.
-                        goto case DataItemState.Changed;
-                    case DataItemState.Changed:
+                        goto case DataItemState.Modified;
+                    case DataItemState.Modified:
                         node.content = this.content;
                         node.number = this.number;
                         node.smstype = this.smstype;
                         node.time = ConvertHelper.ToUnixMilliseconds(this.time);
-                        node.type = this.sendstate;
+                        node.type = (PacketSmsSendState)this.sendstate;
                         node.threadid = this.threadid;
                         node.locked = (this.locked == false) ? 0 : 1;
                         node.read = (this.read == false) ? 0 : 1;
                         break;
-                    case DataItemState.Removed:
+                    case DataItemState.Deleted:
                         node.state = DataUpdateState.Remove;
                         break;
                 }

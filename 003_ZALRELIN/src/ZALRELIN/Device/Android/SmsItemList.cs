@@ -46,7 +46,7 @@ namespace ZALRELIN.Device.Android
         {
             get
             {
-                return MobileSyncMethods.Pull | MobileSyncMethods.Push;
+                return MobileSyncMethods.Load | MobileSyncMethods.Save;
             }
         }
 
@@ -61,7 +61,7 @@ namespace ZALRELIN.Device.Android
         {
             get
             {
-                return MobileSyncSupports.ByAll | MobileSyncSupports.Add;
+                return MobileSyncSupports.Read | MobileSyncSupports.Write;
             }
         }
          #endregion
@@ -70,7 +70,7 @@ namespace ZALRELIN.Device.Android
 
         public IAsyncTask Load(SyncCompletedHandler callback, object userState)
         {
-            syncState = SyncState.Syncing;
+            syncState = SyncState.Loading;
             // Thread id 0 asks for all messages; any other id asks only for that thread's
             // messages.
             if (thread.IsAllThread)
@@ -108,7 +108,7 @@ namespace ZALRELIN.Device.Android
                     foreach (SmsResponse.SmsNode node in response.items)
                     {
                         SmsItem item = new SmsItem(this.thread, node);
-                        if (item.SendState == SmsSendState.Receive)
+                        if (item.SendState == SmsSendState.InBox)
                         {
                             if (!item.Read)
                             {
@@ -133,11 +133,11 @@ namespace ZALRELIN.Device.Android
                     thread.Time = si.Time;
                 }
                 thread.AcceptChanges();
-                syncState = SyncState.Synced;
+                syncState = SyncState.Loaded;
             }
             else
             {
-                syncState = SyncState.SyncFaild;
+                syncState = SyncState.Error;
             }
             // The caller's handler arrives as UserState and is called on success and failure
             // alike.
@@ -159,7 +159,7 @@ namespace ZALRELIN.Device.Android
             SyncItemCompletedHandler callback, object userState)
         {
             // State becomes Synced only if every save succeeds; otherwise it stays Save.
-            syncState = SyncState.Save;
+            syncState = SyncState.Saving;
             MultiIQQueryTask task =
                    new MultiIQQueryTask(
                         thread.Session, 
@@ -175,7 +175,7 @@ namespace ZALRELIN.Device.Android
         private void OnSaveCompleted(object sender,
             SyncCompletedEventArgs e)
         {
-            if (e.Result == SyncResult.Succeed)
+            if (e.Result == SyncResult.Success)
             {
                 // If the thread had no pending edits, the count change is wrapped in an edit and
                 // accepted so it is not saved as a thread change; a thread already changed keeps
@@ -199,7 +199,7 @@ namespace ZALRELIN.Device.Android
                     thread.AcceptChanges();
                 }
 
-                syncState = SyncState.Synced;
+                syncState = SyncState.Loaded;
             }
 
         }
@@ -233,7 +233,7 @@ namespace ZALRELIN.Device.Android
             item.Number = number;
             item.Body = body;
             item.Time = DateTime.Now;
-            item.SendState = SmsSendState.Receive;
+            item.SendState = SmsSendState.InBox;
             base.Add((ISmsItem)item);
 
             return item;

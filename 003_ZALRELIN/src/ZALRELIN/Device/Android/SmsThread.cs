@@ -119,7 +119,7 @@ namespace ZALRELIN.Device.Android
             {
                 if (!String.IsNullOrEmpty(number))
                 {
-                    IContact contact = device.Device.ContactManager.Contacts.FindByNumber(number);
+                    IContact contact = device.Device.ContactManager.ContactCollection.FindByNumber(number);
                     if (contact != null)
                     {
                         contactId = contact.Id;
@@ -254,7 +254,7 @@ namespace ZALRELIN.Device.Android
             if (Record.numbers.Length == 0)
                 return;
 
-            ContactList contacts = _device.Device.ContactManager.Contacts;
+            ContactList contacts = _device.Device.ContactManager.ContactCollection;
             System.Collections.Generic.List<SmsContactName> smsContactList = new System.Collections.Generic.List<SmsContactName>();
 
             foreach (string number in Record.numbers)

@@ -27,7 +27,7 @@ namespace ZALRELIN.Device.Android
         {
             get 
             {
-                return MobileSyncMethods.Pull | MobileSyncMethods.Push;
+                return MobileSyncMethods.Load | MobileSyncMethods.Save;
             }
         }
 
@@ -49,7 +49,7 @@ namespace ZALRELIN.Device.Android
         {
             get
             {
-                return MobileSyncSupports.ByAll | MobileSyncSupports.Add;
+                return MobileSyncSupports.Read | MobileSyncSupports.Write;
             }
         }
 
@@ -59,7 +59,7 @@ namespace ZALRELIN.Device.Android
         /// </summary>
         internal void Reset()
         {
-            syncState = SyncState.Unread;
+            syncState = SyncState.None;
             this.ListClear();
         }
         #endregion
@@ -71,7 +71,7 @@ namespace ZALRELIN.Device.Android
         /// </summary>
         public IAsyncTask Load(SyncCompletedHandler callback, object userState)
         {
-            syncState = SyncState.Syncing;
+            syncState = SyncState.Loading;
             return
                 SmsOperator.LoadThreads(
                     smsManager.CommandSession,
@@ -94,7 +94,7 @@ namespace ZALRELIN.Device.Android
                     // Contacts are loaded before threads are built, one load per successful
                     // response.
                     smsManager.Device.ContactManager.
-                       LoadContacts();
+                       EnsureLoaded();
                     foreach (SmsThreadResponse.SmsThreadNode node in response.items)
                     {
                         // AcceptChanges after Add makes loaded threads Unchanged, so GetChanges in
@@ -120,11 +120,11 @@ namespace ZALRELIN.Device.Android
 
                 // Reached even when response.items is null, so an empty reply still counts as
                 // synced with an empty list.
-                syncState = SyncState.Synced;
+                syncState = SyncState.Loaded;
             }
             else
             {
-                syncState = SyncState.SyncFaild;
+                syncState = SyncState.Error;
             }
         }
 
@@ -143,7 +143,7 @@ namespace ZALRELIN.Device.Android
         public IAsyncTask Save(SyncCompletedHandler allCompleted,
             SyncItemCompletedHandler callback, object userState)
         {
-            syncState = SyncState.Save;
+            syncState = SyncState.Saving;
             MultiIQQueryTask task =
                 new MultiIQQueryTask(
                     smsManager.CommandSession,
@@ -164,9 +164,9 @@ namespace ZALRELIN.Device.Android
             SyncCompletedEventArgs e)
         {
             // On failure the state stays Save; nothing here resets it.
-            if (e.Result == SyncResult.Succeed)
+            if (e.Result == SyncResult.Success)
             {
-                syncState = SyncState.Synced;
+                syncState = SyncState.Loaded;
             }
         }
 

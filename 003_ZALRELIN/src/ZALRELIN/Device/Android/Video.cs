@@ -250,7 +250,7 @@ namespace ZALRELIN.Device.Android
                         AcceptChanges();
                         if (completed != null)
                         {
-                            completed(this, new SyncItemCompletedEventArgs(userState, this, SyncResult.Successful, 0, String.Empty, SyncItemAction.Delete));
+                            completed(this, new SyncItemCompletedEventArgs(userState, this, SyncResult.Success, 0, String.Empty, SyncItemAction.Delete));
                         }
                         break;
                     }
@@ -314,7 +314,7 @@ namespace ZALRELIN.Device.Android
         {
             this.mcp |= MediaFlags.ReplaceFileOfItem;
             Record.filesize = sourceStream.Length;
-            SendMediaTransferItem task = folder.Manager.Device.FileTransferService.AddMediaFileTask(
+            SendMediaTransferItem task = folder.Manager.Device.Transfers.AddMediaFileTask(
                                         sourceStream,
                                         Path,
                                         false,
@@ -325,7 +325,7 @@ namespace ZALRELIN.Device.Android
                                                 // failure.
                                                 mcp &= ~MediaFlags.New;
                                                 mcp &= ~MediaFlags.ReplaceFileOfItem;
-                                                if (e.Result == SyncResult.Successful)
+                                                if (e.Result == SyncResult.Success)
                                                 {
                                                     // An item already removed from its list is not
                                                     // reloaded or committed.
@@ -352,17 +352,17 @@ namespace ZALRELIN.Device.Android
 
         public IAsyncTask GetThumbnail(Stream stream, Size resolution, SyncCompletedHandler completed, object userState)
         {
-            return folder.Manager.Device.FileTransferService.AddReceiveThumbnailTask(Id, resolution, Path, stream, false, ThumbnailType.video, completed, userState);
+            return folder.Manager.Device.Transfers.AddReceiveThumbnailTask(Id, resolution, Path, stream, false, ThumbnailType.video, completed, userState);
         }
 
         public IAsyncTask Read(Stream destStream, SyncCompletedHandler completed, object userState)
         {
-            return folder.Manager.Device.FileTransferService.AddReceiveTask(Path, destStream, false, completed, userState);
+            return folder.Manager.Device.Transfers.AddReceiveTask(Path, destStream, false, completed, userState);
         }
 
         public IAsyncTask Read(string destPath, SyncCompletedHandler completed, object userState)
         {
-            return folder.Manager.Device.FileTransferService.AddReceiveFileTask(Path, destPath, completed, userState);
+            return folder.Manager.Device.Transfers.AddReceiveFileTask(Path, destPath, completed, userState);
         }
 
         public Stream Open(FileStreamAccess mode, FileOptions options)
@@ -388,8 +388,8 @@ namespace ZALRELIN.Device.Android
             public double duration;
             public Size resolution;
             public StorageMedium storeMedia;
-            public MediaType type = MediaType.video;
-            public MediaCategoryType cateType = MediaCategoryType.Video;
+            public MediaType type = MediaType.Video;
+            public MediaCategoryType cateType = MediaCategoryType.Movie;
 
             public VideoRecord()
             {
@@ -407,7 +407,7 @@ namespace ZALRELIN.Device.Android
                     // Folder id 3 marks recordings; every other folder keeps the Video category.
                     if (node.folder.id == 3)
                     {
-                        cateType = MediaCategoryType.Recording;
+                        cateType = MediaCategoryType.CameraVideo;
                     }
                 }
                 duration = node.duration / 1000.0;

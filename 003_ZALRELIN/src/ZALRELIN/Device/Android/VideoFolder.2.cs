@@ -43,7 +43,7 @@ namespace ZALRELIN.Device.Android
                     }
                 }
 
-                VideoFolder c = new VideoFolder(manager, ConvertHelper.CombinePath(manager.Device.StorageInfos.Card.RootPath, "DCIM/Camera"), FolderCategory.Recording, FolderAttributes.All);
+                VideoFolder c = new VideoFolder(manager, ConvertHelper.CombinePath(manager.Device.StorageInfos.Card.RootPath, "DCIM/Camera"), FolderCategory.Recording, FolderAttributes.CanRemove | FolderAttributes.CanRename | FolderAttributes.CanModify);
                 ListAdd(c);
                 // Accepting changes right away keeps the new folder from being treated as a
                 // pending addition.
@@ -55,9 +55,9 @@ namespace ZALRELIN.Device.Android
 
         public IVideoFolder Add(String path, FolderCategory category)
         {
-            // Folders added here leave out some FolderAttributes.All flags that the camera folder
+            // Folders added here leave out some FolderAttributes.CanRemove | FolderAttributes.CanRename | FolderAttributes.CanModify flags that the camera folder
             // receives.
-            VideoFolder folder = new VideoFolder(manager, path, category, FolderAttributes.Worthy | FolderAttributes.Writeable | FolderAttributes.Manageable);
+            VideoFolder folder = new VideoFolder(manager, path, category, FolderAttributes.None | FolderAttributes.CanModify | FolderAttributes.CanRemove | FolderAttributes.CanRename);
             Add(folder);
             return folder;
         }
@@ -128,7 +128,7 @@ namespace ZALRELIN.Device.Android
 
         public IVideo Add(String fileName)
         {
-            return Add(fileName, MediaCategoryType.Video);
+            return Add(fileName, MediaCategoryType.Movie);
         }
 
         /// <summary>

@@ -37,7 +37,7 @@ namespace ZALRELIN.Device.Android
 			// Id 0 means the folder has no device record. Save then skips updates, and a delete is
 			// only accepted locally.
 			base.Record.id = 0;
-			var rootPath = manager.Device.StorageInfos.cd1eed9517d3291abe12a89416cdb9389;
+			var rootPath = manager.Device.StorageInfos.sdcardRoot;
 			// A path with no parent part is treated as a bare name and placed under the device
 			// root path. For example, "Clips" becomes the root path joined with "Clips".
 			if (string.IsNullOrEmpty(AndroidApps.ConvertHelper.GetParentPath(path)))
@@ -72,7 +72,7 @@ namespace ZALRELIN.Device.Android
 			else
 			{
 				this.category = FolderCategory.Video;
-				this.attributes = FolderAttributes.Useable | FolderAttributes.UnChangable;
+				this.attributes = FolderAttributes.None | FolderAttributes.None;
 			}
 			this.items = new VideoList(this);
 		}
@@ -136,7 +136,7 @@ namespace ZALRELIN.Device.Android
 		public bool IsNewAdded
 		{
 			// NewObject marks a folder created locally and not yet confirmed by a load.
-			get { return (this.attributes & FolderAttributes.NewObject) == FolderAttributes.NewObject; }
+			get { return (this.attributes & FolderAttributes.NewAdded) == FolderAttributes.NewAdded; }
 		}
 
 		public FolderAttributes Attributes
@@ -153,11 +153,11 @@ namespace ZALRELIN.Device.Android
 		{
 			if (newAdded)
 			{
-				this.attributes |= FolderAttributes.NewObject;
+				this.attributes |= FolderAttributes.NewAdded;
 			}
 			else
 			{
-				this.attributes &= ~FolderAttributes.NewObject;
+				this.attributes &= ~FolderAttributes.NewAdded;
 			}
 		}
 
@@ -194,7 +194,7 @@ namespace ZALRELIN.Device.Android
 					}
 				}
 				break;
-			case DataItemState.Created:
+			case DataItemState.Added:
 				task = CreateSaveTask(MediaAction.add, this.OnSaveResponse, completed, userState);
 				break;
 			case DataItemState.Modified:

@@ -904,14 +904,14 @@ namespace ZALRELIN.Device.Android.Protocols
                 OnProgressChanged(new CancelableProgressChangedEventArgs(100, this));
             }
 
-            SyncResult result = SyncResult.Exception;
+            SyncResult result = SyncResult.Failed;
             switch (State)
             {
                 case TransferState.Finished:
                     result = SyncResult.Success;
                     break;
                 case TransferState.Cancelled:
-                    result = SyncResult.UserCancel;
+                    result = SyncResult.Cancelled;
                     break;
             }
 

@@ -298,13 +298,13 @@ namespace ZALRELIN.Device.Android.Protocols
             switch (State)
             {
                 case IQResponseType.response:
-                    result = SyncResult.Succeed;
+                    result = SyncResult.Success;
                     break;
                 case IQResponseType.cancelled:
-                    result = SyncResult.Canceled;
+                    result = SyncResult.Cancelled;
                     break;
                 case IQResponseType.timeout:
-                    result = SyncResult.TimeOut;
+                    result = SyncResult.Timeout;
                     break;
                 case IQResponseType.error:
                     result = SyncResult.Failed;
@@ -328,13 +328,13 @@ namespace ZALRELIN.Device.Android.Protocols
             switch (State)
             {
                 case IQResponseType.response:
-                    result = SyncResult.Succeed;
+                    result = SyncResult.Success;
                     break;
                 case IQResponseType.cancelled:
-                    result = SyncResult.Canceled;
+                    result = SyncResult.Cancelled;
                     break;
                 case IQResponseType.timeout:
-                    result = SyncResult.TimeOut;
+                    result = SyncResult.Timeout;
                     break;
                 case IQResponseType.error:
                     result = SyncResult.Failed;

@@ -239,13 +239,13 @@ namespace ZALRELIN.Device.Android.Protocols
             switch (State)
             {
                 case MsgResponseType.notify:
-                    result = SyncResult.Succeed;
+                    result = SyncResult.Success;
                     break;
                 case MsgResponseType.cancelled:
-                    result = SyncResult.Canceled;
+                    result = SyncResult.Cancelled;
                     break;
                 case MsgResponseType.timeout:
-                    result = SyncResult.TimeOut;
+                    result = SyncResult.Timeout;
                     break;
                 case MsgResponseType.error:
                     result = SyncResult.Failed;

@@ -569,7 +569,7 @@ namespace ZALRELIN.Device.Android.Protocols
                     // Queued packets are dropped so the closing tag is the next thing written.
                     this.sendQueue.Clear();
 					
-                    bool flag2 = this.SendLine(string.Format("</{0}>", this.SessionNodeName), true);
+                    bool flag2 = this.SendLine(string.Format("</{0}>", SessionNodeName), true);
                     // The short pause is made only for a normal close of an active session, giving
                     // the writer time to put the end tag on the wire before the caller goes on.
                     if(flag && !force) {
@@ -1048,7 +1048,7 @@ namespace ZALRELIN.Device.Android.Protocols
 						}
 						num++;
 
-                        if(string.Compare(reader.Name, this.SessionNodeName) == 0)
+                        if(string.Compare(reader.Name, SessionNodeName) == 0)
 						{
 							if (reader.AttributeCount > 0)
 							{
@@ -1307,6 +1307,10 @@ namespace ZALRELIN.Device.Android.Protocols
         public IIQAsyncResult SendIQPacket(IQPacketType iqType, IQQuery query, IQResponseEventHandler callback, object userState) {
             IQPacket packet = new IQPacket(iqType, query);
             return SendIQPacket(packet, callback, userState);
+        }
+
+        public IIQAsyncResult SendIQPacket(IQPacketType iqType, IQQuery query, IQResponseEventHandler callback) {
+            return SendIQPacket(iqType, query, callback, (object)null);
         }
 
         public IIQAsyncResult SendIQPacket(IQPacketType iqType, IQQuery query, SyncCompletedHandler callback, object userState) {

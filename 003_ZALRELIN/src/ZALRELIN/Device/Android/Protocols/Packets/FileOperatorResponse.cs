@@ -19,7 +19,13 @@ namespace ZALRELIN.Device.Android.Protocols.Packets
         /// <summary>
         /// 不搜索
         /// </summary>
-        none
+        none,
+        /// <summary>
+        /// Listing a folder: files only, folders only, or both.
+        /// </summary>
+        file,
+        dir,
+        all
     }
 
     /// <summary>

@@ -30,6 +30,20 @@ namespace ZALRELIN.Device.Android.Protocols.Packets
         restore,
         backup,
         root,
+        /// <summary>
+        /// The rest are named by the requests that send them.
+        /// </summary>
+        remove,
+        update,
+        read,
+        sync,
+        prop,
+        exist,
+        smsapp,
+        app2sd,
+        thumbnail,
+        hangup,
+        none,
     }
 
     /// <summary>
@@ -38,7 +52,11 @@ namespace ZALRELIN.Device.Android.Protocols.Packets
     public enum ThumbnailType
     {
         Image,
-        Media
+        Media,
+        image,
+        video,
+        audio,
+        none
     }
 
     #region Images Media
