@@ -355,7 +355,7 @@ namespace ZALRELIN.Device.Android
                                     attrName = axmlDecoder.getAttributeName(i);
                                     attrValue = axmlDecoder.getAttributeValueString(i);
                                     fullAttrName = string.Format("{0}{1}",
-                                        axmlDecoder.getAttributeNamespace(attrName), attrValue);
+                                        axmlDecoder.getAttributeNamespace(attrName), attrName);
                                     //获取版本代码
                                     if (ATTR_versionCode.Equals(fullAttrName, StringComparison.OrdinalIgnoreCase))
                                     {
