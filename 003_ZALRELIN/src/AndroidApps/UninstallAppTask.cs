@@ -40,9 +40,9 @@ namespace AndroidApps
 		/// With a null serial nothing is reported back: no completion and no callback, only 0%
 		/// progress.
 		/// </summary>
-		protected override void RunUninstall(object userState)
+		protected override void Work(object userState)
 		{
-			OnProgressChanged(0);
+			SetProgress(0);
 			if (_deviceSN != null)
 			{
 				int tickCount = Environment.TickCount;
@@ -67,7 +67,7 @@ namespace AndroidApps
 							// 1500*100/3000 = 50. The long math avoids overflow.
 							int num = (int)((long)(Environment.TickCount - tickCount) * 100L / 3000L);
 							num = Math.Min(90, num);
-							OnProgressChanged(num);
+							SetProgress(num);
 							task.WaitDone(200);
 						}
 						_str = task.ResultStr;
@@ -80,14 +80,14 @@ namespace AndroidApps
 						{
 							base.ErrorCode = 3;
 							base.ErrorText = "device offline";
-							Complete(SyncResult.Fail);
+							Complete(SyncResult.Failed);
 							return;
 						}
 						if (_str.Contains("device not found"))
 						{
 							base.ErrorCode = 4;
 							base.ErrorText = "device not found";
-							Complete(SyncResult.Fail);
+							Complete(SyncResult.Failed);
 							return;
 						}
 						string[] array = _str.Split(new string[1]
@@ -98,7 +98,7 @@ namespace AndroidApps
 						{
 							if (text3.StartsWith("success", StringComparison.CurrentCultureIgnoreCase))
 							{
-								Complete(SyncResult.Ok);
+								Complete(SyncResult.Success);
 								return;
 							}
 							// Matched after lower-casing, so "Failure
@@ -133,11 +133,11 @@ namespace AndroidApps
 					}
 					// Reached for any output without a success line, including when a failure line
 					// has been parsed.
-					Complete(SyncResult.Fail);
+					Complete(SyncResult.Failed);
 				}
 				catch (AdbDeviceOfflineException exception)
 				{
-					Complete(SyncResult.Fail, exception);
+					Complete(SyncResult.Failed, exception);
 				}
 			}
 		}
@@ -158,12 +158,12 @@ namespace AndroidApps
 		/// </summary>
 		protected virtual void Complete(SyncCompletedEventArgs e)
 		{
-			OnProgressChanged(100);
+			SetProgress(100);
 			if (_syncCompleted != null)
 			{
 				_syncCompleted.Invoke(this, e);
 			}
-			DoCompleted(e.Result == SyncResult.Ok);
+			Complete(e.Result == SyncResult.Success);
 		}
 	}
 }

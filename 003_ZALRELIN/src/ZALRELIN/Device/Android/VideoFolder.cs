@@ -28,16 +28,16 @@ namespace ZALRELIN.Device.Android
 		
 		private AndroidApps.VideoManager manager;
 		private VideoList items;
-		private AndroidApps.FolderCategory category;
+		private FolderCategory category;
 		private FolderAttributes attributes;
 		
-		internal VideoFolder(AndroidApps.VideoManager manager, string path, AndroidApps.FolderCategory category, FolderAttributes attributes)
+		internal VideoFolder(AndroidApps.VideoManager manager, string path, FolderCategory category, FolderAttributes attributes)
 		{
 			this.manager = manager;
 			// Id 0 means the folder has no device record. Save then skips updates, and a delete is
 			// only accepted locally.
 			base.Record.id = 0;
-			var rootPath = manager.Device.StorageInfos.cd1eed9517d3291abe12a89416cdb9389;
+			var rootPath = manager.Device.StorageInfos.sdcardRoot;
 			// A path with no parent part is treated as a bare name and placed under the device
 			// root path. For example, "Clips" becomes the root path joined with "Clips".
 			if (string.IsNullOrEmpty(AndroidApps.ConvertHelper.GetParentPath(path)))
@@ -51,7 +51,7 @@ namespace ZALRELIN.Device.Android
 			base.Record.title = System.IO.Path.GetFileName(path);
 			// An Undefined category gets id 3. The node constructor maps id 3 back to Undefined,
 			// so the two stay in step.
-			if (category == AndroidApps.FolderCategory.Undefined)
+			if (category == FolderCategory.Undefined)
 			{
 				base.Record.id = 3;
             }
@@ -60,19 +60,19 @@ namespace ZALRELIN.Device.Android
 			this.items = new VideoList(this);
 		}
 
-		internal VideoFolder(AndroidApps.VideoManager manager, MediaFolderNode node, string path, AndroidApps.FolderCategory category)
+		internal VideoFolder(AndroidApps.VideoManager manager, MediaFolderNode node, string path, FolderCategory category)
 		{
 			this.manager = manager;
 			base.Record.FromNode(node, path);
 			if (base.Record.id == 3)
 			{
-				this.category = AndroidApps.FolderCategory.Undefined;
+				this.category = FolderCategory.Undefined;
 				this.attributes = FolderAttributes.None;
 			}
 			else
 			{
-				this.category = AndroidApps.FolderCategory.Video;
-				this.attributes = FolderAttributes.Useable | FolderAttributes.UnChangable;
+				this.category = FolderCategory.Video;
+				this.attributes = FolderAttributes.None | FolderAttributes.None;
 			}
 			this.items = new VideoList(this);
 		}
@@ -128,7 +128,7 @@ namespace ZALRELIN.Device.Android
 			get { return base.Record.path; }
 		}
 
-		public AndroidApps.FolderCategory Category
+		public FolderCategory Category
 		{
 			get { return this.category; }
 		}
@@ -136,7 +136,7 @@ namespace ZALRELIN.Device.Android
 		public bool IsNewAdded
 		{
 			// NewObject marks a folder created locally and not yet confirmed by a load.
-			get { return (this.attributes & FolderAttributes.NewObject) == FolderAttributes.NewObject; }
+			get { return (this.attributes & FolderAttributes.NewAdded) == FolderAttributes.NewAdded; }
 		}
 
 		public FolderAttributes Attributes
@@ -153,11 +153,11 @@ namespace ZALRELIN.Device.Android
 		{
 			if (newAdded)
 			{
-				this.attributes |= FolderAttributes.NewObject;
+				this.attributes |= FolderAttributes.NewAdded;
 			}
 			else
 			{
-				this.attributes &= ~FolderAttributes.NewObject;
+				this.attributes &= ~FolderAttributes.NewAdded;
 			}
 		}
 
@@ -194,7 +194,7 @@ namespace ZALRELIN.Device.Android
 					}
 				}
 				break;
-			case DataItemState.Created:
+			case DataItemState.Added:
 				task = CreateSaveTask(MediaAction.add, this.OnSaveResponse, completed, userState);
 				break;
 			case DataItemState.Modified:
