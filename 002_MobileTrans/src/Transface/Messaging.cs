@@ -1,7 +1,7 @@
 using System.Reflection;
 using System.Runtime.CompilerServices;
 
-namespace Transface
+namespace TransfaceBinding
 {
 	public class Messaging
 	{

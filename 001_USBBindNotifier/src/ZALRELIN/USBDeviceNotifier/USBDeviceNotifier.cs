@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using MonoMac.ObjCRuntime;
 using MonoMac.Foundation;
 
@@ -94,6 +95,42 @@ namespace ZALRELIN.USBDeviceNotifier {
 				Messaging.void_objc_msgSend (this.Handle, selStopListenHandle);
 			} else {
 				Messaging.void_objc_msgSendSuper (this.SuperHandle, selStopListenHandle);
+			}
+		}
+
+		/// <summary>
+		/// The native notifier calls a C function with the device's dictionary. The trampolines are
+		/// kept in fields so they stay alive while the notifier holds their pointers.
+		/// </summary>
+		delegate void USBInfoTrampoline (IntPtr usbInfo);
+		USBInfoTrampoline __mt_ConnectCallback_var;
+		USBInfoTrampoline __mt_DisConnectCallback_var;
+
+		[Export ("setUSBNotifierConnectCallback:")]
+		public virtual void SetUSBNotifierConnectCallback (USBNotifierConnectCallback callback)
+		{
+			if (callback == null)
+				throw new ArgumentNullException ("callback");
+			__mt_ConnectCallback_var = usbInfo => callback ((NSDictionary) Runtime.GetNSObject (usbInfo));
+			SetCallback (selSetUSBNotifierConnectCallback_Handle, __mt_ConnectCallback_var);
+		}
+
+		[Export ("setUSBNotifierDisConnectCallback:")]
+		public virtual void SetUSBNotifierDisConnectCallback (USBNotifierDisConnectCallback callback)
+		{
+			if (callback == null)
+				throw new ArgumentNullException ("callback");
+			__mt_DisConnectCallback_var = usbInfo => callback ((NSDictionary) Runtime.GetNSObject (usbInfo));
+			SetCallback (selSetUSBNotifierDisConnectCallback_Handle, __mt_DisConnectCallback_var);
+		}
+
+		void SetCallback (IntPtr selector, USBInfoTrampoline trampoline)
+		{
+			IntPtr function = Marshal.GetFunctionPointerForDelegate (trampoline);
+			if (IsDirectBinding) {
+				Messaging.void_objc_msgSend_IntPtr (this.Handle, selector, function);
+			} else {
+				Messaging.void_objc_msgSendSuper_IntPtr (this.SuperHandle, selector, function);
 			}
 		}
 	}

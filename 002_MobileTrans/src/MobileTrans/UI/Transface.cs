@@ -183,7 +183,7 @@ namespace MobileTrans.UI
 			// Messaging. For a subclass in another assembly, calls go through objc_msgSendSuper on
 			// SuperHandle, so the native implementation runs and is not dispatched back into the
 			// managed override.
-			IsDirectBinding = GetType ().Assembly == global::Transface.Messaging.this_assembly;
+			IsDirectBinding = GetType ().Assembly == global::TransfaceBinding.Messaging.this_assembly;
 			if (IsDirectBinding) {
 				// init may return a different object from the one it was sent to, so Handle takes
 				// the returned pointer.
@@ -201,7 +201,7 @@ namespace MobileTrans.UI
 		[System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Never)]
 		public Transface (NSCoder coder) : base(NSObjectFlag.Empty)
 		{
-			IsDirectBinding = GetType ().Assembly == global::Transface.Messaging.this_assembly;
+			IsDirectBinding = GetType ().Assembly == global::TransfaceBinding.Messaging.this_assembly;
 			if (IsDirectBinding) {
 				// The coder is passed as its raw handle. A null coder throws here before any
 				// message is sent.
@@ -218,7 +218,7 @@ namespace MobileTrans.UI
 		[System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Never)]
 		public Transface (NSObjectFlag t) : base(t)
 		{
-			IsDirectBinding = GetType ().Assembly == global::Transface.Messaging.this_assembly;
+			IsDirectBinding = GetType ().Assembly == global::TransfaceBinding.Messaging.this_assembly;
 		}
 
 		/// <summary>
@@ -228,7 +228,7 @@ namespace MobileTrans.UI
 		[System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Never)]
 		public Transface (IntPtr handle) : base(handle)
 		{
-			IsDirectBinding = GetType ().Assembly == global::Transface.Messaging.this_assembly;
+			IsDirectBinding = GetType ().Assembly == global::TransfaceBinding.Messaging.this_assembly;
 		}
 
 

@@ -20,7 +20,7 @@ namespace MobileTrans.UI
 		{
 			// Same direct-binding test as the other delegate; a subclass routes init through its
 			// superclass.
-			this.IsDirectBinding = GetType().Assembly == global::Transface.Messaging.this_assembly;
+			this.IsDirectBinding = GetType().Assembly == global::TransfaceBinding.Messaging.this_assembly;
 			if (this.IsDirectBinding)
 			{
 				base.Handle = Messaging.IntPtr_objc_msgSend(base.Handle, Selector.Init);
@@ -35,7 +35,7 @@ namespace MobileTrans.UI
 		[Export("initWithCoder:")]
 		public TransfaceDataCollectDelegate(NSCoder coder) : base(NSObjectFlag.Empty)
 		{
-			this.IsDirectBinding = GetType().Assembly == global::Transface.Messaging.this_assembly;
+			this.IsDirectBinding = GetType().Assembly == global::TransfaceBinding.Messaging.this_assembly;
 			if (this.IsDirectBinding)
 			{
 				base.Handle = Messaging.IntPtr_objc_msgSend_IntPtr(base.Handle, Selector.InitWithCoder, coder.Handle);
@@ -49,13 +49,13 @@ namespace MobileTrans.UI
 		[EditorBrowsable(EditorBrowsableState.Advanced)]
 		public TransfaceDataCollectDelegate(NSObjectFlag t) : base(t)
 		{
-			this.IsDirectBinding = GetType().Assembly == global::Transface.Messaging.this_assembly;
+			this.IsDirectBinding = GetType().Assembly == global::TransfaceBinding.Messaging.this_assembly;
 		}
 
 		[EditorBrowsable(EditorBrowsableState.Advanced)]
 		public TransfaceDataCollectDelegate(nint handle) : base(handle)
 		{
-			this.IsDirectBinding = GetType().Assembly == global::Transface.Messaging.this_assembly;
+			this.IsDirectBinding = GetType().Assembly == global::TransfaceBinding.Messaging.this_assembly;
 		}
 
 		/// <summary>

@@ -18,7 +18,7 @@ namespace MobileTrans.UI
 			// Only an exact instance of this binding sends init straight to the handle; a subclass
 			// from another assembly must go through the superclass so its own Objective-C class is
 			// set up.
-			this.IsDirectBinding = GetType().Assembly == global::Transface.Messaging.this_assembly;
+			this.IsDirectBinding = GetType().Assembly == global::TransfaceBinding.Messaging.this_assembly;
 			if (this.IsDirectBinding)
 			{
 				base.Handle = Messaging.IntPtr_objc_msgSend(base.Handle, Selector.Init);
@@ -37,7 +37,7 @@ namespace MobileTrans.UI
 		[Export("initWithCoder:")]
 		public TransfaceDelegate(NSCoder coder) : base(NSObjectFlag.Empty)
 		{
-			this.IsDirectBinding = GetType().Assembly == global::Transface.Messaging.this_assembly;
+			this.IsDirectBinding = GetType().Assembly == global::TransfaceBinding.Messaging.this_assembly;
 			if (this.IsDirectBinding)
 			{
 				base.Handle = Messaging.IntPtr_objc_msgSend_IntPtr(base.Handle, Selector.InitWithCoder, coder.Handle);
@@ -54,7 +54,7 @@ namespace MobileTrans.UI
 		[EditorBrowsable(EditorBrowsableState.Advanced)]
 		public TransfaceDelegate(NSObjectFlag t) : base(t)
 		{
-			this.IsDirectBinding = GetType().Assembly == global::Transface.Messaging.this_assembly;
+			this.IsDirectBinding = GetType().Assembly == global::TransfaceBinding.Messaging.this_assembly;
 		}
 
 		/// <summary>
@@ -63,7 +63,7 @@ namespace MobileTrans.UI
 		[EditorBrowsable(EditorBrowsableState.Advanced)]
 		public TransfaceDelegate(nint handle) : base(handle)
 		{
-			this.IsDirectBinding = GetType().Assembly == global::Transface.Messaging.this_assembly;
+			this.IsDirectBinding = GetType().Assembly == global::TransfaceBinding.Messaging.this_assembly;
 		}
 
 		/// <summary>

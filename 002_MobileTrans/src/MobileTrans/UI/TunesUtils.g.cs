@@ -30,7 +30,7 @@ namespace MobileTrans.UI
 		[global::MonoMac.Foundation.ExportAttribute ("init")]
 		public TunesUtils () : base (global::MonoMac.Foundation.NSObjectFlag.Empty)
 		{
-			IsDirectBinding = GetType ().Assembly == global::Transface.Messaging.this_assembly;
+			IsDirectBinding = GetType ().Assembly == global::TransfaceBinding.Messaging.this_assembly;
 			if (IsDirectBinding) {
 				Handle = global::MonoMac.ObjCRuntime.Messaging.IntPtr_objc_msgSend (this.Handle, global::MonoMac.ObjCRuntime.Selector.Init);
 			} else {
@@ -42,7 +42,7 @@ namespace MobileTrans.UI
 		[global::MonoMac.Foundation.ExportAttribute ("initWithCoder:")]
 		public TunesUtils (NSCoder coder) : base (global::MonoMac.Foundation.NSObjectFlag.Empty)
 		{
-			IsDirectBinding = GetType ().Assembly == global::Transface.Messaging.this_assembly;
+			IsDirectBinding = GetType ().Assembly == global::TransfaceBinding.Messaging.this_assembly;
 			if (IsDirectBinding) {
 				Handle = global::MonoMac.ObjCRuntime.Messaging.IntPtr_objc_msgSend_IntPtr (this.Handle, global::MonoMac.ObjCRuntime.Selector.InitWithCoder, coder.Handle);
 			} else {
@@ -53,13 +53,13 @@ namespace MobileTrans.UI
 		[global::System.ComponentModel.EditorBrowsableAttribute (global::System.ComponentModel.EditorBrowsableState.Advanced)]
 		public TunesUtils (global::MonoMac.Foundation.NSObjectFlag t) : base (t)
 		{
-			IsDirectBinding = GetType ().Assembly == global::Transface.Messaging.this_assembly;
+			IsDirectBinding = GetType ().Assembly == global::TransfaceBinding.Messaging.this_assembly;
 		}
 		
 		[global::System.ComponentModel.EditorBrowsableAttribute (global::System.ComponentModel.EditorBrowsableState.Advanced)]
 		public TunesUtils (global::System.IntPtr handle) : base (handle)
 		{
-			IsDirectBinding = GetType ().Assembly == global::Transface.Messaging.this_assembly;
+			IsDirectBinding = GetType ().Assembly == global::TransfaceBinding.Messaging.this_assembly;
 		}
 		
 		[global::MonoMac.Foundation.ExportAttribute ("isiTunesAutoSyncOpened")]
