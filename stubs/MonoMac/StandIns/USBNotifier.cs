@@ -73,7 +73,7 @@ namespace MonoMac.StandIns {
 		{
 			TextUI.Print ("USBNotifier " + what + " " + Runtime.Format (serial));
 			if (callback != IntPtr.Zero)
-				MainThread.Post (() => Marshal.GetDelegateForFunctionPointer<Callback> (callback) (info.Handle));
+				MainThread.Post (() => Marshal.GetDelegateForFunctionPointer (callback, typeof (Callback)).DynamicInvoke (info.Handle));
 		}
 
 		// The phones adb lists as "device": serial -> model (null when adb cannot be run).
