@@ -761,8 +761,8 @@ public ConnectController ()
 						// iOS devices always go on to StartConnect even when the prepare check
 						// lacks CanConnect. Other platforms that fail the check never call
 						// StartConnect from here.
-						if ((prepareStatus & (DeviceConnectPrepareStatus.CanConnect))
-						    != (DeviceConnectPrepareStatus.CanConnect) && (deviceInfo.OSPlatform != DevicePlatform.iOS))
+						if ((prepareStatus & (DeviceConnectPrepareStatus.AllOk))
+						    != (DeviceConnectPrepareStatus.AllOk) && (deviceInfo.OSPlatform != DevicePlatform.iOS))
 						{
 							PhoneTransferTrace.Log("TryConnectDevice: ConnectPrepareStatus = " + 
 							                       prepareStatus.ToString());
@@ -875,7 +875,7 @@ public ConnectController ()
 		private void CollectDevicePlatform ()
 		{
 			using (new NSAutoreleasePool ()) {
-				Platform platform = device.DeviceInfo.OSPlatform;
+				DevicePlatform platform = device.DeviceInfo.OSPlatform;
 				switch (platform) {
 				case DevicePlatform.iOS: {
 					if (device.DeviceInfo is ZALRELIN.Device.IOS.IIOSDeviceInfo) {
@@ -900,7 +900,7 @@ public ConnectController ()
 		{
 			using (new NSAutoreleasePool ())
 			{
-				Platform platform = device.DeviceInfo.OSPlatform;
+				DevicePlatform platform = device.DeviceInfo.OSPlatform;
 				switch (platform) {
 				case DevicePlatform.Android: {	
 						Syromex.CBS.ProductClient.AutoCreatedIncreaseDataCollect ("DeviceOsUnique_Android", Utils.ProcessCBSData (device.DeviceInfo.OSPlatform + "_" + device.DeviceInfo.OSVersion));

@@ -11,21 +11,13 @@ using MonoMac.ObjCRuntime;
 using MonoMac.AppKit;
 using MonoMac.CoreGraphics;
 
-using Syromex.Registration;
-using WsConverter.Controls;
-using WsConverter.Utility;
 
 using ZALRELIN;
-using ZALRELIN.Data;
 using ZALRELIN.Device;
 using ZALRELIN.Device.IOS;
 using ZALRELIN.Device.Android;
 using ZALRELIN.DeviceManagement;
 using ZALRELIN.Configuration;
-using ZALRELIN.Data.Backup;
-using ZALRELIN.Misc;
-using ZALRELIN.Tools;
-using ZALRELIN.Utility;
 using ZALRELIN.USBDeviceNotifier;
 
 using MobileTrans.UI;
@@ -748,8 +740,8 @@ namespace MobileTrans
 			            {	
 							RecommendType recType =	RecommendType.None;
 							
-							OSKind srcOSType = sourceDevice.DeviceInfo.OSPlatform;
-							OSKind dstOSType = destDevice.DeviceInfo.OSPlatform;
+							DevicePlatform srcOSType = sourceDevice.DeviceInfo.OSPlatform;
+							DevicePlatform dstOSType = destDevice.DeviceInfo.OSPlatform;
 						    if(dstOSType == DevicePlatform.iOS)
 			            	{
 							    recType	= RecommendType.iOS;
@@ -980,7 +972,7 @@ namespace MobileTrans
 
 		private bool isUnknownIOSDevice(IMobileDevice iDevice)
         {
-			if(iDevice.DeviceInfo.OSPlatform == DevicePlatform.iOS && iDevice.DeviceInfo.ExpectInterfaceStatus == InterfaceStatus.Unknown)
+			if(iDevice.DeviceInfo.OSPlatform == DevicePlatform.iOS && iDevice.DeviceInfo.ExpectInterfaceStatus == DeviceNodeStatus.Unknown)
 			{
 				return true;
 			}

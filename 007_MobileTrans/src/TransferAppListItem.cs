@@ -156,7 +156,7 @@ namespace MobileTrans
 			            // user agrees to allow installation; any other outcome ends the loop.
 			            while (true)
 			            {
-			                var sApp = destDevice.AppManager.Applications.Install(newFilePath, AppInstallMedia.SD, true, OnAppInstallComplete, null, ref curTask);
+			                var sApp = destDevice.AppManager.Applications.Install(newFilePath, AppInstallMedia.SD, true, OnAppInstallComplete, null, out curTask);
 			                if (sApp != null && curTask != null)
 			                {
 			                    curTask.ProgressChanged += OnMediaProgress;
@@ -207,7 +207,7 @@ namespace MobileTrans
 			        curItem.FailToolTip = AndroidAppInstallFailDetail(e.ErrorCode, e.ErrorText);
 			        // The permission prompt is shown only for an iOS destination reporting
 			        // NoInstallPermit; an answer other than 1 cancels all further apps.
-			        if (destDevice.DeviceInfo.OSPlatform == DevicePlatform.iOS && e.ErrorCode == (int)AndroidAppInstallErrorCode.NoInstallPermit)
+			        if (destDevice.DeviceInfo.OSPlatform == DevicePlatform.iOS && e.ErrorCode == (int)AndroidAppInstallErrorCode.PermissionDenied)
 			        {
 			            string appName = string.Empty;
 			            if (curItem != null)
@@ -228,16 +228,16 @@ namespace MobileTrans
 			string newCode = string.Empty;
 			switch ((AndroidAppInstallErrorCode)errorCode)
 			{
-			    case AndroidAppInstallErrorCode.InsufficientSpace:
+			    case AndroidAppInstallErrorCode.InsufficientStorage:
 			        newCode = "Failed_No_Space";
 			        break;
-			    case AndroidAppInstallErrorCode.MissingComponent:
+			    case AndroidAppInstallErrorCode.MissingSharedLibrary:
 			        newCode = "Failed_Miss_Component";
 			        break;
-			    case AndroidAppInstallErrorCode.InvalidContainer:
+			    case AndroidAppInstallErrorCode.ContainerError:
 			        newCode = "Failed_Container_Error";
 			        break;
-			    case AndroidAppInstallErrorCode.PassedOlderSdk:
+			    case AndroidAppInstallErrorCode.OlderSdk:
 			        newCode = "Failed_Older_Sdk";
 			        break;
 			    case AndroidAppInstallErrorCode.SharedUserIncompatible:
@@ -246,31 +246,31 @@ namespace MobileTrans
 			    case AndroidAppInstallErrorCode.UpdateIncompatible:
 			        newCode = "Failed_Update_Incompatible";
 			        break;
-			    case AndroidAppInstallErrorCode.DexoptFailed:
+			    case AndroidAppInstallErrorCode.Dexopt:
 			        newCode = "Failed_Dexopt";
 			        break;
 			    case AndroidAppInstallErrorCode.AlreadyExists:
 			        newCode = "Failed_Already_Exists";
 			        break;
-			    case AndroidAppInstallErrorCode.DuplicatePermission:
+			    case AndroidAppInstallErrorCode.ConflictingProvider:
 			        newCode = "Failed_Conflicting_Provider";
 			        break;
-			    case AndroidAppInstallErrorCode.InconsistentCertificates:
+			    case AndroidAppInstallErrorCode.InconsistentCertificate:
 			        newCode = "Failed_Inconsistent_Certificates";
 			        break;
 			    case AndroidAppInstallErrorCode.ManifestMalformed:
 			        newCode = "Failed_Manifest_Malformed";
 			        break;
-			    case AndroidAppInstallErrorCode.UnknownException:
+			    case AndroidAppInstallErrorCode.UnexpectedException:
 			        newCode = "Failed_Unexpected_Exception";
 			        break;
-			    case AndroidAppInstallErrorCode.NoSignature:
+			    case AndroidAppInstallErrorCode.NoCertificates:
 			        newCode = "Failed_No_Certificates";
 			        break;
 			    case AndroidAppInstallErrorCode.InvalidApk:
 			        newCode = "install_failed_invalid_apk";
 			        break;
-			    case AndroidAppInstallErrorCode.InvalidUrl:
+			    case AndroidAppInstallErrorCode.InvalidUri:
 			        newCode = "install_failed_media_unavailable";
 			        break;
 			    default:

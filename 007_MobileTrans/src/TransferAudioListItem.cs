@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using ZALRELIN.Device;
-using MOTMobTrans;
 using A;
 
 namespace MobileTrans

@@ -1,6 +1,7 @@
 using System.ComponentModel;
 using MonoMac.AppKit;
 using MobileTrans.UI;
+using ZALRELIN.Device;
 
 
 namespace MobileTrans
@@ -59,7 +60,7 @@ namespace MobileTrans
 			StepState = StepStates.Start;
 			
 			var sCalllogM = sourceDevice.CallManager;
-			foreach (var callLog in sourceDevice.CallManager.CallLog)
+			foreach (ICallItem callLog in sourceDevice.CallManager.CallLog)
 			{
 				if (rootTask.IsCanceled)
 					return;

@@ -16,10 +16,8 @@ using ZALRELIN.Configuration;
 using ZALRELIN.Device.Android;
 using ZALRELIN.Device.IOS;
 
-using MobileTrans.Modules.Locale;
 
 using Syromex.CBS;
-using Syromex.CBS.UIUtils;
 using A;
 
 namespace MobileTrans
@@ -556,7 +554,7 @@ namespace MobileTrans
 				}
 			}
 			finally{
-				if (destDevice.DeviceInfo.DriverInstallState == DeviceDriverInstallState.Exist)
+				if (destDevice.DeviceInfo.DriverInstallState == DeviceDriverInstallState.Installed)
 				{
 					destDevice.DeviceInfo.DriverInstallState = DeviceDriverInstallState.None;
 				}

@@ -6,11 +6,9 @@ using ZALRELIN;
 using ZALRELIN.Device;
 using ZALRELIN.Configuration;
 using ZALRELIN.Conversion;
-using ZALRELIN.Resource;
 using MonoMac.Foundation;
 using MonoMac.AppKit;
 
-using Trans.Configuration;
 
 namespace MobileTrans
 {
@@ -53,7 +51,7 @@ namespace MobileTrans
 					stepCount++;
 					cachefilePath = TransferUtils.GetCacheFile (rootTask.TransferCachePath, sourcefileName);
 					stream = new FileStream (cachefilePath, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.Read);
-					curTask = sourceMedia.Read (stream);
+					curTask = sourceMedia.Read (stream, null, null);
 					curTask.ProgressChanged += OnMediaProgress;
 					if (!curTask.WaitDone()) {
 						curTask = null;
@@ -95,9 +93,9 @@ namespace MobileTrans
 
 				if (stream.CanRead) {
 					curItem.Step = DetialStepStates.Uploading;
-					curTask = destMedia.Write (stream, OnUploadCompleted);
+					curTask = destMedia.Write (stream, OnUploadCompleted, null);
 					curTask.ProgressChanged += OnMediaProgress; 
-					((IMobileItemSync)destMedia).Save ();
+					((IMobileItemSync)destMedia).Save (null, null);
 					curTask.WaitDone();
 					currentStep++;
 					curTask = null;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using ZALRELIN.Device;
-using Ulitils;
 using MobileTrans.UI;
 using System.IO;
 using A;
@@ -91,7 +90,7 @@ namespace MobileTrans
 			// without its old photos.
 			if(rootTask.CleanBeforeTransfer)
 			{
-				curTask = destin.ClearAll(null);
+				curTask = destin.ClearAll(null, null);
 				curTask.WaitDone();
 				curTask = null;
 			}
@@ -295,8 +294,8 @@ namespace MobileTrans
 			// Both saves are skipped on cancel, so album changes made before the cancel are not
 			// committed by this method.
 			if(rootTask.IsCanceled == false) {
-				destPhotoManager.Save();
-				destPhotoManager.Favorites.Save().WaitDone();
+				destPhotoManager.Save(null, null);
+				destPhotoManager.Favorites.Save(null, null).WaitDone();
 			}
 			
 			StepState = StepStates.Finish;
@@ -347,7 +346,7 @@ namespace MobileTrans
 				
 				if (destFolder == null) {
 					// handle common folder
-					MediaCategoryType category = folder.Category;
+					FolderCategory category = folder.Category;
 					string tmpFolderPath = folderPath;
 					// Across platforms only the title is used, since a source path has no meaning
 					// on the other system.
@@ -359,7 +358,7 @@ namespace MobileTrans
 				}
 				if(destFolder != null){
 					if(destFolder.ItemState == DataItemState.Added) {
-						curTask = destFolder.Save();
+						curTask = destFolder.Save(null, null);
 						// If saving a new folder fails, every item in that folder is marked failed
 						// and progress advanced, then the break also skips all remaining source
 						// folders.
@@ -413,7 +412,7 @@ namespace MobileTrans
 			}
 			if(destDevice.VideoManager.SyncState != SyncState.Loaded)
 			{
-				curTask = destDevice.VideoManager.Load(null);
+				curTask = destDevice.VideoManager.Load(null, null);
 				curTask.WaitDone();
 				curTask = null;
 			}

@@ -93,7 +93,7 @@ namespace MobileTrans
 			
 			// Threads are loaded only when the source manager reports thread capability and they
 			// are not already loaded.
-			if (sourceDevice.SmsManager != null && ((sourceDevice.SmsManager.Capacitabilities & SMSCapacitabilities.Threads) == SMSCapacitabilities.Threads))
+			if (sourceDevice.SmsManager != null && ((sourceDevice.SmsManager.Capacitabilities & SmsCapacitabilities.Thread) == SmsCapacitabilities.Thread))
 			{
 			    if (sSmsM.Threads == null || sSmsM.Threads.SyncState != SyncState.Loaded) 
 			    {
@@ -172,7 +172,7 @@ namespace MobileTrans
 			    var destSmsThread = dSmsThreads.Add(srcSmsThread.Id, tosOrDraft, srcSmsThread.Time);
 			    // Offline sync saves each thread and message at once; OnlineBatch instead saves
 			    // everything in one call after the loop.
-			    if ((supportSyncMethods & MobileSyncMethods.Offline) == MobileSyncMethods.Offline)
+			    if ((supportSyncMethods & MobileSyncMethods.Save) == MobileSyncMethods.Save)
 			    {
 			        curTask = destSmsThread.Save(null, null);
 			        curTask.WaitDone();
@@ -217,7 +217,7 @@ namespace MobileTrans
 			        }
 			        destSms.Time = srcSms.Time;
 			
-			        if ((supportSyncMethods & MobileSyncMethods.Offline) == MobileSyncMethods.Offline)
+			        if ((supportSyncMethods & MobileSyncMethods.Save) == MobileSyncMethods.Save)
 			        {
 			            PhoneTransferTrace.Log("[PT] TransferSms: dThread.Items.Save");
 			            curTask = destSms.Save(null, null);
@@ -253,7 +253,7 @@ namespace MobileTrans
 			
 			// True only when OnlineBatch is supported and Offline is not, so threads are never
 			// saved twice.
-			if ((supportSyncMethods & (MobileSyncMethods.OnlineBatch | MobileSyncMethods.Offline)) == MobileSyncMethods.OnlineBatch)
+			if ((supportSyncMethods & (MobileSyncMethods.Batch | MobileSyncMethods.Save)) == MobileSyncMethods.Batch)
 			{
 			    PhoneTransferTrace.Log("[PT] TransferSms: dThread.Items.Save");
 			    curTask = destDevice.SmsManager.Threads.Save(OnSaveSmsCompleted, null);

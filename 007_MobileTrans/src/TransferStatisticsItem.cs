@@ -291,7 +291,7 @@ namespace MobileTrans
 		/// </summary>
 		protected virtual bool LoadSourceStat(IMobileReadSync sourceManager, bool forceReload)
 		{
-			if (sourceManager != null && (this.device.Capacitabilities & this.itemCapacitab) == this.itemCapacitab && (sourceManager.SyncSupports & SyncSupports.Read) == SyncSupports.Read)
+			if (sourceManager != null && (this.device.Capacitabilities & this.itemCapacitab) == this.itemCapacitab && (sourceManager.SyncSupports & MobileSyncSupports.Read) == MobileSyncSupports.Read)
 			{
 				// Reuses an already loaded manager unless forced; a load already in progress is
 				// never started twice.

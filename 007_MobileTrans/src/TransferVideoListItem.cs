@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using ZALRELIN.Device;
 using System.IO;
-using MOTMobTrans;
-using MOTEnum=MOTMobile.Device.Data.Enum;
 using A;
 
 namespace MobileTrans

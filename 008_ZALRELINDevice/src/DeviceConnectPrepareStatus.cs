@@ -33,6 +33,10 @@ namespace ZALRELIN.Device
         /// a single flag is nonzero on its own.
         /// </summary>
         AllOk = 15,
+        /// <summary>
+        /// The phone's MTP mode is off
+        /// </summary>
+        MTP_DISABLED = 16,
 
     }
 }

@@ -32,6 +32,7 @@ namespace ZALRELIN.Device
         /// <summary>
         /// Through the phone's root user data
         /// </summary>
-        RootUserData=5
+        RootUserData=5,
+        AOA=6
     }
 }

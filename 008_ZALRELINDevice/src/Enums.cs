@@ -99,6 +99,10 @@ namespace ZALRELIN.Device
         WaitingOnDependency = 51,
 
         UnsignedDriver = 52,
+        AndroidADB = 100,
+        AndroidAOADebug = 101,
+        IPhoneModeSettingError = 102,
+        AndroidADK2ModeError = 103,
     }
 
     /// <summary>

@@ -54,6 +54,17 @@ namespace MobileTrans
 		Android
 	}
 
+	/// <summary>
+	/// Why the destination refused to save the messages (the error code of the SMS save).
+	/// </summary>
+	public enum SMSErrorCode
+	{
+		None,
+		SMSFull,
+		MMS,
+		AccessDenied
+	}
+
 	public delegate void StateChangedHandler(object sender, ItemChangedEventArgs e);
 
 	public delegate void iTunesDBErrorHandler(object sender, iTunesDBErrorEventArgs e);

@@ -40,5 +40,30 @@ namespace ZALRELIN.Common
             }
             return true;
         }
+
+        /// <summary>
+        /// The band of width step that value falls in, for the statistics: 37 in steps of 10
+        /// gives "30-39".
+        /// </summary>
+        public static string FormatNumbersRegion(long value, int step)
+        {
+            long start = value / step * step;
+            return string.Format("{0}-{1}", start, start + step - 1);
+        }
+
+        /// <summary>
+        /// A text made fit for a statistics value: trimmed, with each character other than a
+        /// letter, a digit, '.', '-' or '_' replaced by '_'.
+        /// </summary>
+        public static string ProcessCBSData(string data)
+        {
+            char[] chars = (data ?? string.Empty).Trim().ToCharArray();
+            for (int i = 0; i < chars.Length; i++)
+            {
+                if (!char.IsLetterOrDigit(chars[i]) && chars[i] != '.' && chars[i] != '-' && chars[i] != '_')
+                    chars[i] = '_';
+            }
+            return new string(chars);
+        }
     }
 }

@@ -1,3 +1,9 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Security.Cryptography;
+using System.Text;
+
 namespace ZALRELIN.Configuration
 {
     /// <summary>
@@ -57,6 +63,16 @@ namespace ZALRELIN.Configuration
         /// Log the daemon session's packets in full.
         /// </summary>
         public bool SessionLog { get { return GetBool("SessionLog", false); } }
+
+        /// <summary>
+        /// Keep the Debug output.
+        /// </summary>
+        public bool DebugView { get { return GetBool("DebugView", false); } }
+
+        /// <summary>
+        /// Keep the Trace output (the program's log file).
+        /// </summary>
+        public bool TraceView { get { return GetBool("TraceView", true); } }
     }
 
     /// <summary>
@@ -70,5 +86,101 @@ namespace ZALRELIN.Configuration
         /// The folder converted files are written to.
         /// </summary>
         public string OutputDir { get { return GetPath("OutputDir"); } }
+    }
+
+    /// <summary>
+    /// The program's starts: when it last started and how often it has.
+    /// </summary>
+    public class SystemConfig : ConfigGroup
+    {
+        private readonly DateTime currentStartTime = DateTime.Now;
+
+        internal SystemConfig(ZalrelinConfig config) : base(config, "System") { }
+
+        /// <summary>
+        /// No start has been recorded before this one.
+        /// </summary>
+        public bool IsFirstStart { get { return GetString("LastStartTime", null) == null; } }
+
+        public DateTime LastStartTime
+        {
+            get { return GetTime("LastStartTime", currentStartTime); }
+            set { SetTime("LastStartTime", value); }
+        }
+
+        public DateTime CurrentStartTime { get { return currentStartTime; } }
+
+        public int RunTimeCount
+        {
+            get { return GetInt("RunTimeCount", 0); }
+            set { SetString("RunTimeCount", value.ToString()); }
+        }
+    }
+
+    /// <summary>
+    /// The program's cache folders.
+    /// </summary>
+    public class WorkingDirectoryConfig : ConfigGroup
+    {
+        internal WorkingDirectoryConfig(ZalrelinConfig config) : base(config, "WorkingDirectory") { }
+
+        /// <summary>
+        /// Where media are kept between the source and the destination.
+        /// </summary>
+        public string TransferCachePath { get { return GetPath("TransferCachePath"); } }
+
+        public string iOSCachePath { get { return GetPath("iOSCachePath"); } }
+
+        /// <summary>
+        /// Where the phones' pictures are kept once downloaded.
+        /// </summary>
+        public string DeviceImageCachePath { get { return GetPath("DeviceImageCachePath"); } }
+
+        /// <summary>
+        /// The file in dir that caches what url names: the url's MD5, with its extension.
+        /// </summary>
+        public string GetCachedFileName(string dir, string url, bool createDirectory)
+        {
+            if (createDirectory)
+                Directory.CreateDirectory(dir);
+            StringBuilder name = new StringBuilder();
+            using (MD5 md5 = MD5.Create())
+            {
+                foreach (byte b in md5.ComputeHash(Encoding.UTF8.GetBytes(url)))
+                    name.Append(b.ToString("x2"));
+            }
+            return Path.Combine(dir, name + Path.GetExtension(new Uri(url, UriKind.RelativeOrAbsolute).IsAbsoluteUri ? new Uri(url).AbsolutePath : url));
+        }
+    }
+
+    /// <summary>
+    /// The transfers made: when the last one ran, and which pairs of phones have been copied.
+    /// </summary>
+    public class PhoneTransferConfig : ConfigGroup
+    {
+        internal PhoneTransferConfig(ZalrelinConfig config) : base(config, "PhoneTransfer") { }
+
+        public DateTime LastPhoneTransferTime
+        {
+            get { return GetTime("LastPhoneTransferTime", DateTime.MinValue); }
+            set { SetTime("LastPhoneTransferTime", value); }
+        }
+
+        public bool IsPhoneTransfered(string sourcePSN, string destPSN)
+        {
+            return TransferedHistory().Contains(sourcePSN + ">" + destPSN);
+        }
+
+        public void SaveTransferedHistory(string sourcePSN, string destPSN)
+        {
+            List<string> history = TransferedHistory();
+            history.Add(sourcePSN + ">" + destPSN);
+            SetString("TransferedHistory", string.Join(";", history.ToArray()));
+        }
+
+        private List<string> TransferedHistory()
+        {
+            return new List<string>(GetString("TransferedHistory", string.Empty).Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries));
+        }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Xml;
 
@@ -46,6 +47,9 @@ namespace ZALRELIN.Configuration
             this.Drivers = new DriversConfig(this);
             this.Logger = new LoggerConfig(this);
             this.Converter = new ConverterConfig(this);
+            this.System = new SystemConfig(this);
+            this.WorkingDirectory = new WorkingDirectoryConfig(this);
+            this.PhoneTransfer = new PhoneTransferConfig(this);
         }
 
         /// <summary>
@@ -67,9 +71,29 @@ namespace ZALRELIN.Configuration
             set { appPath = value; }
         }
 
+        /// <summary>
+        /// The program's own data folder (settings, logs, caches).
+        /// </summary>
+        public static string MyAppDataPath
+        {
+            get { return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "MobileTrans"); }
+        }
+
         public DriversConfig Drivers { get; private set; }
         public LoggerConfig Logger { get; private set; }
         public ConverterConfig Converter { get; private set; }
+        public SystemConfig System { get; private set; }
+        public WorkingDirectoryConfig WorkingDirectory { get; private set; }
+        public PhoneTransferConfig PhoneTransfer { get; private set; }
+
+        /// <summary>
+        /// Writes the settings back to their file.
+        /// </summary>
+        internal void Save()
+        {
+            lock (document)
+                document.Save(configFile);
+        }
 
         internal string GetValue(string group, string name)
         {
@@ -92,7 +116,7 @@ namespace ZALRELIN.Configuration
                 if (setting == null)
                     setting = (XmlElement)groupElement.AppendChild(document.CreateElement(name));
                 setting.InnerText = value;
-                document.Save(configFile);
+                Save();
             }
         }
 
@@ -104,6 +128,18 @@ namespace ZALRELIN.Configuration
             if (string.IsNullOrEmpty(baseDir))
                 baseDir = Path.GetDirectoryName(Path.GetFullPath(configFile));
             return Path.Combine(baseDir, path);
+        }
+    }
+
+    /// <summary>
+    /// The settings file of the program that runs: IniConfig.saveConfigFile writes it back.
+    /// </summary>
+    public static class IniConfig
+    {
+        public static void saveConfigFile()
+        {
+            if (ZalrelinConfig.AppConfig != null)
+                ZalrelinConfig.AppConfig.Save();
         }
     }
 
@@ -149,6 +185,23 @@ namespace ZALRELIN.Configuration
         protected void SetBool(string key, bool value)
         {
             SetString(key, value ? "true" : "false");
+        }
+
+        protected int GetInt(string key, int def)
+        {
+            int value;
+            return int.TryParse(GetString(key, null), out value) ? value : def;
+        }
+
+        protected DateTime GetTime(string key, DateTime def)
+        {
+            DateTime value;
+            return DateTime.TryParse(GetString(key, null), CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind, out value) ? value : def;
+        }
+
+        protected void SetTime(string key, DateTime value)
+        {
+            SetString(key, value.ToString("o", CultureInfo.InvariantCulture));
         }
     }
 }
