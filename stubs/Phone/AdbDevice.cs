@@ -95,6 +95,7 @@ namespace StandInPhone
 
             void Handle(uint cmd, uint arg0, uint arg1, byte[] data)
             {
+                if (Log.Debug) Log.Write(string.Format("adb <- {0} {1} {2} ({3} bytes)", Encoding.ASCII.GetString(BitConverter.GetBytes(cmd)), arg0, arg1, data.Length));
                 switch (cmd)
                 {
                     case A_CNXN:
@@ -189,6 +190,7 @@ namespace StandInPhone
             internal void Send(uint cmd, uint arg0, uint arg1, byte[] data)
             {
                 int len = data == null ? 0 : data.Length;
+                if (Log.Debug) Log.Write(string.Format("adb -> {0} {1} {2} ({3} bytes)", Encoding.ASCII.GetString(BitConverter.GetBytes(cmd)), arg0, arg1, len));
                 uint sum = 0;
                 for (int i = 0; i < len; i++) sum += data[i];
                 byte[] head = new byte[24];

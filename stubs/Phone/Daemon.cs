@@ -275,8 +275,10 @@ namespace StandInPhone
             {
                 if (Array.IndexOf(skip, f.Name) >= 0) continue;
                 XmlElement old = stored[f.Name];
-                if (old != null) stored.RemoveChild(old);
-                if (f.HasChildNodes || f.HasAttributes) stored.AppendChild(Clean(f, stored.OwnerDocument));
+                bool keep = f.HasChildNodes || f.HasAttributes;
+                if (old != null && keep) stored.ReplaceChild(Clean(f, stored.OwnerDocument), old);
+                else if (old != null) stored.RemoveChild(old);
+                else if (keep) stored.AppendChild(Clean(f, stored.OwnerDocument));
             }
         }
 

@@ -13,12 +13,15 @@ using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using System.Xml;
+using Mono.Unix;
+using Mono.Unix.Native;
 
 namespace StandInPhone
 {
     static class Log
     {
         public static string Name = "phone";
+        public static bool Debug = Environment.GetEnvironmentVariable("PHONE_DEBUG") == "1";
         static readonly object sync = new object();
 
         public static void Write(string text)
@@ -180,15 +183,22 @@ namespace StandInPhone
             new AdbDevice(phone, listener).Start();
             Log.Write("stand-in phone '" + phone.Prop("ro.product.model") + "' listening on " + serial);
 
-            Console.CancelKeyPress += (s, e) => { e.Cancel = true; Unplug(); Environment.Exit(0); };
+            // Ctrl-C, kill and a closed terminal unplug the phone before it exits.
+            var signals = new[] { new UnixSignal(Signum.SIGINT), new UnixSignal(Signum.SIGTERM), new UnixSignal(Signum.SIGHUP) };
+            new Thread(() => { UnixSignal.WaitAny(signals); Unplug(); Environment.Exit(0); }) { IsBackground = true }.Start();
             AppDomain.CurrentDomain.ProcessExit += (s, e) => Unplug();
 
-            // Plug in, and plug in again whenever the adb server no longer lists this phone.
+            // Plug in, and plug in again whenever the adb server no longer lists this phone (or
+            // has kept it offline, e.g. from an earlier run on this port).
+            int offline = 0;
             while (!exiting)
             {
                 try
                 {
-                    if (!Listed()) Log.Write(RunAdb("connect " + serial).Trim());
+                    string state = State();
+                    offline = state == "offline" ? offline + 1 : 0;
+                    if (offline >= 3) { Log.Write(RunAdb("disconnect " + serial).Trim()); state = null; offline = 0; }
+                    if (state == null && !exiting) Log.Write(RunAdb("connect " + serial).Trim());
                 }
                 catch (Exception ex) { Log.Write("adb: " + ex.Message); }
                 Thread.Sleep(2000);
@@ -196,14 +206,15 @@ namespace StandInPhone
             return 0;
         }
 
-        static bool Listed()
+        /// <summary>This phone's state in `adb devices`, null when it isn't listed.</summary>
+        static string State()
         {
             foreach (string line in RunAdb("devices").Split('\n'))
             {
                 string[] cols = line.Trim().Split('\t');
-                if (cols.Length >= 2 && cols[0] == serial) return true;
+                if (cols.Length >= 2 && cols[0] == serial) return cols[1].Trim();
             }
-            return false;
+            return null;
         }
 
         static void Unplug()

@@ -22,8 +22,16 @@ namespace StandInPhone
         public string Run(string cmdline)
         {
             var output = new StringBuilder();
-            foreach (List<string> words in Split(cmdline))
+            foreach (List<string> command in Split(cmdline))
             {
+                // Redirections (</dev/null, >file, 2>&1) are dropped: output always goes back to adb.
+                var words = new List<string>();
+                for (int i = 0; i < command.Count; i++)
+                {
+                    string t = command[i].TrimStart('0', '1', '2');
+                    if (t.StartsWith("<") || t.StartsWith(">")) { if (t == "<" || t == ">" || t == ">>") i++; continue; }
+                    words.Add(command[i]);
+                }
                 if (words.Count == 0) continue;
                 Log.Write("shell: " + string.Join(" ", words));
                 output.Append(RunOne(words));

@@ -241,7 +241,7 @@ namespace StandInPhone
             }
             if (kind == "audio")
             {
-                if (probe.TryGetValue("title", out v)) SetText(e, "name", v);
+                SetText(e, "name", probe.TryGetValue("title", out v) ? v : Path.GetFileNameWithoutExtension(local));
                 Category(e, "album", probe.TryGetValue("album", out v) ? v : Path.GetFileName(dir));
                 Category(e, "artist", probe.TryGetValue("artist", out v) ? v : "<unknown>");
                 Category(e, "genre", probe.TryGetValue("genre", out v) ? v : null);
