@@ -44,10 +44,27 @@ namespace StandInPhone
                     doc = new XmlDocument { XmlResolver = null, PreserveWhitespace = false };
                     string path = Path.Combine(Root, file);
                     if (File.Exists(path)) doc.Load(path);
-                    else doc.AppendChild(doc.CreateElement(rootName));
+                    else
+                    {
+                        doc.AppendChild(doc.CreateComment(" Stand-in phone: " + rootName + " (" + Stands(file) + "), kept by the stand-in phone. "));
+                        doc.AppendChild(doc.CreateElement(rootName));
+                    }
                     docs[file] = doc;
                 }
                 return doc.DocumentElement;
+            }
+        }
+
+        static string Stands(string file)
+        {
+            switch (file)
+            {
+                case "media.xml": return "the media store, kept in step with sdcard/";
+                case "apps.xml": return "the package manager";
+                case "sms.xml": return "the SMS provider";
+                case "calllog.xml": return "the call log provider";
+                case "contacts.xml": case "contactgroups.xml": return "the contacts provider";
+                default: return "the phone's settings";
             }
         }
 
