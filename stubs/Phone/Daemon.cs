@@ -98,7 +98,9 @@ namespace StandInPhone
             }
             catch (Exception ex)
             {
-                if (!(ex is IOException || ex is ObjectDisposedException)) Log.Write("daemon session: " + ex.Message);
+                // A program that goes without </session> ends the document early: that is a drop, not a fault.
+                if (ex is XmlException && ex.Message.Contains("end of file")) Log.Write("daemon: session dropped without </session>");
+                else if (!(ex is IOException || ex is ObjectDisposedException)) Log.Write("daemon session: " + ex.Message);
             }
             finally
             {
