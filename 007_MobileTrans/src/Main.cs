@@ -1,0 +1,13 @@
+using MonoMac.AppKit;
+
+namespace MobileTrans
+{
+	class MainClass
+	{
+		static void Main(string[] args)
+		{
+			NSApplication.Init();
+			NSApplication.Main(args);
+		}
+	}
+}
