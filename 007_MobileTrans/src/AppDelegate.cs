@@ -78,14 +78,14 @@ namespace MobileTrans
 
 
 
-            // The steps below run in order. checkMobileGoAdb needs ZalrelinConfig.AppPath, which
-            // initConfig sets. InitLog reads Config.Logger, so it must follow initConfig.
+            // The steps below run in order. checkMobileTransferAdb and checkMobileGoAdb need
+            // ZalrelinConfig.AppPath, which initConfig sets. InitLog reads Config.Logger, so it must follow initConfig.
             // SetupHelper reads registerManager, so SetupRegistration must come first.
             TunesUtils.CloseiTunesAutoSync ();
 
-            checkMobileTransferAdb();
-
             initConfig();
+
+            checkMobileTransferAdb();
 
             InitLog();
 
