@@ -5,7 +5,6 @@
 // thread the first time one is needed (as in tests).
 using System;
 using System.Collections.Concurrent;
-using System.Collections.Generic;
 using System.IO;
 using System.Runtime.ExceptionServices;
 using System.Threading;
@@ -133,23 +132,12 @@ namespace MonoMac.Foundation {
 	[Register ("NSNotificationCenter", true)]
 	public class NSNotificationCenter : NSObject {
 		public static readonly NSNotificationCenter DefaultCenter = new NSNotificationCenter ();
-		readonly List<KeyValuePair<string, Action<NSNotification>>> observers = new List<KeyValuePair<string, Action<NSNotification>>> ();
 
+		// No stand-in posts a notification the program observes (the licence manager never
+		// changes the registration), so an observer is only taken.
 		public NSObject AddObserver (string aName, Action<NSNotification> notify)
 		{
-			lock (observers)
-				observers.Add (new KeyValuePair<string, Action<NSNotification>> (aName, notify));
 			return this;
-		}
-
-		internal void Post (string aName, NSObject obj)
-		{
-			List<KeyValuePair<string, Action<NSNotification>>> all;
-			lock (observers)
-				all = new List<KeyValuePair<string, Action<NSNotification>>> (observers);
-			foreach (var o in all)
-				if (o.Key == aName)
-					o.Value (new NSNotification (aName, obj));
 		}
 	}
 

@@ -40,10 +40,6 @@ namespace MonoMac.ObjCRuntime {
 		public string ClassName {
 			get { return GetType ().GetCustomAttribute<NativeClassAttribute> ().Name; }
 		}
-
-		protected NSObject Managed {
-			get { return Runtime.GetNSObject (Self); }
-		}
 	}
 
 	public static class Runtime {
@@ -204,12 +200,6 @@ namespace MonoMac.ObjCRuntime {
 			return export?.Selector;
 		}
 
-		internal static ParameterInfo[] ParametersOf (IntPtr receiver, string sel)
-		{
-			var obj = GetNSObject (receiver);
-			return obj == null ? null : FindManaged (obj.GetType (), sel)?.GetParameters ();
-		}
-
 		static object Call (MethodInfo m, object target, string nativeClass, string sel, object[] args)
 		{
 			var ps = m.GetParameters ();
@@ -241,8 +231,13 @@ namespace MonoMac.ObjCRuntime {
 			if (v is string s) {
 				if (t == typeof (bool))
 					return s == "1" || s.Equals ("true", StringComparison.OrdinalIgnoreCase) || s.Equals ("yes", StringComparison.OrdinalIgnoreCase);
-				if (t.IsEnum)
-					return int.TryParse (s, out var n) ? Enum.ToObject (t, n) : Enum.Parse (t, s, true);
+				if (t.IsEnum) {
+					if (int.TryParse (s, out var n))
+						return Enum.ToObject (t, n);
+					// A member by its name, or by its last part (Contacts for kTransferContent_Contacts).
+					var name = Enum.GetNames (t).FirstOrDefault (e => e.Equals (s, StringComparison.OrdinalIgnoreCase) || e.EndsWith ("_" + s, StringComparison.OrdinalIgnoreCase));
+					return name != null ? Enum.Parse (t, name) : throw new FormatException (t.Name + " has no " + s);
+				}
 				if (t.IsAssignableFrom (typeof (NSString)))
 					return new NSString (s);
 				if (t == typeof (IntPtr))

@@ -7,14 +7,12 @@ namespace MonoMac.StandIns {
 
 	[NativeClass ("IMRegisterMgr")]
 	class IMRegisterMgr : NativeObject {
-		string publicKey;
-
+		// The public key is taken and kept nowhere: no serial is ever checked against it.
 		[Export ("loadKey:pid:")]
-		bool LoadKey (string key, string pid)
-		{
-			publicKey = key;
-			return !string.IsNullOrEmpty (key);
-		}
+		bool LoadKey (string key, string pid) => !string.IsNullOrEmpty (key);
+
+		[Export ("verifySN:sn:")]
+		bool VerifySN (string email, string sn) => false;
 
 		[Export ("registerEmail:sn:")]
 		bool RegisterEmail (string email, string sn) => false;
