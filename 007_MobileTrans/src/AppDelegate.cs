@@ -211,9 +211,9 @@ namespace MobileTrans
                 if (IsRegistered ()) {
                     helper.LocalRegisterEmail (this.registerManager.RegEmail ());
                 }
-            } else if (result == CBSRegCheckResult.rError) {
+            } else if (result == CBSRegCheckResult.rWarning) {
                 TransUtils.WarnRegistration (message, false);
-            } else if (result == CBSRegCheckResult.rQuit) {
+            } else if (result == CBSRegCheckResult.rError) {
                 NSUserDefaults.StandardUserDefaults.RemoveObject ("RegEmail");
 				NSUserDefaults.StandardUserDefaults.RemoveObject ("RegInfo");
                 NSUserDefaults.ResetStandardUserDefaults();
