@@ -249,7 +249,9 @@ namespace MobileTrans
 				Console.WriteLine("SafeDeviceInserted... " + device.DeviceInfo.SerialNumber);
 				
 				// The destination slot fills first and the source slot second. A third device gets
-				// neither slot but still counts toward the connected total shown in the UI.
+				// neither slot but still counts toward the connected total shown in the UI. Phones
+				// plugged together are placed one at a time.
+				lock (this)
 				if (destDeviceControl.Device == null)
 				{
 					destDeviceControl.Device = device;

@@ -366,7 +366,7 @@ namespace ZALRELIN.Device.Android
 		}
 
 		/// <summary>
-		/// A localPort of 0 first tries 7767. Otherwise, or if that fails, it scans upward for a
+		/// A localPort of 0 first tries 7767 when no other phone holds it. Otherwise, or if that fails, it scans upward for a
 		/// port netstat reports free and forwards it. Each adb failure moves on to the next port.
 		/// On success localPort holds the port used. Device offline still throws out of the loop.
 		/// </summary>
@@ -379,7 +379,7 @@ namespace ZALRELIN.Device.Android
 				if (localPort == 0)
 				{
 					localPort = 7767;
-					if (Forward(taskMgr, localPort, remotePort, deviceSN))
+					if (PortIsAvailable(localPort) && Forward(taskMgr, localPort, remotePort, deviceSN))
 					{
 						return true;
 					}
