@@ -9,16 +9,6 @@ using System.Threading;
 using Syromex.Multimedia.Converter.MediaBox;
 using Syromex.Multimedia.Interfaces;
 
-namespace A
-{
-    internal class AssemblyInfoAttribute : Attribute
-    {
-        public AssemblyInfoAttribute(String str)
-        {
-        }
-    }
-}
-
 namespace Syromex.Multimedia.Converter
 {
     public struct EncodeClipTime
@@ -194,6 +184,7 @@ namespace Syromex.Multimedia.Converter
                 // keep calling back.
                 WSMediaConverterLib.addConvertFile(UpdateProgress, convertSource.FileName, param, OutputFile);
             }
+            WSMediaConverterLib.start();
             return 0;
         }
 
