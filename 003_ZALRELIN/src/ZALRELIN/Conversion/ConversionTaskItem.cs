@@ -96,10 +96,13 @@ namespace ZALRELIN.Conversion
 
         /// <summary>
         /// Called on the engine's thread. Complete ends the job whether it made a file or not; the
-        /// final 100% is reported by AsyncTask once the file is checked.
+        /// final 100% is reported by AsyncTask once the file is checked. Reports after a cancel
+        /// are dropped.
         /// </summary>
         int IMediaConvertProgress.OnProgress(MediaEncodingStep step, int progress, int progressMax)
         {
+            if (IsCompleted)
+                return 1;
             stateText = step.ToString();
             if (step == MediaEncodingStep.Complete)
                 ended.Set();
