@@ -281,7 +281,7 @@ public ConnectController ()
 		}
 
 		/// <summary>
-		/// Only the destination-side controller updates the shared content list. A category is
+		/// Only the source-side controller, which loads the statistics, updates the shared content list. A category is
 		/// enabled only when both phones finished loading it, the category is supported, and it
 		/// holds at least one item. A category that is not enabled is shown unchecked even if
 		/// SaveChecked is set.
@@ -289,7 +289,7 @@ public ConnectController ()
 		private void OnStatItemLoaded(TransferStatisticsItem item, TransferContent content)
 		{
 			BeginInvokeOnMainThread(delegate {
-				if (transUI != null && deviceType == DeviceTypes.Destination)
+				if (transUI != null && deviceType == DeviceTypes.Source)
 				{
 					bool bothLoaded = item.SourceState == UpdateState.Loaded && item.DestState == UpdateState.Loaded;
 					bool enabled = !item.NotSupport && bothLoaded && item.TotalCount > 0;

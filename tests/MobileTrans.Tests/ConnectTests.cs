@@ -1,0 +1,55 @@
+using System;
+using System.Threading;
+using Xunit;
+using ZALRELIN.Device;
+using ZALRELIN.DeviceManagement;
+
+namespace MobileTrans.Tests
+{
+	public class ConnectTests
+	{
+		static int Load(IMobileReadSync list)
+		{
+			Assert.True(list.Load(null, null).WaitDone(), "loading failed");
+			var collection = list as System.Collections.ICollection;
+			return collection == null ? -1 : collection.Count;
+		}
+
+		[Fact]
+		public void PluggedPhoneConnectsAndItsInfoAndCountsComeBack()
+		{
+			using (var phone = new StandInPhone("alice"))
+			{
+				IMobileDevice device = phone.Connect();
+				Assert.True(device.IsOnline);
+				Assert.Equal(A.DevicePlatform.Android, device.DeviceInfo.OSPlatform);
+				Assert.True(device.DeviceInfo.Load(null, null).WaitDone());
+				Assert.EndsWith("A1", device.DeviceInfo.DisplayName);
+				Assert.Equal(3, Load(device.ContactManager.Contacts));
+				Assert.Equal(2, Load(device.SmsManager.Threads));
+				Load(device.PhotoManager);
+				Assert.Equal(3, device.PhotoManager.PhotoCount);
+			}
+		}
+
+		[Fact]
+		public void UnpluggedPhoneIsReportedRemoved()
+		{
+			using (var phone = new StandInPhone("bob"))
+			{
+				IMobileDevice device = phone.Connect();
+				var disconnected = new ManualResetEvent(false);
+				device.DisConnected += (s, e) => disconnected.Set();
+				phone.Unplug();
+				Assert.True(disconnected.WaitOne(30000), "the device did not see the phone go");
+				IMobileDevice removed = null;
+				MobileDeviceEventHandler handler = d => removed = d;
+				DeviceManager.DeviceRemoved += handler;
+				DeviceManager.OnDeviceArrival(phone.Serial, "null", 0x18d1, 0x4ee7, phone.Serial, false);
+				DeviceManager.DeviceRemoved -= handler;
+				Assert.Same(device, removed);
+				Assert.DoesNotContain(device, DeviceManager.Devices);
+			}
+		}
+	}
+}

@@ -1,0 +1,131 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Threading;
+using Xunit;
+using ZALRELIN.Configuration;
+using ZALRELIN.Device;
+using ZALRELIN.DeviceManagement;
+
+namespace MobileTrans.Tests
+{
+	/// <summary>
+	/// A stand-in phone (stubs/Phone) started on a copy of one of the sample phones, plugged into
+	/// the machine's adb; Device is the program's own AndroidDevice for it, made by DeviceManager.
+	/// </summary>
+	public sealed class StandInPhone : IDisposable
+	{
+		static int nextPort = 6040 + new Random().Next(0, 5) * 10;
+		readonly Process process;
+		public readonly string Folder;
+		public readonly string Serial;
+		public IMobileDevice Device;
+
+		public static string RepoRoot
+		{
+			get
+			{
+				string dir = AppDomain.CurrentDomain.BaseDirectory;
+				while (!File.Exists(Path.Combine(dir, "MobileTrans.sln")))
+					dir = Path.GetDirectoryName(dir);
+				return dir;
+			}
+		}
+
+		public static void UseProgramConfig()
+		{
+			if (ZalrelinConfig.AppConfig == null)
+			{
+				string home = Path.Combine(Path.GetTempPath(), "mt-config-" + Process.GetCurrentProcess().Id);
+				Directory.CreateDirectory(home);
+				string config = Path.Combine(home, "IniConfig.xml");
+				File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "IniConfig.xml"), config, true);
+				ZalrelinConfig.AppConfig = new ZalrelinConfig(config, SwitchNames.MasterSwitch, 1125, "moblieTransferMac");
+			}
+		}
+
+		public StandInPhone(string sample)
+		{
+			UseProgramConfig();
+			Folder = Path.Combine(Path.GetTempPath(), "phone-" + sample + "-" + Guid.NewGuid().ToString("N"));
+			Copy(Path.Combine(RepoRoot, "stubs", "phones", sample), Folder);
+			int port = Interlocked.Add(ref nextPort, 1);
+			Serial = "127.0.0.1:" + port;
+			string exe = Path.Combine(RepoRoot, "stubs", "Phone", "bin", "Debug", "net48", "Phone.exe");
+			process = Process.Start(new ProcessStartInfo("mono", string.Format("\"{0}\" \"{1}\" --port {2}", exe, Folder, port))
+			{
+				UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true,
+			});
+			process.OutputDataReceived += (s, e) => { };
+			process.ErrorDataReceived += (s, e) => { };
+			process.BeginOutputReadLine();
+			process.BeginErrorReadLine();
+			for (int i = 0; i < 100 && !Adb("devices").Contains(Serial + "\tdevice"); i++)
+				Thread.Sleep(200);
+			Assert.Contains(Serial + "\tdevice", Adb("devices"));
+		}
+
+		/// <summary>
+		/// Plugs the phone in as the USB notifier does: DeviceManager makes its device.
+		/// </summary>
+		public IMobileDevice Plug()
+		{
+			IMobileDevice inserted = null;
+			MobileDeviceEventHandler handler = d => inserted = d;
+			DeviceManager.DeviceInserted += handler;
+			DeviceManager.OnDeviceArrival(Serial, "null", 0x18d1, 0x4ee7, Serial, true);
+			DeviceManager.DeviceInserted -= handler;
+			Device = inserted;
+			return inserted;
+		}
+
+		public IMobileDevice Connect()
+		{
+			Plug();
+			Assert.True(Device.Connect(), "the phone did not connect");
+			return Device;
+		}
+
+		public static string Adb(string args)
+		{
+			var p = Process.Start(new ProcessStartInfo("/usr/bin/adb", args) { UseShellExecute = false, RedirectStandardOutput = true });
+			string output = p.StandardOutput.ReadToEnd();
+			p.WaitForExit();
+			return output;
+		}
+
+		static void Copy(string from, string to)
+		{
+			Directory.CreateDirectory(to);
+			foreach (string file in Directory.GetFiles(from))
+				File.Copy(file, Path.Combine(to, Path.GetFileName(file)));
+			foreach (string dir in Directory.GetDirectories(from))
+				Copy(dir, Path.Combine(to, Path.GetFileName(dir)));
+		}
+
+		/// <summary>
+		/// Unplugs the phone: its process ends and it leaves adb.
+		/// </summary>
+		public void Unplug()
+		{
+			if (!process.HasExited)
+			{
+				Process.Start("kill", "-TERM " + process.Id).WaitForExit();
+				process.WaitForExit(10000);
+			}
+		}
+
+		public void Dispose()
+		{
+			if (Device != null)
+			{
+				Device.DisConnect();
+				DeviceManager.OnDeviceArrival(Serial, "null", 0x18d1, 0x4ee7, Serial, false);
+				// Disposed here, so that no finalizer runs adb while the test domain unloads.
+				((IDisposable)Device).Dispose();
+			}
+			Unplug();
+			try { Directory.Delete(Folder, true); } catch (IOException) { }
+		}
+	}
+}
