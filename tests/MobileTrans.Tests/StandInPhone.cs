@@ -44,11 +44,13 @@ namespace MobileTrans.Tests
 			}
 		}
 
-		public StandInPhone(string sample)
+		public StandInPhone(string sample, Action<string> prepare = null)
 		{
 			UseProgramConfig();
 			Folder = Path.Combine(Path.GetTempPath(), "phone-" + sample + "-" + Guid.NewGuid().ToString("N"));
 			Copy(Path.Combine(RepoRoot, "stubs", "phones", sample), Folder);
+			if (prepare != null)
+				prepare(Folder);
 			int port = Interlocked.Add(ref nextPort, 1);
 			Serial = "127.0.0.1:" + port;
 			string exe = Path.Combine(RepoRoot, "stubs", "Phone", "bin", "Debug", "net48", "Phone.exe");

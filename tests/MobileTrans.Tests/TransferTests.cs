@@ -1,0 +1,93 @@
+using System;
+using System.IO;
+using System.Text.RegularExpressions;
+using System.Threading;
+using MobileTrans.UI;
+using MonoMac.Host;
+using Xunit;
+
+namespace MobileTrans.Tests
+{
+	/// <summary>
+	/// Each content copied between two stand-in phones by the program's own TransferController,
+	/// with the phones connected through DeviceManager and AndroidDevice as the program connects
+	/// them; what the destination phone holds afterwards is read from its folder.
+	/// </summary>
+	[Collection("phones")]
+	public class TransferTests
+	{
+		/// <summary>
+		/// Copies what param ticks from alice to bob; trialCount is the trial's contact limit
+		/// (int.MaxValue: no limit, as behind the trial check). Returns bob's folder.
+		/// </summary>
+		static void Copy(TransferParam param, TransferStatisticsItem content, Action<StandInPhone, StandInPhone> check, int trialCount = int.MaxValue, Action<string> prepareSource = null)
+		{
+			using (var source = new StandInPhone("alice", prepareSource))
+			using (var dest = new StandInPhone("bob"))
+			{
+				var sourceDevice = source.Connect();
+				var destDevice = dest.Connect();
+				// The counts are loaded first, as the program's statistics do before Copy is enabled.
+				var loaded = new ManualResetEvent(false);
+				content.itemLoaded += (s, e) => loaded.Set();
+				content.LoadStat(sourceDevice, destDevice, false);
+				Assert.True(loaded.WaitOne(60000), "the counts did not load");
+				var controller = new TransferController(destDevice, sourceDevice, param, trialCount, new Transface());
+				var state = TransferWorkState.None;
+				var closer = new Thread(() => {
+					while ((state = controller.CurrentState) == TransferWorkState.None || state == TransferWorkState.Working)
+						Thread.Sleep(200);
+					TextUI.Post("close");
+				}) { IsBackground = true };
+				closer.Start();
+				controller.StartTransfer();
+				Assert.Equal(TransferWorkState.Completed, state);
+				check(source, dest);
+			}
+		}
+
+		static int Count(string file, string pattern)
+		{
+			return Regex.Matches(File.ReadAllText(file), pattern).Count;
+		}
+
+		[Fact]
+		public void ContactsArriveWithTheirFields()
+		{
+			Copy(new TransferParam { ContactNeedTransfer = true }, new ContactStatisticsItem(), (source, dest) => {
+				string contacts = File.ReadAllText(Path.Combine(dest.Folder, "contacts.xml"));
+				Assert.Equal(2 + 3, Regex.Matches(contacts, "<contact ").Count);
+				Assert.Contains("<givenname>Carol</givenname>", contacts);
+				Assert.Contains("+15550100303", contacts);
+				Assert.Contains("<city>Springfield</city>", contacts);
+				Assert.Contains("<nickname>", contacts);
+				// The photo too: the destination holds its own photos and the source's.
+				Assert.Equal(Count(Path.Combine(source.Folder, "contacts.xml"), "<icondata>") + Count(Path.Combine(StandInPhone.RepoRoot, "stubs", "phones", "bob", "contacts.xml"), "<icondata>"), Count(Path.Combine(dest.Folder, "contacts.xml"), "<icondata>"));
+			});
+		}
+
+		[Fact]
+		public void TrialCopiesAtMostFiveContacts()
+		{
+			// The source gets 3 more contacts (6 in all), and SMS is ticked too.
+			Copy(new TransferParam { ContactNeedTransfer = true, SMSNeedTransfer = true }, new ContactStatisticsItem(), (source, dest) => {
+				string contacts = File.ReadAllText(Path.Combine(dest.Folder, "contacts.xml"));
+				Assert.Equal(2 + 5, Regex.Matches(contacts, "<contact ").Count);
+				Assert.Contains("<givenname>Gus</givenname>", contacts);
+				Assert.DoesNotContain("<givenname>Hal</givenname>", contacts);
+				Assert.Equal(Count(Path.Combine(StandInPhone.RepoRoot, "stubs", "phones", "bob", "sms.xml"), "<sms "), Count(Path.Combine(dest.Folder, "sms.xml"), "<sms "));
+			}, 5, folder => {
+				string file = Path.Combine(folder, "contacts.xml");
+				string contacts = File.ReadAllText(file);
+				int at = contacts.LastIndexOf("</contacts>");
+				string[] names = { "Hal Three", "Gus Two", "Fay One" };
+				for (int i = 0; i < names.Length; i++)
+				{
+					string[] parts = names[i].Split(' ');
+					contacts = contacts.Insert(at, string.Format("<contact id=\"{0}\"><name>{1}</name><familyname>{2}</familyname><givenname>{3}</givenname></contact>", 903 - i, names[i], parts[1], parts[0]));
+				}
+				File.WriteAllText(file, contacts);
+			});
+		}
+	}
+}
