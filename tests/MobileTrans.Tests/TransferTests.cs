@@ -14,7 +14,7 @@ namespace MobileTrans.Tests
 	/// them; what the destination phone holds afterwards is read from its folder.
 	/// </summary>
 	[Collection("phones")]
-	public class TransferTests
+	public partial class TransferTests
 	{
 		/// <summary>
 		/// Copies what param ticks from alice to bob; trialCount is the trial's contact limit

@@ -60,11 +60,15 @@ namespace ZALRELIN.Device.Android.Protocols.Packets
     }
 
 
+    /// <summary>
+    /// Flags, which the stream's CanRead and CanWrite test: a created file is written.
+    /// </summary>
+    [System.Flags]
     public enum FileStreamMode
     {
-        read,
-        create,
-        write
+        read = 1,
+        create = 6,
+        write = 2
     }
     /// <summary>
     /// Stream namespace packet; port and length left at 0 are omitted from the XML because of
