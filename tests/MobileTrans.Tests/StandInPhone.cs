@@ -15,7 +15,7 @@ namespace MobileTrans.Tests
 	/// </summary>
 	public sealed class StandInPhone : IDisposable
 	{
-		static int nextPort = 6040 + new Random().Next(0, 5) * 10;
+		static int nextPort = 6010 + new Random().Next(0, 80);
 		readonly Process process;
 		public readonly string Folder;
 		public readonly string Serial;
