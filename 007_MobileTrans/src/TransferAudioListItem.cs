@@ -319,15 +319,14 @@ namespace MobileTrans
             bool isChangeFormat = !TransferUtils.IsSupportFile(destMusicManager.SupportFileExtensions, oldFileName);
             if (isChangeFormat)
             {
-                newFileName = Path.ChangeExtension(newFileName, destMusicManager.EncodeParams.FormatExt);
+                newTitleFileName = newFileName = Path.ChangeExtension(newFileName, destMusicManager.EncodeParams.FormatExt);
                 if (sourceIsiOS)
                 {
                     newTitleFileName = (sourceMedia as IMedia).Title + System.IO.Path.GetExtension(newFileName);
                 }
             }
 
-            // This overwrites newFileName from newTitleFileName. For a non-iOS source whose format
-            // changes, the changed extension is lost and the original name is kept.
+            // This overwrites newFileName from newTitleFileName, which carries the changed extension.
             newFileName = TransferUtils.ReplaceFileNameInvliadChars(newTitleFileName, '_');
 
             //check dest music exist for modify filename.

@@ -24,6 +24,12 @@ namespace MobileTrans.Tests
 				string media = File.ReadAllText(Path.Combine(dest.Folder, "media.xml"));
 				Assert.Contains("/sdcard/Music/Morning Tune.mp3", media);
 				Assert.Contains("/sdcard/Music/Doorbell.mp3", media);
+				// The source's playlist arrives holding the copied song.
+				string id = Regex.Match(media, "<audio id=\"([0-9]+)\">\\s*<name>Morning Tune</name>\\s*<path>/sdcard/Music/").Groups[1].Value;
+				Assert.Matches("<playlist id=\"[0-9]+\">\\s*<name>Favourites</name>\\s*<members>\\s*<item[^>]*>" + id + "</item>\\s*</members>", media);
+			}, prepareSource: folder => {
+				string file = Path.Combine(folder, "media.xml");
+				File.WriteAllText(file, File.ReadAllText(file).Replace("</media>", "<playlist id=\"1\"><name>Favourites</name><members><item order=\"0\">5</item></members></playlist></media>"));
 			});
 		}
 

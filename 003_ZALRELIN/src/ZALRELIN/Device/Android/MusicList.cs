@@ -40,7 +40,7 @@ namespace ZALRELIN.Device.Android
         public IAudio Add(string destFileName, MediaCategoryType category)
         {
             string path = destFileName;
-            string rootDir = manager.Device.StorageInfos.sdcardRoot;
+            string rootDir = manager.Device.StorageInfos.MusicPath;
             if (String.IsNullOrEmpty(Path.GetDirectoryName(destFileName)))
             {
                 // No path in source path, combine dest path
