@@ -19,7 +19,10 @@ namespace MobileTrans.Tests
 		int read;
 		public readonly string Home;
 
-		public ProgramRun(string adb = "/bin/true")
+		/// <summary>
+		/// With no adbServerPort the USB bus finds no phone; with one, it watches that adb server.
+		/// </summary>
+		public ProgramRun(int adbServerPort = 0)
 		{
 			Home = Path.Combine(Path.GetTempPath(), "mt-" + Guid.NewGuid().ToString("N"));
 			Directory.CreateDirectory(Home);
@@ -31,7 +34,9 @@ namespace MobileTrans.Tests
 			info.EnvironmentVariables["HOME"] = Home;
 			info.EnvironmentVariables["TMPDIR"] = Home;
 			info.EnvironmentVariables["MONOMAC_DEFAULTS"] = Path.Combine(Home, "defaults.plist");
-			info.EnvironmentVariables["ADB"] = adb;
+			info.EnvironmentVariables["ADB"] = adbServerPort == 0 ? "/bin/true" : "/usr/bin/adb";
+			if (adbServerPort != 0)
+				info.EnvironmentVariables["ANDROID_ADB_SERVER_PORT"] = adbServerPort.ToString();
 			process = Process.Start(info);
 			process.OutputDataReceived += (s, e) => { if (e.Data != null) lock (lines) { lines.Add(e.Data); Monitor.PulseAll(lines); } };
 			process.BeginOutputReadLine();

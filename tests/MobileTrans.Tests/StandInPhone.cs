@@ -44,7 +44,11 @@ namespace MobileTrans.Tests
 			}
 		}
 
-		public StandInPhone(string sample, Action<string> prepare = null)
+		/// <summary>
+		/// adbServerPort, when given, plugs the phone into an adb server of its own on that port
+		/// (the program's tests give the started program the same one).
+		/// </summary>
+		public StandInPhone(string sample, Action<string> prepare = null, int adbServerPort = 0)
 		{
 			UseProgramConfig();
 			Folder = Path.Combine(Path.GetTempPath(), "phone-" + sample + "-" + Guid.NewGuid().ToString("N"));
@@ -54,17 +58,21 @@ namespace MobileTrans.Tests
 			int port = Interlocked.Add(ref nextPort, 1);
 			Serial = "127.0.0.1:" + port;
 			string exe = Path.Combine(RepoRoot, "stubs", "Phone", "bin", "Debug", "net48", "Phone.exe");
-			process = Process.Start(new ProcessStartInfo("mono", string.Format("\"{0}\" \"{1}\" --port {2}", exe, Folder, port))
+			var info = new ProcessStartInfo("mono", string.Format("\"{0}\" \"{1}\" --port {2}", exe, Folder, port))
 			{
 				UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true,
-			});
+			};
+			if (adbServerPort != 0)
+				info.EnvironmentVariables["ANDROID_ADB_SERVER_PORT"] = adbServerPort.ToString();
+			process = Process.Start(info);
 			process.OutputDataReceived += (s, e) => { };
 			process.ErrorDataReceived += (s, e) => { };
 			process.BeginOutputReadLine();
 			process.BeginErrorReadLine();
-			for (int i = 0; i < 100 && !Adb("devices").Contains(Serial + "\tdevice"); i++)
+			string devices = string.Empty;
+			for (int i = 0; i < 100 && !(devices = Adb("devices", adbServerPort)).Contains(Serial + "\tdevice"); i++)
 				Thread.Sleep(200);
-			Assert.Contains(Serial + "\tdevice", Adb("devices"));
+			Assert.Contains(Serial + "\tdevice", devices);
 		}
 
 		/// <summary>
@@ -88,9 +96,12 @@ namespace MobileTrans.Tests
 			return Device;
 		}
 
-		public static string Adb(string args)
+		public static string Adb(string args, int adbServerPort = 0)
 		{
-			var p = Process.Start(new ProcessStartInfo("/usr/bin/adb", args) { UseShellExecute = false, RedirectStandardOutput = true });
+			var info = new ProcessStartInfo("/usr/bin/adb", args) { UseShellExecute = false, RedirectStandardOutput = true };
+			if (adbServerPort != 0)
+				info.EnvironmentVariables["ANDROID_ADB_SERVER_PORT"] = adbServerPort.ToString();
+			var p = Process.Start(info);
 			string output = p.StandardOutput.ReadToEnd();
 			p.WaitForExit();
 			return output;
