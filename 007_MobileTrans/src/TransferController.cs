@@ -889,9 +889,9 @@ namespace MobileTrans
 				        TransferListItem item = sender as TransferListItem;
 				
 				        if (item.ListType == TransferContent.kTransferContent_Picture || 
-                            item.ListType == TransferContent.kTransferContent_SMS)
+                            item.ListType == TransferContent.kTransferContent_SMS || item.ListType == TransferContent.kTransferContent_Calllog)
 				        {
-					        if (item.ListType == TransferContent.kTransferContent_Picture)
+					        if (item.ListType == TransferContent.kTransferContent_Picture || item.ListType == TransferContent.kTransferContent_Calllog)
 					        {
 						        transUI.AddGroupFinishItemCount(item.GroupID);
 					        }

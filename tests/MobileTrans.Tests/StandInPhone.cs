@@ -85,6 +85,8 @@ namespace MobileTrans.Tests
 		{
 			Plug();
 			Assert.True(Device.Connect(), "the phone did not connect");
+			// The device info is loaded on connecting, as ConnectController.OnConnected does.
+			((IMobileReadSync)Device.DeviceInfo).Load(null, null).WaitDone();
 			return Device;
 		}
 
