@@ -3,6 +3,7 @@ using System.IO;
 using System.Text.RegularExpressions;
 using System.Threading;
 using MobileTrans.UI;
+using MonoMac.Foundation;
 using MonoMac.Host;
 using Xunit;
 
@@ -40,7 +41,9 @@ namespace MobileTrans.Tests
 					TextUI.Post("close");
 				}) { IsBackground = true };
 				closer.Start();
-				controller.StartTransfer();
+				// Started on the main thread, as the UI's startTransfer is: the worker's alerts then come
+				// after the transfer sheet, on top of it.
+				controller.InvokeOnMainThread(() => controller.StartTransfer());
 				Assert.Equal(TransferWorkState.Completed, state);
 				check(source, dest);
 			}
