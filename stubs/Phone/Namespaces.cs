@@ -534,6 +534,9 @@ namespace StandInPhone
                         r.Add("port", port.ToString());
                         return;
                     }
+                case "create" when Store.Text(q, "isdir") == "true":
+                    Directory.CreateDirectory(local);
+                    return;
                 case "read":
                 case "create":
                 case "write":

@@ -39,7 +39,8 @@ namespace MobileTrans.Tests
 				string home = Path.Combine(Path.GetTempPath(), "mt-config-" + Process.GetCurrentProcess().Id);
 				Directory.CreateDirectory(home);
 				string config = Path.Combine(home, "IniConfig.xml");
-				File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "IniConfig.xml"), config, true);
+				// The transfer cache and the converter's output are this process's own: test runs at the same time copy files of the same names.
+				File.WriteAllText(config, File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "IniConfig.xml")).Replace("/tmp/MobileTrans/", home + "/"));
 				ZalrelinConfig.AppConfig = new ZalrelinConfig(config, SwitchNames.MasterSwitch, 1125, "moblieTransferMac");
 			}
 		}

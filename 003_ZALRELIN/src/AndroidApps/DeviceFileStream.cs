@@ -258,7 +258,7 @@ namespace AndroidApps
             }
             else if (mode == FileStreamMode.read)
             {
-                result = device.Session.SendIQPacket(new IQPacket(iqType, new ReceiveFileQuery(deviceFilePath, fs.transfer.RemotePort)), null, null, userState);
+                result = device.Session.SendIQPacket(new IQPacket(iqType, new ReceiveFileQuery(deviceFilePath, fs.transfer.RemotePort)), fs.commonResponse, null, userState);
                 // The non-daemon paths connect the transfer here; on the daemon path
                 // commonResponse connects it once the reply arrives.
                 if (fs.transfer.Connect() && result.WaitDone(timeout))
