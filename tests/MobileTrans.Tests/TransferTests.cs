@@ -21,7 +21,7 @@ namespace MobileTrans.Tests
 		/// Copies what param ticks from alice to bob; trialCount is the trial's contact limit
 		/// (int.MaxValue: no limit, as behind the trial check). Returns bob's folder.
 		/// </summary>
-		static void Copy(TransferParam param, TransferStatisticsItem content, Action<StandInPhone, StandInPhone> check, int trialCount = int.MaxValue, Action<string> prepareSource = null)
+		static void Copy(TransferParam param, TransferStatisticsItem content, Action<StandInPhone, StandInPhone> check, int trialCount = int.MaxValue, Action<string> prepareSource = null, Action<TransferController> whileWorking = null, TransferWorkState expected = TransferWorkState.Completed)
 		{
 			using (var source = new StandInPhone("alice", prepareSource))
 			using (var dest = new StandInPhone("bob"))
@@ -37,16 +37,46 @@ namespace MobileTrans.Tests
 				var state = TransferWorkState.None;
 				var closer = new Thread(() => {
 					while ((state = controller.CurrentState) == TransferWorkState.None || state == TransferWorkState.Working)
+					{
+						if (state == TransferWorkState.Working && whileWorking != null)
+						{
+							whileWorking(controller);
+							whileWorking = null;
+						}
 						Thread.Sleep(200);
+					}
 					TextUI.Post("close");
 				}) { IsBackground = true };
 				closer.Start();
 				// Started on the main thread, as the UI's startTransfer is: the worker's alerts then come
 				// after the transfer sheet, on top of it.
 				controller.InvokeOnMainThread(() => controller.StartTransfer());
-				Assert.Equal(TransferWorkState.Completed, state);
+				Assert.Equal(expected, state);
 				check(source, dest);
 			}
+		}
+
+		[Fact]
+		public void ClearedDestinationHoldsOnlyWhatWasCopied()
+		{
+			Copy(new TransferParam { ContactNeedTransfer = true, CleanBeforeTransfer = true }, new ContactStatisticsItem(), (source, dest) => {
+				string contacts = File.ReadAllText(Path.Combine(dest.Folder, "contacts.xml"));
+				Assert.Equal(3, Regex.Matches(contacts, "<contact ").Count);
+				Assert.DoesNotContain("Erin", contacts);
+			});
+		}
+
+		[Fact]
+		public void CancelledTransferStopsAndCopiesNoMore()
+		{
+			// The source holds 21 videos; the transfer is cancelled as soon as it works.
+			Copy(new TransferParam { VideoNeedTransfer = true }, new VideoStatisticsItem(), (source, dest) => {
+				Assert.True(Directory.GetFiles(Path.Combine(dest.Folder, "sdcard", "DCIM", "Camera"), "*.mp4").Length < 21);
+			}, prepareSource: folder => {
+				string camera = Path.Combine(folder, "sdcard", "DCIM", "Camera");
+				for (int i = 0; i < 20; i++)
+					File.Copy(Path.Combine(camera, "VID_20150410_102000.mp4"), Path.Combine(camera, "VID_2015041" + i + ".mp4"));
+			}, whileWorking: controller => controller.CancelTransfer(), expected: TransferWorkState.Canceled);
 		}
 
 		static int Count(string file, string pattern)
