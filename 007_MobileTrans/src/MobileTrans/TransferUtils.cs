@@ -10,8 +10,6 @@ namespace MobileTrans
 	/// </summary>
 	public static class TransferUtils
 	{
-		static bool powersaveEnabled = true;
-
 		public static bool SameText(string a, string b)
 		{
 			return string.Compare(a ?? string.Empty, b ?? string.Empty, true) == 0;
@@ -29,11 +27,10 @@ namespace MobileTrans
 
 		/// <summary>
 		/// On the Mac this held or released the system's sleep assertion while a transfer ran. This
-		/// host has no such assertion: only the requested state is kept.
+		/// host has no such assertion, so there is nothing to hold.
 		/// </summary>
 		public static void EnabledPowersave(bool enabled)
 		{
-			powersaveEnabled = enabled;
 		}
 
 		/// <summary>

@@ -485,7 +485,7 @@ namespace ZALRELIN.Device.Android.Protocols
             string text = string.Format("<{0} connectmode=\"{1}\" port=\"{2}\" product=\"{3}\">",
                 new object[] {
                     SessionNodeName,
-                    connectMode.ToString(),
+                    connectMode == DeviceConnectionMode.USB ? "Usb" : "Ethernet", // the wire's names of the two modes
                     cmdPort,
                     product
                 });
