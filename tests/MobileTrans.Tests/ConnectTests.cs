@@ -25,7 +25,7 @@ namespace MobileTrans.Tests
 				Assert.Equal(A.DevicePlatform.Android, device.DeviceInfo.OSPlatform);
 				Assert.True(device.DeviceInfo.Load(null, null).WaitDone());
 				Assert.EndsWith("A1", device.DeviceInfo.DisplayName);
-				Assert.Equal(3, Load(device.ContactManager.Contacts));
+				Assert.Equal(7, Load(device.ContactManager.Contacts));
 				Assert.Equal(2, Load(device.SmsManager.Threads));
 				Load(device.PhotoManager);
 				Assert.Equal(3, device.PhotoManager.PhotoCount);

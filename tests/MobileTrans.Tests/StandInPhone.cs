@@ -15,7 +15,8 @@ namespace MobileTrans.Tests
 	/// </summary>
 	public sealed class StandInPhone : IDisposable
 	{
-		static int nextPort = 6010 + new Random().Next(0, 80);
+		// Phones take ports 6010-6099 in turn (the stand-in's range), from a random start.
+		static int phones = new Random().Next(0, 90);
 		readonly Process process;
 		public readonly string Folder;
 		public readonly string Serial;
@@ -36,7 +37,7 @@ namespace MobileTrans.Tests
 		{
 			if (ZalrelinConfig.AppConfig == null)
 			{
-				string home = Path.Combine(Path.GetTempPath(), "mt-config-" + Process.GetCurrentProcess().Id);
+				string home = Path.Combine(Path.GetTempPath(), "mt-config-" + Guid.NewGuid().ToString("N"));
 				Directory.CreateDirectory(home);
 				string config = Path.Combine(home, "IniConfig.xml");
 				// The transfer cache and the converter's output are this process's own: test runs at the same time copy files of the same names.
@@ -56,7 +57,7 @@ namespace MobileTrans.Tests
 			Copy(Path.Combine(RepoRoot, "stubs", "phones", sample), Folder);
 			if (prepare != null)
 				prepare(Folder);
-			int port = Interlocked.Add(ref nextPort, 1);
+			int port = 6010 + Interlocked.Increment(ref phones) % 90;
 			Serial = "127.0.0.1:" + port;
 			string exe = Path.Combine(RepoRoot, "stubs", "Phone", "bin", "Debug", "net48", "Phone.exe");
 			var info = new ProcessStartInfo("mono", string.Format("\"{0}\" \"{1}\" --port {2}", exe, Folder, port))

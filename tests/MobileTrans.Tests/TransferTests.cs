@@ -61,7 +61,7 @@ namespace MobileTrans.Tests
 		{
 			Copy(new TransferParam { ContactNeedTransfer = true, CleanBeforeTransfer = true }, new ContactStatisticsItem(), (source, dest) => {
 				string contacts = File.ReadAllText(Path.Combine(dest.Folder, "contacts.xml"));
-				Assert.Equal(3, Regex.Matches(contacts, "<contact ").Count);
+				Assert.Equal(7, Regex.Matches(contacts, "<contact ").Count);
 				Assert.DoesNotContain("Erin", contacts);
 			});
 		}
@@ -89,7 +89,7 @@ namespace MobileTrans.Tests
 		{
 			Copy(new TransferParam { ContactNeedTransfer = true }, new ContactStatisticsItem(), (source, dest) => {
 				string contacts = File.ReadAllText(Path.Combine(dest.Folder, "contacts.xml"));
-				Assert.Equal(2 + 3, Regex.Matches(contacts, "<contact ").Count);
+				Assert.Equal(2 + 7, Regex.Matches(contacts, "<contact ").Count);
 				Assert.Contains("<givenname>Carol</givenname>", contacts);
 				Assert.Contains("+15550100303", contacts);
 				Assert.Contains("<city>Springfield</city>", contacts);
@@ -102,25 +102,14 @@ namespace MobileTrans.Tests
 		[Fact]
 		public void TrialCopiesAtMostFiveContacts()
 		{
-			// The source gets 3 more contacts (6 in all), and SMS is ticked too.
+			// The source holds 7 contacts, and SMS is ticked too.
 			Copy(new TransferParam { ContactNeedTransfer = true, SMSNeedTransfer = true }, new ContactStatisticsItem(), (source, dest) => {
 				string contacts = File.ReadAllText(Path.Combine(dest.Folder, "contacts.xml"));
 				Assert.Equal(2 + 5, Regex.Matches(contacts, "<contact ").Count);
 				Assert.Contains("<givenname>Gus</givenname>", contacts);
 				Assert.DoesNotContain("<givenname>Hal</givenname>", contacts);
 				Assert.Equal(Count(Path.Combine(StandInPhone.RepoRoot, "stubs", "phones", "bob", "sms.xml"), "<sms "), Count(Path.Combine(dest.Folder, "sms.xml"), "<sms "));
-			}, 5, folder => {
-				string file = Path.Combine(folder, "contacts.xml");
-				string contacts = File.ReadAllText(file);
-				int at = contacts.LastIndexOf("</contacts>");
-				string[] names = { "Hal Three", "Gus Two", "Fay One" };
-				for (int i = 0; i < names.Length; i++)
-				{
-					string[] parts = names[i].Split(' ');
-					contacts = contacts.Insert(at, string.Format("<contact id=\"{0}\"><name>{1}</name><familyname>{2}</familyname><givenname>{3}</givenname></contact>", 903 - i, names[i], parts[1], parts[0]));
-				}
-				File.WriteAllText(file, contacts);
-			});
+			}, 5);
 		}
 	}
 }
