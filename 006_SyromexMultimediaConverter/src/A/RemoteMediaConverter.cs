@@ -9,6 +9,18 @@ using System.Threading;
 using Syromex.Multimedia.Converter.MediaBox;
 using Syromex.Multimedia.Interfaces;
 
+#if false // A.AssemblyInfoAttribute stands in 008 too, in the same assembly: that copy is built (README).
+namespace A
+{
+    internal class AssemblyInfoAttribute : Attribute
+    {
+        public AssemblyInfoAttribute(String str)
+        {
+        }
+    }
+}
+#endif
+
 namespace Syromex.Multimedia.Converter
 {
     public struct EncodeClipTime
