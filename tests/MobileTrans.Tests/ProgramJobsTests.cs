@@ -130,6 +130,15 @@ namespace MobileTrans.Tests
 				app.WaitFor(@"^Transface clearDataAlert:withPhone: \(1\) ""Standin B2""$");
 				app.Send("answer 1");
 				app.WaitFor(@"^Transface destionationDidChangeClearState: 1$");
+				// Copying with the clear chosen asks once more; declined, nothing is copied.
+				app.Send("startTransfer");
+				app.WaitFor(@"^Transface trialLimitWindow$");
+				app.Send("answer 1");
+				app.WaitFor(@"^Transface confirmContentAlert:destinationPhone: ""Standin A1"" ""Standin B2""$");
+				app.Send("answer 0");
+				app.Send("getDeviceType: 0");
+				app.WaitFor(@"^-> 2$");
+				Assert.DoesNotContain("Transface transferWillStart", app.Output);
 				// Swapped, bob is the source: his 2 contacts are counted, and the clear choice is dropped.
 				app.Send("swapSourceAndDestination");
 				app.WaitFor(@"^Transface destionationDidChangeClearState: 0$");
