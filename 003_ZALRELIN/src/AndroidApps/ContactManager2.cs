@@ -19,6 +19,7 @@ namespace AndroidApps
 		private ContactPropertyLabelList labels;
 
 		SyncState state;
+		MultiIQQueryTask loadTask;
 
 		public ContactManager2(AndroidDevice owner)
 		{
@@ -112,6 +113,7 @@ namespace AndroidApps
 
 			task.Add(new IQPacket(IQPacketType.get, new ContactQuery(MediaAction.sync, pageSize)), this.contacts.HandleContactResponse, pageCompleted, userState, 100);
 
+			this.loadTask = task;
 			task.Start();
 
 			return task;
@@ -121,7 +123,9 @@ namespace AndroidApps
 		{
 			if (this.state != SyncState.Loaded)
 			{
-				IAsyncTask task = this.Load(null, null);
+				// A load under way (the statistics') is waited for, not started again: two loads
+				// at once fill the same lists.
+				IAsyncTask task = this.state == SyncState.Loading && this.loadTask != null ? this.loadTask : this.Load(null, null);
 				// Blocks with no timeout until the load finishes; the result is whatever WaitDone
 				// reports, not the final SyncState.
 				return task.WaitDone(-1);

@@ -77,9 +77,6 @@ namespace ZALRELIN.Device.Android
 
         internal void HandleContactResponse(object sender, IQResponseEventArgs e)
         {
-            // Two loads running at once (the statistics and the messages' EnsureLoaded) take
-            // their pages in turn, so the second one's first page replaces the first one's items.
-            lock (this)
             if (e.State == IQResponseType.response)
             {
                 ContactResponse response = e.GetResponse<ContactResponse>();
