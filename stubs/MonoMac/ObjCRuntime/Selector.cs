@@ -1,13 +1,10 @@
 // Stands in for the Objective-C runtime's selectors (sel_registerName): one handle per selector name.
 using System;
-using System.Collections.Generic;
 
 namespace MonoMac.ObjCRuntime {
 
 	public class Selector {
-		static readonly object gate = new object ();
-		static readonly Dictionary<string, IntPtr> byName = new Dictionary<string, IntPtr> ();
-		static readonly Dictionary<IntPtr, string> byHandle = new Dictionary<IntPtr, string> ();
+		static readonly NameTable names = new NameTable (0x70000000L, 8L);
 
 		public static readonly IntPtr Init = GetHandle ("init");
 		public static readonly IntPtr InitWithCoder = GetHandle ("initWithCoder:");
@@ -23,20 +20,12 @@ namespace MonoMac.ObjCRuntime {
 
 		public static IntPtr GetHandle (string name)
 		{
-			lock (gate) {
-				if (!byName.TryGetValue (name, out var handle)) {
-					handle = (IntPtr) (0x70000000L + 8L * byName.Count);
-					byName [name] = handle;
-					byHandle [handle] = name;
-				}
-				return handle;
-			}
+			return names.GetHandle (name);
 		}
 
 		internal static string NameOf (IntPtr handle)
 		{
-			lock (gate)
-				return byHandle.TryGetValue (handle, out var name) ? name : null;
+			return names.NameOf (handle);
 		}
 
 		public static bool operator == (Selector a, Selector b)
