@@ -66,10 +66,9 @@ namespace MobileTrans.Tests
 		}
 
 		[Fact]
-		public void AboutUpdatesHideAndQuitWithTheSettingsSaved()
+		public void AboutUpdatesHideAndQuitWithPhonesConnectedAndTheSettingsSaved()
 		{
-			using (var app = Started())
-			{
+			WithPhones(new[] { "bob", "alice" }, (app, phones) => {
 				app.Send("menu About");
 				app.WaitFor(@"^Transface showAboutPanel$");
 				app.Send("menu Check for Updates");
@@ -77,9 +76,9 @@ namespace MobileTrans.Tests
 				app.Send("menu Hide");
 				app.WaitFor(@"^NSApplication hide:$");
 				app.Send("menu Quit");
-				Assert.Equal(0, app.WaitForExit());
+				Assert.Equal(0, app.WaitForExit(10));
 				Assert.Contains("<RunTimeCount>1</RunTimeCount>", File.ReadAllText(Path.Combine(app.Home, ".config", "MobileTrans", "IniConfig.xml")));
-			}
+			});
 		}
 
 		/// <summary>

@@ -12,6 +12,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Text.RegularExpressions;
 using System.Threading;
 using MonoMac.AppKit;
@@ -26,8 +27,12 @@ namespace MonoMac.Host {
 		// Every printed line, for tests.
 		public static event Action<string> Output;
 
-		// How Terminate ends the process (tests may replace it).
-		public static Action<int> Exit = Environment.Exit;
+		// How Terminate ends the process: the C library's exit, as Cocoa's terminate: does, so no
+		// managed finalizer runs at shutdown (tests may replace it).
+		public static Action<int> Exit = exit;
+
+		[DllImport ("libc")]
+		static extern void exit (int status);
 
 		// The UI's delegate (set by the Transface stand-in) and the open register window's form.
 		internal static IntPtr UIDelegate;
