@@ -33,6 +33,21 @@ namespace MobileTrans.Tests
 		}
 
 		[Fact]
+		public void ConnectCancelledAsItBeginsLeavesThePhoneFreeToConnectAgain()
+		{
+			using (var phone = new StandInPhone("bob"))
+			{
+				IMobileDevice device = phone.Plug();
+				EventHandler cancel = (s, e) => device.CancelConnect();
+				device.BeginConnected += cancel;
+				Assert.False(device.Connect());
+				device.BeginConnected -= cancel;
+				Assert.Equal(DeviceConnectionStatus.Offline, device.Status);
+				Assert.True(device.Connect(), "the phone did not connect on the next try");
+			}
+		}
+
+		[Fact]
 		public void UnpluggedPhoneIsReportedRemoved()
 		{
 			using (var phone = new StandInPhone("bob"))

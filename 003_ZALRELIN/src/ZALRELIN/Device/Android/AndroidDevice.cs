@@ -758,6 +758,7 @@ namespace ZALRELIN.Device.Android
             bool resartedFailed = false;
 			if (connectionCancelled)
 			{
+				m_Status = DeviceConnectionStatus.Offline;
 				return false;
 			}
 
