@@ -47,6 +47,8 @@ namespace MobileTrans.Tests
 					app.Send("menu " + item);
 					app.WaitFor(@"^NSWorkspace openURL: https://www\.example\.com/mobiletrans/");
 				}
+				app.Send("readSupportedList");
+				app.WaitFor(@"^NSWorkspace openURL: https://www\.example\.com/mobiletrans/supported-phones$");
 				Assert.Contains("openURL: https://www.example.com/mobiletrans/buy", app.Output);
 				Assert.Contains("openURL: https://www.example.com/mobiletrans/facebook", app.Output);
 			}

@@ -41,6 +41,7 @@ namespace MobileTrans
 
 		public override void ReadSupportedList()
 		{
+			((AppDelegate)MonoMac.AppKit.NSApplication.SharedApplication.Delegate).OpenProductURL("SupportedPhonesURL");
 		}
 
 		public override void StartTransfer()
