@@ -1,7 +1,9 @@
 // Stand-in for the adb daemon (adbd) of an Android phone: the device side of adb's transport
 // protocol on a loopback TCP port, as the real adb server speaks it after `adb connect`.
 // 24-byte little-endian message headers (command, arg0, arg1, data length, data checksum, magic);
-// CNXN, OPEN, OKAY, WRTE, CLSE. Services: shell:, exec:, sync:, tcp:N.
+// CNXN, OPEN, OKAY, WRTE, CLSE. Services: shell:, exec:, sync:, tcp:N. A phone that has not yet
+// allowed this computer (Unauthorized) answers CNXN with AUTH tokens, refuses every signature, and
+// after the host's public key waits, as its "Allow USB debugging?" dialog does, until Allow.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -19,9 +21,12 @@ namespace StandInPhone
             A_OKAY = 0x59414b4f, A_CLSE = 0x45534c43, A_WRTE = 0x45545257, A_AUTH = 0x48545541;
         const uint A_VERSION = 0x01000001;
         const int MaxData = 256 * 1024;
+        const uint AuthToken = 1, AuthSignature = 2, AuthPublicKey = 3;
 
         readonly Phone phone;
         readonly TcpListener listener;
+        readonly List<AdbConnection> asking = new List<AdbConnection>();
+        public volatile bool Unauthorized;
 
         public AdbDevice(Phone phone, TcpListener listener)
         {
@@ -43,14 +48,37 @@ namespace StandInPhone
                 try { client = listener.AcceptTcpClient(); }
                 catch (Exception) { return; }
                 client.NoDelay = true;
-                var conn = new AdbConnection(phone, client);
+                var conn = new AdbConnection(this, client);
                 new Thread(conn.Run) { IsBackground = true, Name = "adb-transport" }.Start();
             }
+        }
+
+        /// <summary>The host sent its public key: the dialog asks the user; false once allowed.</summary>
+        bool Ask(AdbConnection conn)
+        {
+            lock (asking)
+            {
+                if (!Unauthorized) return false;
+                asking.Add(conn);
+            }
+            Log.Write("adb: Allow USB debugging? (kill -USR1 " + System.Diagnostics.Process.GetCurrentProcess().Id + " allows it)");
+            return true;
+        }
+
+        /// <summary>The user taps Allow: the hosts that are waiting get the connect banner.</summary>
+        public void Allow()
+        {
+            List<AdbConnection> waiting;
+            lock (asking) { Unauthorized = false; waiting = new List<AdbConnection>(asking); asking.Clear(); }
+            Log.Write("the user allowed USB debugging from this computer");
+            foreach (var conn in waiting)
+                conn.SendBanner();
         }
 
         /// <summary>One transport: the adb server's connection to this phone.</summary>
         internal class AdbConnection
         {
+            readonly AdbDevice device;
             readonly Phone phone;
             readonly TcpClient client;
             readonly NetworkStream net;
@@ -59,9 +87,10 @@ namespace StandInPhone
             uint nextLocalId = 1;
             internal int maxPayload = 4096;
 
-            public AdbConnection(Phone phone, TcpClient client)
+            public AdbConnection(AdbDevice device, TcpClient client)
             {
-                this.phone = phone;
+                this.device = device;
+                this.phone = device.phone;
                 this.client = client;
                 this.net = client.GetStream();
             }
@@ -88,6 +117,7 @@ namespace StandInPhone
                 }
                 finally
                 {
+                    lock (device.asking) device.asking.Remove(this);
                     CloseAll();
                     try { client.Close(); } catch { }
                 }
@@ -103,9 +133,11 @@ namespace StandInPhone
                             // The host's CNXN: version, its max payload and its banner ("host::features=...").
                             maxPayload = (int)Math.Min(arg1, (uint)MaxData);
                             CloseAll();
-                            string banner = phone.Banner;
                             Log.Write("adb: host connected (" + Encoding.ASCII.GetString(data).TrimEnd('\0') + ")");
-                            Send(A_CNXN, A_VERSION, MaxData, Encoding.ASCII.GetBytes(banner));
+                            if (device.Unauthorized)
+                                SendToken();
+                            else
+                                SendBanner();
                             break;
                         }
                     case A_OPEN:
@@ -144,9 +176,24 @@ namespace StandInPhone
                             break;
                         }
                     case A_AUTH:
-                        // This device asks for no authentication and so never receives AUTH replies.
+                        if (arg0 == AuthSignature)
+                            SendToken();
+                        else if (arg0 == AuthPublicKey && !device.Ask(this))
+                            SendBanner();
                         break;
                 }
+            }
+
+            internal void SendBanner()
+            {
+                Send(A_CNXN, A_VERSION, MaxData, Encoding.ASCII.GetBytes(phone.Banner));
+            }
+
+            void SendToken()
+            {
+                var token = new byte[20];
+                new Random().NextBytes(token);
+                Send(A_AUTH, AuthToken, 0, token);
             }
 
             void RunService(AdbStream s, string dest)

@@ -1,5 +1,7 @@
 // Stand-in for an Android phone plugged in by USB (no phone can be plugged into this machine).
-// One process per phone: `mono Phone.exe stubs/phones/NAME [--port N] [--adb PATH]`.
+// One process per phone: `mono Phone.exe stubs/phones/NAME [--port N] [--adb PATH] [--unauthorized]`.
+// --unauthorized: the phone has not yet allowed this computer (adb lists it "unauthorized") until
+// `kill -USR1 PID`, the user tapping Allow.
 // It serves adb's device side on 127.0.0.1:PORT (first free port from 6001; adb itself scans
 // 5555-5585 for emulators), plugs itself into the real adb server with `adb connect`, does so
 // again whenever the server has dropped it, and unplugs (`adb disconnect`) at exit. The phone's
@@ -149,15 +151,17 @@ namespace StandInPhone
         {
             string folder = null;
             int port = 0;
+            bool unauthorized = false;
             for (int i = 0; i < args.Length; i++)
             {
                 if (args[i] == "--port" && i + 1 < args.Length) port = int.Parse(args[++i]);
                 else if (args[i] == "--adb" && i + 1 < args.Length) adb = args[++i];
+                else if (args[i] == "--unauthorized") unauthorized = true;
                 else folder = args[i];
             }
             if (folder == null || !Directory.Exists(folder))
             {
-                Console.Error.WriteLine("usage: mono Phone.exe stubs/phones/NAME [--port N] [--adb PATH]");
+                Console.Error.WriteLine("usage: mono Phone.exe stubs/phones/NAME [--port N] [--adb PATH] [--unauthorized]");
                 return 2;
             }
             Log.Name = Path.GetFileName(Path.GetFullPath(folder).TrimEnd('/'));
@@ -180,13 +184,16 @@ namespace StandInPhone
             }
             if (listener == null) { Console.Error.WriteLine("no free port from 6001"); return 1; }
             serial = "127.0.0.1:" + port;
-            new AdbDevice(phone, listener).Start();
+            var adbDevice = new AdbDevice(phone, listener) { Unauthorized = unauthorized };
+            adbDevice.Start();
             Log.Write("stand-in phone '" + phone.Prop("ro.product.model") + "' listening on " + serial);
 
             // Ctrl-C, kill and a closed terminal unplug the phone before it exits.
             var signals = new[] { new UnixSignal(Signum.SIGINT), new UnixSignal(Signum.SIGTERM), new UnixSignal(Signum.SIGHUP) };
             new Thread(() => { UnixSignal.WaitAny(signals); Unplug(); Environment.Exit(0); }) { IsBackground = true }.Start();
             AppDomain.CurrentDomain.ProcessExit += (s, e) => Unplug();
+            var allow = new UnixSignal(Signum.SIGUSR1);
+            new Thread(() => { while (allow.WaitOne()) adbDevice.Allow(); }) { IsBackground = true }.Start();
 
             // Plug in, and plug in again whenever the adb server no longer lists this phone (or
             // has kept it offline, e.g. from an earlier run on this port).

@@ -87,7 +87,7 @@ namespace MobileTrans.Tests
 		/// The started program with stand-in phones plugged into an adb server of their own; the
 		/// destination slot is filled first, so the first phone is the destination.
 		/// </summary>
-		static void WithPhones(string[] samples, Action<ProgramRun, StandInPhone[]> job)
+		static void WithPhones(string[] samples, Action<ProgramRun, StandInPhone[]> job, bool unauthorized = false)
 		{
 			int adbServerPort = 5040 + new Random().Next(0, 400);
 			var phones = new StandInPhone[samples.Length];
@@ -97,7 +97,7 @@ namespace MobileTrans.Tests
 				{
 					for (int i = 0; i < samples.Length; i++)
 					{
-						phones[i] = new StandInPhone(samples[i], null, adbServerPort);
+						phones[i] = new StandInPhone(samples[i], null, adbServerPort, unauthorized);
 						app.WaitFor(@"^Transface mobileDidChangeConnectCount: " + (i + 1) + "$", 60);
 						if (i == 1)
 							app.WaitFor(@"^Transface setTransferEnabled: 1$", 90);
@@ -145,6 +145,18 @@ namespace MobileTrans.Tests
 				app.WaitFor(@"^Transface destionationDidChangeClearState: 0$");
 				app.WaitFor(@"^Transface content:didChangeItemCount: 1 2$", 60);
 			});
+		}
+
+		[Fact]
+		public void APhoneNotYetAllowingThisComputerShowsTheAuthorizeTipThenConnectsOnceAllowed()
+		{
+			WithPhones(new[] { "bob" }, (app, phones) => {
+				app.WaitFor(@"^NSApplication beginSheet:modalForWindow: androidAuthorizeTipWindow connectWindow$", 60);
+				phones[0].Allow();
+				app.WaitFor(@"^NSWindow close androidAuthorizeTipWindow$", 30);
+				app.WaitFor(@"^Transface mobile:didChangeName: 1 ""Standin B2""$", 60);
+				app.WaitFor(@"^Transface mobile:didChangeState: 1 3$", 60);
+			}, unauthorized: true);
 		}
 
 		[Fact]

@@ -48,9 +48,10 @@ namespace MobileTrans.Tests
 
 		/// <summary>
 		/// adbServerPort, when given, plugs the phone into an adb server of its own on that port
-		/// (the program's tests give the started program the same one).
+		/// (the program's tests give the started program the same one). An unauthorized phone has not
+		/// yet allowed this computer: adb lists it "unauthorized" until Allow.
 		/// </summary>
-		public StandInPhone(string sample, Action<string> prepare = null, int adbServerPort = 0)
+		public StandInPhone(string sample, Action<string> prepare = null, int adbServerPort = 0, bool unauthorized = false)
 		{
 			UseProgramConfig();
 			Folder = Path.Combine(Path.GetTempPath(), "phone-" + sample + "-" + Guid.NewGuid().ToString("N"));
@@ -60,7 +61,7 @@ namespace MobileTrans.Tests
 			int port = 6010 + Interlocked.Increment(ref phones) % 90;
 			Serial = "127.0.0.1:" + port;
 			string exe = Path.Combine(RepoRoot, "stubs", "Phone", "bin", "Debug", "net48", "Phone.exe");
-			var info = new ProcessStartInfo("mono", string.Format("\"{0}\" \"{1}\" --port {2}", exe, Folder, port))
+			var info = new ProcessStartInfo("mono", string.Format("\"{0}\" \"{1}\" --port {2}{3}", exe, Folder, port, unauthorized ? " --unauthorized" : ""))
 			{
 				UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true,
 			};
@@ -71,10 +72,16 @@ namespace MobileTrans.Tests
 			process.ErrorDataReceived += (s, e) => { };
 			process.BeginOutputReadLine();
 			process.BeginErrorReadLine();
-			string devices = string.Empty;
-			for (int i = 0; i < 100 && !(devices = Adb("devices", adbServerPort)).Contains(Serial + "\tdevice"); i++)
+			string devices = string.Empty, listed = Serial + (unauthorized ? "\tunauthorized" : "\tdevice");
+			for (int i = 0; i < 100 && !(devices = Adb("devices", adbServerPort)).Contains(listed); i++)
 				Thread.Sleep(200);
-			Assert.Contains(Serial + "\tdevice", devices);
+			Assert.Contains(listed, devices);
+		}
+
+		/// <summary>The user taps Allow on the phone's "Allow USB debugging?" dialog.</summary>
+		public void Allow()
+		{
+			Process.Start("kill", "-USR1 " + process.Id).WaitForExit();
 		}
 
 		/// <summary>

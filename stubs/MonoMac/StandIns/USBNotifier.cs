@@ -1,7 +1,8 @@
 // Stands in for the native USB notifier "USBNotifier" (IOKit's plug and unplug notices). The bus here
 // is adb: once listening, it runs "adb devices -l" every second ($ADB, else adb from the PATH) and
-// reports each phone that appears in state "device" or goes, through the connect / disconnect
-// callbacks (C function pointers taking an NSDictionary*), on the main thread. The dictionary holds
+// reports each phone that appears in state "device" or "unauthorized" (on the bus, not yet allowed)
+// or goes, through the connect / disconnect callbacks (C function pointers taking an NSDictionary*),
+// on the main thread. The dictionary holds
 // the keys the program reads: locationID (stable per serial), "USB Product Name" (the model),
 // "USB Serial Number" (the adb serial), idVendor 0x18d1 and idProduct 0x4ee7 (an Android phone with
 // adb on) and DeviceInterface (the adb interface: class 255, subclass 66, protocol 1).
@@ -76,7 +77,7 @@ namespace MonoMac.StandIns {
 				MainThread.Post (() => Marshal.GetDelegateForFunctionPointer (callback, typeof (Callback)).DynamicInvoke (info.Handle));
 		}
 
-		// The phones adb lists as "device": serial -> model (null when adb cannot be run).
+		// The phones adb lists as "device" or "unauthorized": serial -> model (null when adb cannot be run).
 		static Dictionary<string, string> Devices ()
 		{
 			var adb = Environment.GetEnvironmentVariable ("ADB");
@@ -94,7 +95,7 @@ namespace MonoMac.StandIns {
 					var phones = new Dictionary<string, string> ();
 					foreach (var line in lines) {
 						var words = line.Split ((char[]) null, StringSplitOptions.RemoveEmptyEntries);
-						if (words.Length >= 2 && words [1] == "device") {
+						if (words.Length >= 2 && (words [1] == "device" || words [1] == "unauthorized")) {
 							var model = words.FirstOrDefault (w => w.StartsWith ("model:", StringComparison.Ordinal));
 							phones [words [0]] = model == null ? words [0] : model.Substring (6).Replace ('_', ' ');
 						}
