@@ -247,7 +247,7 @@ namespace StandInPhone
             string dir = dev.Substring(0, dev.LastIndexOf('/'));
             Dictionary<string, string> probe = kind == "image" ? new Dictionary<string, string>() : Probe(local);
             string v;
-            SetText(e, "name", fi.Name);
+            SetText(e, "name", Path.GetFileNameWithoutExtension(fi.Name));
             SetText(e, "path", dev);
             SetText(e, "size", fi.Length.ToString());
             if (kind != "image" && probe.TryGetValue("duration", out v))
