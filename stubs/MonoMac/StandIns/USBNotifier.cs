@@ -2,10 +2,10 @@
 // is adb: once listening, it runs "adb devices -l" every second ($ADB, else adb from the PATH) and
 // reports each phone that appears in state "device" or "unauthorized" (on the bus, not yet allowed)
 // or goes, through the connect / disconnect callbacks (C function pointers taking an NSDictionary*),
-// on the main thread. The dictionary holds
-// the keys the program reads: locationID (stable per serial), "USB Product Name" (the model),
-// "USB Serial Number" (the adb serial), idVendor 0x18d1 and idProduct 0x4ee7 (an Android phone with
-// adb on) and DeviceInterface (the adb interface: class 255, subclass 66, protocol 1).
+// on the main thread. The dictionary holds the keys the program reads: locationID (stable per
+// serial), "USB Product Name" (the model), "USB Serial Number" (the adb serial), idVendor 0x18d1 and
+// idProduct 0x4ee7 (an Android phone with adb on) and DeviceInterface (the adb interface: class 255,
+// subclass 66, protocol 1).
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
