@@ -143,12 +143,7 @@ namespace MobileTrans.Tests
 		{
 			if (Device != null)
 			{
-				// The session's own reader ends the connection once the phone has closed it; Dispose
-				// waits for that, as a second close beside it can deadlock in the session's joins.
-				var closed = new ManualResetEvent(!Device.IsOnline);
-				Device.DisConnected += (s, e) => closed.Set();
 				Device.DisConnect();
-				closed.WaitOne(10000);
 				DeviceManager.OnDeviceArrival(Serial, "null", 0x18d1, 0x4ee7, Serial, false);
 				// Disposed here, so that no finalizer runs adb while the test domain unloads.
 				((IDisposable)Device).Dispose();

@@ -633,6 +633,9 @@ namespace ZALRELIN.Device.Android.Protocols
                     {
                         System.Diagnostics.Trace.WriteLine(ex.Message);
                     }
+					// Cleared at once, as a send that returns after the close marks the socket
+					// connected again, and the writer's loop would then never end.
+					this.client = null;
 				}
 				// Releases any WaitSendDone caller. Those callers recheck IsConnected and return
 				// false.
