@@ -102,7 +102,7 @@ namespace AndroidApps // Android
                     var pixelBytes = header.BitsPerPixel >> 3;
                     // Each channel offset must fall inside one pixel. Otherwise the indexes built
                     // from them would read past the pixel or past the receive buffer.
-                    if (pixelBytes <= 0 ||
+                    if (pixelBytes != 4 ||
                         !IsChannelInPixel(header.RedOffset, pixelBytes) ||
                         !IsChannelInPixel(header.GreenOffset, pixelBytes) ||
                         !IsChannelInPixel(header.BlueOffset, pixelBytes) ||
@@ -117,6 +117,7 @@ namespace AndroidApps // Android
                 var buffer = new byte[8192];
                 var dataSize = header.DataSize;
                 var totalReceived = 0;
+                var pending = 0;
 
                 // This rejects a header that claims more pixel bytes than the locked bitmap can
                 // hold. For example, a 1080x1920 ARGB bitmap has a stride of 4320, so at most
@@ -142,14 +143,17 @@ namespace AndroidApps // Android
                 // the peer closed the connection.
                 while (totalReceived < dataSize)
                 {
-                    var received = socket.Receive(buffer, 0, buffer.Length, SocketFlags.None);
+                    var received = socket.Receive(buffer, pending, buffer.Length - pending, SocketFlags.None);
                     totalReceived += received;
                     if (received > 0)
                     {
+                        var available = pending + received;
+                        var usable = available;
                         if (format == PixelFormat.Format32bppArgb)
                         {
+                            usable = available - available % bytesPerPixel;
                             var position = 0;
-                            while (position < received)
+                            while (position < usable)
                             {
                                 var red = buffer[position + redIndex];
                                 var blue = buffer[position + blueIndex];
@@ -173,8 +177,8 @@ namespace AndroidApps // Android
                                     }
                                 }
                                 // The pixel is rewritten in place in the byte order the 32bpp
-                                // bitmap expects, so the whole received chunk can be copied with
-                                // one Write.
+                                // bitmap expects, so the complete pixels of the chunk can be
+                                // copied with one Write.
                                 buffer[position] = green;
                                 buffer[position + 1] = blue;
                                 buffer[position + 2] = red;
@@ -182,7 +186,9 @@ namespace AndroidApps // Android
                                 position += bytesPerPixel;
                             }
                         }
-                        stream.Write(buffer, 0, received);
+                        stream.Write(buffer, 0, usable);
+                        pending = available - usable;
+                        Buffer.BlockCopy(buffer, usable, buffer, 0, pending);
                     }
                     else
                     {
