@@ -577,6 +577,12 @@ namespace AndroidApps
                     getIconTask.WaitDone(20000);
                 }
 
+                IAsyncTask reloadTask = LoadAllInfo(null, null);
+                if (reloadTask != null)
+                {
+                    reloadTask.WaitDone(20000);
+                }
+
                 AcceptChanges();
             }
         }
