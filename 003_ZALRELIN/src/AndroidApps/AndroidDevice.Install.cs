@@ -403,8 +403,8 @@ namespace AndroidApps
                             SetProgress(progress);
                             task.WaitDone(200);
                         }
-                        // The adb output goes to ErrorText, while result is still empty.
-                        ErrorText = task.ResultStr;
+                        // The adb output is kept in result for the checks below.
+                        result = task.ResultStr;
                     }
                     CurrentProcessTask = null;
 
