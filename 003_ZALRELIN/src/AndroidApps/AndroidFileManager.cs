@@ -290,11 +290,10 @@ namespace AndroidApps
 
 		public bool DeleteDirectory(string path, bool recursive)
 		{
-			// Without recursion the directory is deleted only if it lists no files; only files are
-			// checked, not subfolders.
+			// Without recursion the directory is deleted only if it lists no files or subfolders.
 			if (!recursive)
 			{
-				IDeviceFileInfo[] files = this.GetFiles(path);
+				IDeviceFileInfo[] files = this.GetFileAndDirectories(path);
 				if (files != null && files.Length > 0)
 				{
 					return false;
