@@ -218,8 +218,7 @@ namespace AndroidApps
                     if (response.IsFirstPage)
                     {
                         // Set-aside desktop pictures return to their own folders. If the first
-                        // page has no items list, this step is skipped and those pictures stay
-                        // removed.
+                        // page has no items list, they are returned in the branch below.
                         foreach (Photo photo in photoDic.Values)
                         {
                             photo.Folder.Items.ListAdd(photo);
@@ -258,6 +257,13 @@ namespace AndroidApps
                                 _folders.ListRemoveAt(i);
                             }
                         }
+                    }
+                }
+                else if (response.IsFirstPage)
+                {
+                    foreach (Photo photo in photoDic.Values)
+                    {
+                        photo.Folder.Items.ListAdd(photo);
                     }
                 }
                 // Completion follows the event's last-page flag, while the folder sweep above uses
