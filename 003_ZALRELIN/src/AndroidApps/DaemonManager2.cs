@@ -398,7 +398,7 @@ internal class DaemonManager2 : IDaemonManager{
     }
 
     public string Execute(string cmd, string param) {
-        return AdbHelper.Execute(device, cmd, string.Empty);
+        return AdbHelper.Execute(device, cmd + " " + param, string.Empty);
     }
 
     public bool Start() {
