@@ -195,6 +195,7 @@ namespace AndroidApps
                     }
                     forwarded = true;
                 }
+                result = forwarded;
                 if (forwarded)
                 {
                     m_session.Init(targetIP, m_commandPort);
@@ -274,6 +275,7 @@ namespace AndroidApps
         #region File Binding
 
         private int m_uidIndex;
+        private int m_requestedUidIndex;
 
         /// <summary>
         /// Binds only when the requested port differs from the current one, releasing any older
@@ -281,13 +283,14 @@ namespace AndroidApps
         /// </summary>
         public bool BindFilePort(Session session, int localPort, int uidIndex)
         {
-            if (m_uidIndex != uidIndex)
+            if (m_uidIndex != uidIndex && (m_uidIndex == 0 || m_requestedUidIndex != uidIndex))
             {
                 if (m_uidIndex != 0)
                 {
                     UnbindFilePort(session);
                 }
                 m_uidIndex = 0;
+                m_requestedUidIndex = uidIndex;
 
                 IIQAsyncResult bindPortTask = FileRequests.BindFilePort(session, uidIndex, m_owner.IsDaemonReady, delegate(object sender, IQResponseEventArgs e)
                 {
