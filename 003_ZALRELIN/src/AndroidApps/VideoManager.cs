@@ -12,6 +12,7 @@ namespace AndroidApps
 		private AndroidDevice device;
 		private VideoFolderList folderList;
 		private SyncState syncState;
+		private System.Collections.Generic.Dictionary<string, Video> loadVideosByPath = new System.Collections.Generic.Dictionary<string, Video>();
 		
 		public VideoManager(AndroidDevice device)
 		{
@@ -143,7 +144,11 @@ namespace AndroidApps
 				var foldersById = new System.Collections.Generic.Dictionary<int, VideoFolder>();
 				// Keys are lower-cased paths, so two videos whose paths differ only in letter case
 				// count as one.
-				var videosByPath = new System.Collections.Generic.Dictionary<string, Video>();
+				if (e.IsFirstPage)
+				{
+					this.loadVideosByPath.Clear();
+				}
+				var videosByPath = this.loadVideosByPath;
 
 				// On the first page every video is taken out of its folder. Videos with a device
 				// record are kept by path, so later pages can reuse the same object instead of
@@ -242,6 +247,7 @@ namespace AndroidApps
 						{
 							orphan.Folder.Items.ListAdd(orphan);
 						}
+						videosByPath.Clear();
 						// Runs backwards so RemoveAt does not shift folders still to be checked.
 						// The root folder and new, unsaved folders are kept even when empty.
 						for (int i = folderList.Count - 1; i >= 0; i--)
