@@ -82,13 +82,12 @@ namespace ZALRELIN.Device.Android
 			{
 				throw new AdbDeviceOfflineException();
 			}
-			// The first phrase has capitals but is compared with lower-cased text, so only the
-			// second phrase can ever match. The retry's result is discarded and the original
-			// output is returned.
-			if (lowerResult.Contains("ADB server didn't ACK") || lowerResult.Contains("adb server is out of date.  killing"))
+			// Either phrase means adb is killed and the command is run again; the retry's output
+			// is returned.
+			if (lowerResult.Contains("adb server didn't ack") || lowerResult.Contains("adb server is out of date.  killing"))
 			{
 				KillAllAdbs();
-				Execute(taskMgr, cmd, deviceSN, timeout, waitResult);
+				result = Execute(taskMgr, cmd, deviceSN, timeout, waitResult);
 			}
 			// A reply that both started the daemon and reported an error is retried once more.
 			// start-server is excluded because that reply is its normal output.
