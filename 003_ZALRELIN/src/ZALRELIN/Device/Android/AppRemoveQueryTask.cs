@@ -23,6 +23,7 @@ namespace ZALRELIN.Device.Android
       this._query = query;
       this._method = method;
       this._target = target;
+      this._overwrite = overwrite;
       actionType = SyncItemAction.Delete;
       this.completed = handler;
     }
