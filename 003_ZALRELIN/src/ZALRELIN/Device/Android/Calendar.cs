@@ -16,6 +16,7 @@ namespace ZALRELIN.Device.Android
 		private CalendarManager _manager;
 		private CalendarReminderList reminders;
 		private CalendarAtteneesList attendees;
+		private static readonly Random idRandom = new Random();
 
 		/// <summary>
 		/// Builds an event already on the phone from a received node; reminders and attendees come
@@ -40,9 +41,9 @@ namespace ZALRELIN.Device.Android
 			this.reminders = new CalendarReminderList(null);
 			this.attendees = new CalendarAtteneesList(null);
 
-			// A new Random per call is seeded from the clock, so events created in quick
-			// succession can get the same id.
-			this.Record.id = new Random().Next();
+			// Events created in quick succession draw from one shared generator, so their ids
+			// differ.
+			this.Record.id = idRandom.Next();
 			this.Record.duration = TimeSpan.Zero;
 		}
 
@@ -430,9 +431,11 @@ namespace ZALRELIN.Device.Android
     public class CalendarReminderItem : DataItem<CalendarReminderItem.ReminderRecord>,
 		ICalendarReminderItem
 	{		
+		private static readonly Random idRandom = new Random();
+
 		public CalendarReminderItem(long minutes)
 		{
-			this.Record.id = new Random().Next();
+			this.Record.id = idRandom.Next();
 			this.Record.minutes = minutes;
 		}
 
@@ -580,9 +583,11 @@ namespace ZALRELIN.Device.Android
 	public class CalendarAttendeeItem : DataItem<CalendarAttendeeItem.AttendeeRecord>, 
 		ICalendarAttendeeItem 
 	{
+		private static readonly Random idRandom = new Random();
+
 		public CalendarAttendeeItem(String name, String email)
 		{
-			this.Record.id = new Random().Next();
+			this.Record.id = idRandom.Next();
 			this.Record.name = name;
 			this.Record.email = email;
 		}
