@@ -824,8 +824,9 @@ namespace ZALRELIN.Device.Android
                             SyncTagId(node.notes, (IContactPropertyCollection)this.Notes);
                             //地址同步到设备上标识
                             SyncTagId(node.addresses, (IContactPropertyCollection)this.Addresses);
-                            // Unlike the add handler, dates are not re-numbered from an update
-                            // reply.
+                            //日期同步到设备上标识
+                            SyncTagId(node.dates, (IContactPropertyCollection)this.Dates);
+                            // As in the add handler, dates are re-numbered from an update reply.
                             break;
                         }
                     }
