@@ -19,13 +19,13 @@ namespace ZALRELIN.Device.Android
             public int id;
             public int groupid;
 
+            private static readonly Random s_ran = new Random();
+
             public GroupRecord()
             {
                 // A new record starts with a random non-negative Id, which serves as its key until
-                // it is re-keyed. Two records created close together can get the same seed and so
-                // the same Id.
-                Random ran = new Random();
-                id = ran.Next();
+                // it is re-keyed. All records draw from one shared generator.
+                lock (s_ran) { id = s_ran.Next(); }
             }
 
             public void FromNode(GroupItem node)
@@ -138,12 +138,13 @@ namespace ZALRELIN.Device.Android
             public string value;
             public int primary;
 
+            private static readonly Random s_ran = new Random();
+
             public NormalRecord()
             {
                 // The default Id is random and non-negative until it is replaced by the phone's
                 // Id.
-                Random ran = new Random(); ;
-                id = ran.Next();
+                lock (s_ran) { id = s_ran.Next(); }
             }
 
             public void FromNode(TextItem node)
@@ -350,10 +351,11 @@ namespace ZALRELIN.Device.Android
             public string value;
             public int primary;
 
+            private static readonly Random s_ran = new Random();
+
             public NormalRecord()
             {
-                Random ran = new Random(); ;
-                id = ran.Next();
+                lock (s_ran) { id = s_ran.Next(); }
             }
 
             public void FromNode(TextItem node)
@@ -426,11 +428,13 @@ namespace ZALRELIN.Device.Android
             public int id;
             public string value;
 
+            private static readonly Random s_ran = new Random();
+
             public StringRecord()
             {
                 // The default Id is random and non-negative, and it is replaced when the record is
                 // loaded from a node or re-keyed.
-                id = new Random().Next();
+                lock (s_ran) { id = s_ran.Next(); }
             }
 
             public void FromNode(NamelessItem node)
