@@ -282,9 +282,9 @@ namespace ZALRELIN.Device.Android
 
         public bool WaitDone(int millisecondsTimeout)
         {
-            if (!isDone)
-                this.AsyncWaitHandle.WaitOne(millisecondsTimeout);
-            // If the timeout expires, the state is read while the chain may still be running.
+            if (!isDone && !this.AsyncWaitHandle.WaitOne(millisecondsTimeout))
+                return false;
+            // If the timeout expires before the chain finishes, the wait reports failure.
             return this.state == IQResponseType.response;
         }
         #endregion
@@ -298,7 +298,7 @@ namespace ZALRELIN.Device.Android
             {
                 // Uses the current inner task's AsyncState. Before any task has started,
                 // curRewteTask is null.
-                handler(this, new System.ComponentModel.ProgressChangedEventArgs(progress, ((IAsyncResult)curRewteTask).AsyncState));
+                handler(this, new System.ComponentModel.ProgressChangedEventArgs(progress, curRewteTask == null ? null : ((IAsyncResult)curRewteTask).AsyncState));
             }
         }
 
