@@ -167,7 +167,7 @@ namespace ZALRELIN.Device.Android
 		public IAsyncTask Save(SyncItemCompletedHandler completed, object userState)
 		{
 			IQQueryTask task = GetSaveTask(completed, userState);
-			IAsyncTask result = task.Start(_syncManager.ProtocolSession);
+			IAsyncTask result = task != null ? task.Start(_syncManager.ProtocolSession) : null;
 			return task;
 		}
 		public IQQueryTask GetSaveTask(SyncItemCompletedHandler completed, object userState)
