@@ -61,6 +61,8 @@ namespace ZALRELIN.Device.Android
 
         IPlayableMedia media;
 
+        private static readonly Random idRandom = new Random();
+
         #region IPlaylistItem メンバ
 
         /// <summary>
@@ -70,7 +72,10 @@ namespace ZALRELIN.Device.Android
         public PlaylistItem(int mediaid)
         {
             Record.mediaid = mediaid;
-            Record.id = new Random().Next();
+            lock (idRandom)
+            {
+                Record.id = idRandom.Next();
+            }
         }
 
         /// <summary>
