@@ -577,6 +577,10 @@ namespace ZALRELIN.Device.Android.Protocols
                             {
                                 Trace.WriteLine(string.Format("File Channel happend Exception {0}",
                                     e.Message));
+                                if (!item.IsCompleted)
+                                {
+                                    item.FailAndComplete();
+                                }
                             }
                             finally
                             {
@@ -1078,6 +1082,14 @@ namespace ZALRELIN.Device.Android.Protocols
             SyncCompletedHandler handler = _Completed_Handler;
             if (handler != null)
                 handler(this, e);
+
+            lock (_LockObject)
+            {
+                if (_EventCompleted != null)
+                {
+                    _EventCompleted.Set();
+                }
+            }
 
             _TaskDoneSignal.Set();
         }
