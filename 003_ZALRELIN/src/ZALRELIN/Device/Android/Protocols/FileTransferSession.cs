@@ -99,6 +99,7 @@ namespace ZALRELIN.Device.Android.Protocols
                 }
                 else
                 {
+                    client.Close();
                     Trace.WriteLine("[FileSession] Connect fail.");
                 }
 
@@ -155,11 +156,11 @@ namespace ZALRELIN.Device.Android.Protocols
                     {
                         OnPacketLog(ex.Message, PacketDirection.Error);
                     }
-
-                    client.Close();
-
-                    mStream = null;
                 }
+
+                client.Close();
+
+                mStream = null;
 
                 Trace.WriteLine("[FileSession] DisConnnected");
             }
