@@ -117,9 +117,9 @@ namespace ZALRELIN.Device.Android.Protocols
                             if (index > 0)
                             {
                                 m_ErrorText = m_ErrorText.Substring(index + "Exception:".Length);
-                                // Case-insensitive and exact, so any whitespace left after the
-                                // prefix stops the match.
-                                if (string.Compare(m_ErrorText, kNullSetResultExceptionFilter, true) == 0)
+                                // Case-insensitive and exact apart from surrounding whitespace,
+                                // which is ignored for the match.
+                                if (string.Compare(m_ErrorText.Trim(), kNullSetResultExceptionFilter, true) == 0)
                                 {
                                     m_IQType = IQResponseType.response;
 
