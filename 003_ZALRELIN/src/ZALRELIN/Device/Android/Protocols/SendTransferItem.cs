@@ -297,6 +297,7 @@ namespace ZALRELIN.Device.Android.Protocols
                                 // Device side error
                                 this.errorCode = e.ErrorCode;
                                 this.errorText = e.ErrorText;
+                                Failed();
                                 break;
                             case IQResponseType.timeout:
                                 // No response!
