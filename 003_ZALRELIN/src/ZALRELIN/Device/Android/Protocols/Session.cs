@@ -1782,7 +1782,7 @@ namespace ZALRELIN.Device.Android.Protocols
 			/// </summary>
 			public void Cancel()
 			{
-                if (!completed) {
+                if (!completed && !cancelled) {
                     lock (syncLock) {
                         cancelled = true;
 
@@ -2083,7 +2083,7 @@ namespace ZALRELIN.Device.Android.Protocols
             }
 
             public void Cancel() {
-                if (!completed) {
+                if (!completed && !cancelled) {
                     lock (syncLock) {
                         cancelled = true;
 
