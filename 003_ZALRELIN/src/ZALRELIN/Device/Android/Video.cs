@@ -269,7 +269,7 @@ namespace ZALRELIN.Device.Android
                                     {
                                         // Determine whether the file extension is changed.
                                         string fileExtension = System.IO.Path.GetExtension(Record.path);
-                                        string newPath = ConvertHelper.CombinePath(ConvertHelper.GetParentPath(Record.path), System.IO.Path.ChangeExtension(Record.name, fileExtension));
+                                        string newPath = ConvertHelper.CombinePath(ConvertHelper.GetParentPath(Record.path), Record.name + fileExtension);
                                         if (newPath != Record.path)
                                         {
                                             // The path change goes through BeginEdit/EndEdit and
