@@ -169,7 +169,10 @@ namespace ZALRELIN.Device.Android
 		public IAsyncTask Save(SyncItemCompletedHandler completed, object userState)
 		{
 			var task = GetSaveTask(completed, userState);
-			var result = task.Start(this.manager.Session);
+			if (task != null)
+			{
+				var result = task.Start(this.manager.Session);
+			}
 			return task;
 		}
 
