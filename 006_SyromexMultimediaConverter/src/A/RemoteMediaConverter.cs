@@ -257,9 +257,13 @@ namespace Syromex.Multimedia.Converter
             {
                 if (Progress != null)
                 {
-                    // The value returned by the sink is not acted on here, so returning 1 does not
-                    // cancel an engine conversion.
+                    // A sink reply of 1 requests a cancel and stops the engine conversion.
                     int action = this.Progress.OnProgress(step, pos, 100);
+                    if (action == 1)
+                    {
+                        ifCancel = true;
+                        Stop();
+                    }
                 }
             }
             catch (Exception)
