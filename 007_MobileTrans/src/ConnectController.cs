@@ -646,11 +646,11 @@ public ConnectController ()
 		private void ChangeMobileImage(string imagePath)
 		{
 			Console.WriteLine("Will ChangeMobileImage onMainthread for imagePath {0}...", imagePath);
-			// The lock covers only scheduling. InvokeOnMainThread waits for the image to be
-			// applied, so calls from the worker thread and the main thread do not interleave.
+			// The lock covers only scheduling. BeginInvokeOnMainThread queues the image on the
+			// main thread, so calls from the worker thread and the main thread do not interleave.
 			lock (this)
 			{
-				this.InvokeOnMainThread(() => {
+				this.BeginInvokeOnMainThread(() => {
 					try
 					{
 						Console.WriteLine("ChangeMobileImage imagePath {0}...", imagePath);
