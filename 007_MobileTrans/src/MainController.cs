@@ -266,11 +266,14 @@ namespace MobileTrans
 				deviceInsertCount = DeviceManager.Devices.Count;
 				Console.WriteLine("after Inserted device count = {0}", deviceInsertCount);
 				
-				if (transUI != null)
-	            {
-					transUI.ChangeMobieConnectCount(deviceInsertCount);
-					transUI.ChangeFlipEnabled(deviceInsertCount > 0);
-	            }
+				int count = deviceInsertCount;
+				InvokeOnMainThread(() => {
+					if (transUI != null)
+		            {
+						transUI.ChangeMobieConnectCount(count);
+						transUI.ChangeFlipEnabled(count > 0);
+		            }
+				});
 			}
 			catch (Exception)
 			{
@@ -294,18 +297,23 @@ namespace MobileTrans
 					// Losing the destination phone drops any pending wipe request. A newly
 					// attached phone must then be confirmed for clearing again.
 					bClearDestinationMobile = false;
-					transUI.ChangeDestinationClearState(false);
+					InvokeOnMainThread(() => {
+						transUI.ChangeDestinationClearState(false);
+					});
 				}
 			
 				deviceInsertCount = DeviceManager.Devices.Count;
 				
 				AutoHostDevices();
 				
-				if (transUI != null)
-	            {
-					transUI.ChangeMobieConnectCount(deviceInsertCount);
-					transUI.ChangeFlipEnabled(deviceInsertCount > 0);
-	            }
+				int count = deviceInsertCount;
+				InvokeOnMainThread(() => {
+					if (transUI != null)
+		            {
+						transUI.ChangeMobieConnectCount(count);
+						transUI.ChangeFlipEnabled(count > 0);
+		            }
+				});
 			}
 			catch (Exception)
 			{
