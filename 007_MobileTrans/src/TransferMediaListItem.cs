@@ -50,7 +50,7 @@ namespace MobileTrans
 				if(null == stream){
 					stepCount++;
 					cachefilePath = TransferUtils.GetCacheFile (rootTask.TransferCachePath, sourcefileName);
-					stream = new FileStream (cachefilePath, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.Read);
+					stream = new FileStream (cachefilePath, FileMode.Create, FileAccess.ReadWrite, FileShare.Read);
 					curTask = sourceMedia.Read (stream, null, null);
 					curTask.ProgressChanged += OnMediaProgress;
 					if (!curTask.WaitDone()) {
