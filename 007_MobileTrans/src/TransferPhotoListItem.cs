@@ -19,12 +19,12 @@ namespace MobileTrans
 
 		protected override void Init() {
 			GroupName = "Photos";
-			// PhotoManager is read again below without a null check, so a null source manager
-			// still fails at the folder loop.
+			// A null source manager leaves the group with no photos.
 			TotalCount = sourceDevice.PhotoManager == null ? 0 : sourceDevice.PhotoManager.PhotoCount;
 			// Sub item IDs start one past the group ID and rise by one for each non-null photo, so
 			// SubItems keeps the order the folders and items are enumerated in.
 			int id = groupID+1;
+			if(sourceDevice.PhotoManager != null)
 			foreach(IPhotoFolder folder in sourceDevice.PhotoManager.Folders) {
 				foreach(IPhoto media in folder.Items)
 				{
@@ -360,18 +360,20 @@ namespace MobileTrans
 					if(destFolder.ItemState == DataItemState.Added) {
 						curTask = destFolder.Save(null, null);
 						// If saving a new folder fails, every item in that folder is marked failed
-						// and progress advanced, then the break also skips all remaining source
-						// folders.
+						// and progress advanced, then the next source folder is handled.
 						if(curTask != null &&  curTask.WaitDone() == false) {
 							foreach(IPhoto sourceMedia in folder.Items) {
 								if(rootTask.IsCanceled){
 					                return;
 				                }
+								if(sourceMedia == null)
+									continue;
 								curItem = SubItems[CurrentIndex];
 								curItem.Step = DetialStepStates.Failed;
 								ShowProgressStep(1);
 							}
-							break;
+							curTask = null;
+							continue;
 						}
 					}
 					curTask = null;
@@ -379,6 +381,8 @@ namespace MobileTrans
 						if(rootTask.IsCanceled){
 			                return;
 		                }
+						if(sourceMedia == null)
+							continue;
 						curItem = SubItems[CurrentIndex];
 						curItem.Step = DetialStepStates.Start;
 						switch(sourceMedia.MediaType) {
@@ -421,7 +425,7 @@ namespace MobileTrans
 			{
 				// The camera folder is created under the target card root when the target has
 				// none.
-				string attrPath = TransferUtils.PathCombile(destDevice.StorageInfos.Card.RootPath, "\t\t\t\tDCIM\\Camera");
+				string attrPath = TransferUtils.PathCombile(destDevice.StorageInfos.Card.RootPath, "DCIM/Camera");
 				FolderCategory cat = FolderCategory.Camera;
 				destVideoCamFolder = destDevice.VideoManager.Folders.Add( attrPath, cat);
 			}
