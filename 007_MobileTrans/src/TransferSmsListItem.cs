@@ -95,7 +95,7 @@ namespace MobileTrans
 			// are not already loaded.
 			if (sourceDevice.SmsManager != null && ((sourceDevice.SmsManager.Capacitabilities & SmsCapacitabilities.Thread) == SmsCapacitabilities.Thread))
 			{
-			    if (sSmsM.Threads == null || sSmsM.Threads.SyncState != SyncState.Loaded) 
+			    if (sSmsM.Threads != null && sSmsM.Threads.SyncState != SyncState.Loaded) 
 			    {
 			        if (rootTask.IsCanceled)
 			            return;
@@ -144,7 +144,7 @@ namespace MobileTrans
 			bool FixSmsFailedTime = (sourceDevice.DeviceInfo.OSPlatform == DevicePlatform.Symbian);
 			var supportSyncMethods = destDevice.SmsManager.Threads.SupportSyncMethods;
 			// Threads are walked from last to first, so for three threads the order is 2, 1, 0.
-			for (int i = sSmsM.Threads.Count - 1; i >= 0; i--)
+			for (int i = (sSmsM.Threads == null ? 0 : sSmsM.Threads.Count) - 1; i >= 0; i--)
 			{
 			    if (rootTask.IsCanceled)
 			        return false;
