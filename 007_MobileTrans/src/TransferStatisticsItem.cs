@@ -214,6 +214,14 @@ namespace MobileTrans
 					this.SourceState = UpdateState.Loaded;
 				}
 			}
+			else if (notSupport)
+			{
+				if (this.DestState != UpdateState.Loading)
+				{
+					this.DestState = UpdateState.Loaded;
+				}
+				this.SourceState = UpdateState.Loaded;
+			}
 		}
 
 		public bool Enabled
@@ -302,7 +310,14 @@ namespace MobileTrans
 				else if (this.SourceState != UpdateState.Loading)
 				{
 					this.SourceState = UpdateState.Loading;
-					this.loadTask = sourceManager.Load(OnLoadStatInner, sourceManager);
+					IMobileDevice loadDevice = this.device;
+					this.loadTask = sourceManager.Load((s, ev) =>
+					{
+						if (loadDevice == this.device)
+						{
+							this.OnLoadStatInner(s, ev);
+						}
+					}, sourceManager);
 				}
 				return true;
 			}
