@@ -31,6 +31,7 @@ namespace MobileTrans
             // Sub-items are added in folder order, then item order. TransferMovie walks the same
             // order through CurrentIndex, so the two loops must stay in step.
             int startID = groupID + 1;
+            if (sourceDevice.VideoManager != null)
             foreach (IVideoFolder folder in sourceDevice.VideoManager.Folders)
             {
                 if (folder.Category == FolderCategory.Recording)
@@ -168,7 +169,7 @@ namespace MobileTrans
                     {
                         destFolderPath = TransferUtils.PathCombile(destSDPath, destFolderPath.Remove(0, sourceSDPath.Length));
                     }
-                    else if (destFolderPath.StartsWith("/storage/emulated", StringComparison.CurrentCultureIgnoreCase))
+                    else if (destFolderPath != null && destFolderPath.StartsWith("/storage/emulated", StringComparison.CurrentCultureIgnoreCase))
                     {
                         //For adapt to Android4.2 sd card path.
                         //default dest video folder
@@ -206,8 +207,7 @@ namespace MobileTrans
                     {
                         curTask = destFolder.Save(null, null);
                         // If a new folder fails to save, its items are marked failed and counted
-                        // in progress. The break then stops all remaining folders, and the finish
-                        // state is still set.
+                        // in progress, then the next source folder is handled.
                         if (curTask != null && (!curTask.WaitDone()))
                         {
                             foreach (IMedia movie in folder.Items)
@@ -216,6 +216,10 @@ namespace MobileTrans
                                 {
                                     return;
                                 }
+                                if (movie == null)
+                                {
+                                    continue;
+                                }
                                 // CurrentIndex is taken to advance with ShowProgressStep. Both
                                 // loops must call it once per item to keep curItem aligned with
                                 // the folder item.
@@ -223,18 +227,24 @@ namespace MobileTrans
                                 curItem.Step = DetialStepStates.Failed;
                                 ShowProgressStep(1);
                             }
-                            break;
+                            curTask = null;
+                            continue;
                         }
                     }
                     curTask = null;
 
-                    // Recording folders are not skipped here, but Init gave them no sub-items.
-                    // Folders that have them can shift or overrun CurrentIndex.
+                    // Null items are skipped as in Init. Recording folders are not skipped here, but
+                    // Init gave them no sub-items. Folders that have them can shift or overrun
+                    // CurrentIndex.
                     foreach (IMedia movie in folder.Items)
                     {
                         if (rootTask.IsCanceled)
                         {
                             return;
+                        }
+                        if (movie == null)
+                        {
+                            continue;
                         }
                         curItem = SubItems[CurrentIndex];
                         curItem.Step = DetialStepStates.Start;
@@ -265,7 +275,7 @@ namespace MobileTrans
 
             // ClearAll runs after the load and before any copy, so this run's new videos are not
             // removed.
-            if (rootTask.CleanBeforeTransfer)
+            if (rootTask.CleanBeforeTransfer && destMovieMgr != null)
             {
                 curTask = destMovieMgr.ClearAll(null, null);
                 curTask.WaitDone();
