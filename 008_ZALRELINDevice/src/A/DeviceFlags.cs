@@ -23,7 +23,7 @@ namespace A
         /// <summary>
         /// 标志三
         /// </summary>
-        Flag3 = 8,
+        Flag3 = 4,
         /// <summary>
         /// 标志四
         /// </summary>
