@@ -257,10 +257,13 @@ namespace ZALRELIN.Device
                 if (currentData != null)
                 {
                     list.RaiseItemChanging(this, DataItemAction.Delete);
-                    // The current values become the original, so RejectChanges can restore them.
-                    originalData = currentData;
+                    // The original values are kept, so RejectChanges can restore them.
+                    bool wasAdded = originalData == null;
                     currentData = null;
                     list.RaiseItemChanged(this, DataItemAction.Delete);
+                    // An added item has no original to keep, so deleting it removes it from the list.
+                    if (wasAdded)
+                        list.ListRemove(this);
                 }
             }
         }
