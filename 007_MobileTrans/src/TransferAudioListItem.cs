@@ -26,13 +26,14 @@ namespace MobileTrans
         {
             GroupName = "Musics";
 
-            // TotalCount falls back to 0 without a music manager, but the loop below still reads
-            // MusicManager.Musics, so a null manager is not tolerated there.
+            // TotalCount falls back to 0 without a music manager, and the loop below is then
+            // skipped.
             TotalCount = (sourceDevice.MusicManager == null) ? 0 : sourceDevice.MusicManager.Musics.Count;
 
             // Sub-item IDs follow the group ID, so a group with ID 10 numbers its tracks 11, 12,
             // 13 and so on.
             int startID = groupID + 1;
+            if (sourceDevice.MusicManager != null)
             foreach (IAudio audio in sourceDevice.MusicManager.Musics)
             {
                 if (audio == null)
