@@ -22,14 +22,14 @@ namespace ZALRELIN.Device.Android {
             public string pobox;
             public string extendedData;
 
+            private static readonly Random idGenerator = new Random();
+
             /// <summary>
-            /// Starts with a random id so a new record has a value before the phone assigns one. A
-            /// new Random per call is time-seeded, so records built in quick succession can share
-            /// an id.
+            /// Starts with a random id so a new record has a value before the phone assigns one.
+            /// Records built in quick succession draw from one shared generator.
             /// </summary>
             public AddressRecord() {
-                Random random = new Random();
-                id = random.Next();
+                lock (idGenerator) { id = idGenerator.Next(); }
             }
 
             public void FromNode(AddressItem node) {

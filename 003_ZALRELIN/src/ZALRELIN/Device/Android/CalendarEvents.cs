@@ -18,8 +18,10 @@ namespace ZALRELIN.Device.Android
       this.calendarManager = manager;
 			// A new calendar gets a random positive id until the phone answers a save with its own
 			// id.
-			base.Record.id = new Random().Next();
+			lock (idGenerator) { base.Record.id = idGenerator.Next(); }
 		}
+
+		private static readonly Random idGenerator = new Random();
 
 		internal Calendar(AndroidApps.CalendarManager manager, CalendarNode node)
 		{

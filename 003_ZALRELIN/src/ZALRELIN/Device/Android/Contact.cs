@@ -1099,9 +1099,10 @@ namespace ZALRELIN.Device.Android
                 // on the device", so a freshly built contact marked Removed still goes through
                 // GetRemoveTask. LoadFromNode and OnAppendContactQueryExecuted overwrite the id
                 // with the one the phone gives.
-                Random random = new Random();
-                this.id = random.Next();
+                lock (idGenerator) { this.id = idGenerator.Next(); }
             }
+
+            private static readonly Random idGenerator = new Random();
 
             /// <summary>
             /// 加载该记录的内容（用于解析响应的方法）

@@ -21,9 +21,10 @@ namespace ZALRELIN.Device.Android {
             /// Random placeholder id until the phone assigns one.
             /// </summary>
             public DateRecord() {
-                Random random = new Random();
-                this.id = random.Next();
+                lock (idGenerator) { this.id = idGenerator.Next(); }
             }
+
+            private static readonly Random idGenerator = new Random();
 
             public void FromNode(TextItem node) {
                 this.id = node.id;

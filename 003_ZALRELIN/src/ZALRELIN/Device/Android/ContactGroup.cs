@@ -42,9 +42,10 @@ namespace ZALRELIN.Device.Android {
             /// insert.
             /// </summary>
             public GroupRecord() {
-                Random random = new Random();
-                this.id = random.Next();
+                lock (idGenerator) { this.id = idGenerator.Next(); }
             }
+
+            private static readonly Random idGenerator = new Random();
 
             public void FromNode(ContactGroupNode node) {
                 this.id = node.id;

@@ -22,12 +22,14 @@ namespace ZALRELIN.Device.Android {
             public string officelocation;
 
             /// <summary>
-            /// Placeholder random id until the phone returns its own. Records made within the same
-            /// clock tick may get equal values.
+            /// Placeholder random id until the phone returns its own, drawn from one shared
+            /// generator.
             /// </summary>
             public OrganizationRecord() {
-                this.id = (new Random()).Next();
+                lock (idGenerator) { this.id = idGenerator.Next(); }
             }
+
+            private static readonly Random idGenerator = new Random();
 
             public void FromNode(OrganizationItem node) {
                 this.id = node.id;

@@ -35,6 +35,7 @@ namespace ZALRELIN.Device.Android
         AndroidDevice device;
 
         public PlaylistItems items;
+        private static readonly Random idGenerator = new Random();
 
         /// <summary>
         /// A playlist made on the desktop. Its id is a random placeholder until the phone's add
@@ -43,9 +44,9 @@ namespace ZALRELIN.Device.Android
         internal Playlist(AndroidDevice device, String name)
         {
             this.device = device;
-            // A new Random per call is seeded from the clock, so two playlists created in quick
-            // succession can get the same placeholder id.
-            Record.id = new Random().Next();
+            // Playlists created in quick succession draw from one shared generator, so their
+            // placeholder ids differ.
+            lock (idGenerator) { Record.id = idGenerator.Next(); }
             Record.name = name;
             items = new PlaylistItems(this);
         }

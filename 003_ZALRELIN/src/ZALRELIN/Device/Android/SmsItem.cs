@@ -12,6 +12,7 @@ namespace ZALRELIN.Device.Android
         , ISmsItem
     {
         private SmsThread thread;
+        private static readonly Random idGenerator = new Random();
 
         internal SmsItem(SmsThread thread)
         {
@@ -19,7 +20,7 @@ namespace ZALRELIN.Device.Android
 
             // A new message gets a random id until the phone answers with its own; OnAdded then
             // replaces it.
-            this.Record.id = new Random().Next();
+            lock (idGenerator) { this.Record.id = idGenerator.Next(); }
             this.Record.threadid = thread.Id;
         }
 
@@ -28,7 +29,7 @@ namespace ZALRELIN.Device.Android
         {
             this.thread = thread;
 
-            this.Record.id = new Random().Next();
+            lock (idGenerator) { this.Record.id = idGenerator.Next(); }
             this.Record.number = number;
             this.Record.content = content;
             this.Record.smstype = smsType;
