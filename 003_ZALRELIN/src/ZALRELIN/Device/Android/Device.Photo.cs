@@ -169,7 +169,7 @@ namespace ZALRELIN.Device.Android {
                 String ext = System.IO.Path.GetExtension(this.Record.path);
                 // After a rename the device path is rebuilt from the new title plus the old
                 // extension, e.g. "DCIM/Camera/a.jpg" renamed to "b" becomes "DCIM/Camera/b.jpg".
-                String newPath = ConvertHelper.CombinePath(ConvertHelper.GetParentPath(this.Record.path), System.IO.Path.ChangeExtension(this.Record.name, ext));
+                String newPath = ConvertHelper.CombinePath(ConvertHelper.GetParentPath(this.Record.path), this.Record.name + ext);
                 if (newPath != this.Record.path) {
                     // The path change is wrapped in an edit and accepted so the record reflects
                     // the device without being marked as a pending change.

@@ -408,7 +408,7 @@ namespace ZALRELIN.Device.Android
             {
                 string ext = System.IO.Path.GetExtension(Record.path);
                 string fileName = ConvertHelper.CombinePath(ConvertHelper.GetParentPath(Record.path),
-                         System.IO.Path.ChangeExtension(Record.name, ext));
+                         Record.name + ext);
                 if (fileName != Record.path)
                 {
                     // The path is written inside an edit and then accepted so the rename does not
