@@ -83,6 +83,36 @@ namespace MobileTrans.Tests
     }
 
     // The program's settings file, as shipped.
+    // The requests and file items that every transfer waits on.
+    public class RequestTests
+    {
+        class ThrowingItem : ZALRELIN.Device.Android.Protocols.TransferItem
+        {
+            protected override void OnWork(object args) { throw new IOException("the file went away"); }
+        }
+
+        [Fact]
+        public void AnItemWhoseWorkThrowsEndsFailedAndWakesItsWaiter()
+        {
+            var item = new ThrowingItem();
+            var waiter = item.AsyncWaitHandle;
+            new TransferCoordinator.TransferChannel(null, "test").StartTransferItem(item);
+            Assert.True(waiter.WaitOne(5000));
+            Assert.True(item.IsFailed);
+        }
+
+        [Fact]
+        public void ACancelledRequestCompletesOnce()
+        {
+            StandInPhone.UseProgramConfig();
+            int calls = 0;
+            var item = new Session.SendIQPacketItem(new IQPacket(IQPacketType.set, new SmsUpdateQuery(MediaAction.add, new SmsResponse.SmsNode { id = 1 })), (s, e) => calls++, null, null);
+            item.Send(new Session(), new StreamWriter(new MemoryStream()));
+            item.Cancel();
+            Assert.Equal(1, calls);
+        }
+    }
+
     public class ConfigTests
     {
         [Fact]

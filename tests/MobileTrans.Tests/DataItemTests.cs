@@ -88,6 +88,23 @@ namespace MobileTrans.Tests
         }
 
         [Fact]
+        public void DeleteKeepsTheOriginalAndDropsANewItem()
+        {
+            var list = new DataItemList<Item, Item>();
+            var item = Item.Loaded(list, "Ann");
+            item.Name = "Bob";
+            item.Delete();
+            Assert.Equal(DataItemState.Deleted, item.ItemState);
+            list.RejectChanges();
+            Assert.Equal("Ann", item.Name);
+            var added = new Item();
+            list.Add(added);
+            added.Delete();
+            Assert.Equal(new[] { item }, list.ToArray());
+            Assert.Empty(list.GetChanges());
+        }
+
+        [Fact]
         public void SubChangesFollowTheMainRecordState()
         {
             var list = new DataItemList<Item, Item>();
