@@ -18,7 +18,7 @@ namespace ZALRELIN.Device.Android
 
         private Session session;
         private List<IQQueryTask> queryTasks;
-        private IAsyncTask curRewteTask;
+        private IAsyncTask curInnerTask;
         private int curPos;
         private int totalcost;
         private int taskcost;
@@ -235,9 +235,9 @@ namespace ZALRELIN.Device.Android
                 IQQueryTask curTask = queryTasks[pos];
                 // A later task's progress handler is attached to that task's own inner task, so
                 // earlier handlers keep pointing at finished tasks.
-                curRewteTask = curTask.Start(session, OnPageCompleted);
+                curInnerTask = curTask.Start(session, OnPageCompleted);
 
-                curRewteTask.ProgressChanged += new System.ComponentModel.ProgressChangedEventHandler(curRewteTask_ProgressChanged);
+                curInnerTask.ProgressChanged += new System.ComponentModel.ProgressChangedEventHandler(curInnerTask_ProgressChanged);
 
                 if (pos == 0)
                     SetProgress(0);
@@ -250,7 +250,7 @@ namespace ZALRELIN.Device.Android
             }
         }
 
-        private void curRewteTask_ProgressChanged(object sender, System.ComponentModel.ProgressChangedEventArgs e)
+        private void curInnerTask_ProgressChanged(object sender, System.ComponentModel.ProgressChangedEventArgs e)
         {
             IQQueryTask curTask = queryTasks[curPos];
             // Example: taskcost 4, current weight 6, inner progress 50%, totalcost 10 gives (4 +
@@ -263,8 +263,8 @@ namespace ZALRELIN.Device.Android
         {
             isCancelFlag = true;
 
-            if (curRewteTask != null)
-                curRewteTask.Cancel();
+            if (curInnerTask != null)
+                curInnerTask.Cancel();
 
             // The running task is cancelled directly. The tasks queued after it are marked
             // cancelled as well.
@@ -297,8 +297,8 @@ namespace ZALRELIN.Device.Android
             if (handler != null)
             {
                 // Uses the current inner task's AsyncState. Before any task has started,
-                // curRewteTask is null.
-                handler(this, new System.ComponentModel.ProgressChangedEventArgs(progress, curRewteTask == null ? null : ((IAsyncResult)curRewteTask).AsyncState));
+                // curInnerTask is null.
+                handler(this, new System.ComponentModel.ProgressChangedEventArgs(progress, curInnerTask == null ? null : ((IAsyncResult)curInnerTask).AsyncState));
             }
         }
 
