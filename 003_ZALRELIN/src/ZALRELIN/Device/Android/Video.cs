@@ -13,12 +13,12 @@ namespace ZALRELIN.Device.Android
 {
     /// <summary>
     /// A video on the phone, wrapping a VideoRecord that holds the committed field values; the
-    /// MediaFlags in mcp are kept outside the record.
+    /// MediaFlags in attributes are kept outside the record.
     /// </summary>
     public class Video : DataItem<Video.VideoRecord>, IVideo
     {
         private readonly VideoFolder folder;
-        private MediaFlags mcp;
+        private MediaFlags attributes;
 
         public Video(VideoFolder folder, VideoNode node)
         {
@@ -41,7 +41,7 @@ namespace ZALRELIN.Device.Android
             Record.extension = System.IO.Path.GetExtension(path).TrimStart('.');
             Record.addedTime = addedTime;
             Record.modifyTime = modifiedTime;
-            mcp = MediaFlags.New;
+            attributes = MediaFlags.New;
         }
 
         object IObjectIdKeyDataItem.Id
@@ -120,7 +120,7 @@ namespace ZALRELIN.Device.Android
 
         public MediaFlags Attributes
         {
-            get { return mcp; }
+            get { return attributes; }
         }
 
         public MediaCategoryType Category
@@ -185,13 +185,13 @@ namespace ZALRELIN.Device.Android
         public void Load(VideoNode node)
         {
             Record = new VideoRecord(node);
-            mcp &= ~MediaFlags.New;
+            attributes &= ~MediaFlags.New;
             AcceptChanges();
         }
 
         public void ResetNewAdded()
         {
-            mcp &= ~MediaFlags.New;
+            attributes &= ~MediaFlags.New;
         }
 
         /// <summary>
@@ -312,7 +312,7 @@ namespace ZALRELIN.Device.Android
         /// </summary>
         public IAsyncTask Write(Stream sourceStream, SyncCompletedHandler completed, object userState)
         {
-            this.mcp |= MediaFlags.ReplaceFileOfItem;
+            this.attributes |= MediaFlags.ReplaceFileOfItem;
             Record.filesize = sourceStream.Length;
             SendMediaTransferItem task = folder.Manager.Device.Transfers.AddMediaFileTask(
                                         sourceStream,
@@ -323,8 +323,8 @@ namespace ZALRELIN.Device.Android
                                                 SendMediaTransferItem sender2 = (SendMediaTransferItem)sender;
                                                 // Both flags are cleared on any result, including
                                                 // failure.
-                                                mcp &= ~MediaFlags.New;
-                                                mcp &= ~MediaFlags.ReplaceFileOfItem;
+                                                attributes &= ~MediaFlags.New;
+                                                attributes &= ~MediaFlags.ReplaceFileOfItem;
                                                 if (e.Result == SyncResult.Success)
                                                 {
                                                     // An item already removed from its list is not
