@@ -18,7 +18,7 @@ namespace ZALRELIN.Device.Android.Protocols
     /// </summary>
     public class TransferCoordinator : IDisposable
     {
-        private AndroidDevice _ndfDevice;
+        private AndroidDevice _Device;
         private Session      _Session;
 
         private TransferChannel      _TransferChannel;
@@ -26,7 +26,7 @@ namespace ZALRELIN.Device.Android.Protocols
 
         internal TransferCoordinator(AndroidDevice device)
         {
-            _ndfDevice = device;
+            _Device = device;
             _Session = device.Session;
 
             _TransferChannel = new TransferChannel(this, "AndroidFileSendChannel");
@@ -37,7 +37,7 @@ namespace ZALRELIN.Device.Android.Protocols
 
         internal AndroidDevice Device
         {
-            get { return _ndfDevice; }
+            get { return _Device; }
         }
 
         /// <summary>
