@@ -33,7 +33,7 @@ namespace MobileTrans
 		bool hasTryCopyInTrial;			// if try contents transfer has occured in Trial Version
 
 		Transface transUI;
-		USBNotifier usbMotifier;
+		USBNotifier usbNotifier;
 		TransferController transferCtl;
 
 		bool bClearDestinationMobile;
@@ -90,11 +90,11 @@ namespace MobileTrans
 			DeviceManager.DeviceInserted += OnDeviceInserted;
 			DeviceManager.DeviceRemoved += OnDeviceRemoved;
             
-		    usbMotifier = new USBNotifier();
-            usbMotifier.SetUSBNotifierConnectCallback(usbNotifierConnectCallback);
-            usbMotifier.SetUSBNotifierDisConnectCallback(usbNotifierDisConnectCallback);
+		    usbNotifier = new USBNotifier();
+            usbNotifier.SetUSBNotifierConnectCallback(usbNotifierConnectCallback);
+            usbNotifier.SetUSBNotifierDisConnectCallback(usbNotifierDisConnectCallback);
             
-            usbMotifier.StartListen();
+            usbNotifier.StartListen();
 
 			transUI.AndroidAuthorizeTipWindow.WillClose += ModalWindowWillClose;
             transUI.USBDebugTipWindow.WillClose += ModalWindowWillClose;
@@ -327,7 +327,7 @@ namespace MobileTrans
 			// Setting this to true means more than two devices are attached, counting all
 			// platforms including Unknown. Every platform-known device that ends up in neither
 			// slot is then reported as a third device.
-			bool hasNormalDevices = devices.Length > 2;
+			bool hasThirdDevice = devices.Length > 2;
 			
 			// mobilecount, only normal device
 			int mobilecount=0;
@@ -357,7 +357,7 @@ namespace MobileTrans
 				    {
 					    sourceDeviceControl.Device = device;
 				    }
-				    else if (hasNormalDevices)
+				    else if (hasThirdDevice)
 				    {
 					    // Only slot-less devices reach this point when more than two are attached.
 					    // One event is logged per such device on each call.
@@ -474,8 +474,8 @@ namespace MobileTrans
 			// The two controllers trade roles rather than devices. Each controller keeps its
 			// device, its loaded state and its page. Only the handlers and deviceType are rewired.
 			ConnectController oldSrcController = sourceDeviceControl;
-			ConnectController oldDecController = destDeviceControl;
-			sourceDeviceControl = oldDecController;
+			ConnectController oldDestController = destDeviceControl;
+			sourceDeviceControl = oldDestController;
 			destDeviceControl = oldSrcController;
 			
 			//remove old source controller
@@ -495,10 +495,10 @@ namespace MobileTrans
 			sourceDeviceControl.SwitchAnotherDeviceClick += OnSwitchDeviceClick;
 			
 			//remove old destination controller
-			oldDecController.DeviceChanged -= OnDestDeviceChanged;
-			oldDecController.DeviceLoaded -= OnDestDeviceLoaded;
-			oldDecController.DeviceDisConnected -= OnDestDeviceDisConnected;
-			oldDecController.SwitchAnotherDeviceClick -= OnSwitchDeviceClick;
+			oldDestController.DeviceChanged -= OnDestDeviceChanged;
+			oldDestController.DeviceLoaded -= OnDestDeviceLoaded;
+			oldDestController.DeviceDisConnected -= OnDestDeviceDisConnected;
+			oldDestController.SwitchAnotherDeviceClick -= OnSwitchDeviceClick;
 			//add new destination controller
 			destDeviceControl.DeviceChanged += OnDestDeviceChanged;
 			destDeviceControl.DeviceLoaded += OnDestDeviceLoaded;
