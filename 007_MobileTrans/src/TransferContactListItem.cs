@@ -1474,7 +1474,7 @@ namespace MobileTrans
 			// In this Windows Phone to iOS case, Job becomes "Title(Job)" when both are set, and
 			// Title is then set to that Job. Example: Title "Manager", Job "Sales" gives Job and
 			// Title "Manager(Sales)".
-			bool isIos2Android = (sourceDevice.DeviceInfo.OSPlatform == DevicePlatform.Windows && destDevice.DeviceInfo.OSPlatform == DevicePlatform.iOS );
+			bool isWinPhone2Ios = (sourceDevice.DeviceInfo.OSPlatform == DevicePlatform.Windows && destDevice.DeviceInfo.OSPlatform == DevicePlatform.iOS );
             foreach (IOrganizationProperty sOrg in sOrgs)
             {
                 if (sOrg.ItemState != DataItemState.Deleted)
@@ -1483,14 +1483,14 @@ namespace MobileTrans
                     IOrganizationProperty orgProp = tContact.Organizations.Add(itemName, sOrg.Company, sOrg.Title);
 
                     orgProp.Symbol = sOrg.Symbol;
-                    if (isIos2Android && !string.IsNullOrEmpty(sOrg.Title) && !string.IsNullOrEmpty(sOrg.Job))
+                    if (isWinPhone2Ios && !string.IsNullOrEmpty(sOrg.Title) && !string.IsNullOrEmpty(sOrg.Job))
                     {
                         orgProp.Job = string.Format("{0}({1})", sOrg.Title, sOrg.Job);
                     }
                     else
                         orgProp.Job = sOrg.Job;
 
-                    if (isIos2Android)
+                    if (isWinPhone2Ios)
                     {
                         orgProp.Title = orgProp.Job;
                     }
