@@ -489,12 +489,12 @@ namespace ZALRELIN.Device.Android
 		#region IDisposable Members
 		~AndroidDevice()
 		{
-			Dispose2(false);
+			Dispose(false);
 		}
 
 		public void Dispose()
 		{
-			Dispose2(true);
+			Dispose(true);
 
 			GC.SuppressFinalize(this);
 		}
@@ -503,7 +503,7 @@ namespace ZALRELIN.Device.Android
 		/// Only the explicit Dispose path touches managed objects. The finalizer path does nothing,
 		/// because the session and managers may already be finalized.
 		/// </summary>
-		protected void Dispose2(bool disposing)
+		protected void Dispose(bool disposing)
 		{
 			if (disposing)
 			{

@@ -166,7 +166,7 @@ namespace ZALRELIN.Device.Android
             if (node.websites != null)
             {
                 // Websites use ContactNormalProperty like phone numbers, but are built from a
-                // NamelessItem. In ToNode they are written back through ToNode2.
+                // NamelessItem. In ToNode they are written back through ToNamelessItem.
                 foreach (NamelessItem websiteNode in node.websites)
                 {
                     websites.Add(new ContactNormalProperty(websiteNode));
@@ -997,9 +997,9 @@ namespace ZALRELIN.Device.Android
 
                 foreach (ContactNormalProperty website in websites.GetSubChanges(state))
                 {
-                    // Websites use ToNode2 because their wire form is a NamelessItem, not a
+                    // Websites use ToNamelessItem because their wire form is a NamelessItem, not a
                     // TextItem.
-                    websiteList.Add(website.Record.ToNode2(website.ItemState));
+                    websiteList.Add(website.Record.ToNamelessItem(website.ItemState));
                 }
                 if (websiteList.Count > 0)
                     node.websites = websiteList.ToArray();

@@ -184,7 +184,7 @@ namespace ZALRELIN.Device.Android
             /// This is a reduced form of the record that carries only the Id and the value, for
             /// entries that have no label. The name and primary fields are not sent.
             /// </summary>
-            public NamelessItem ToNode2(DataItemState state)
+            public NamelessItem ToNamelessItem(DataItemState state)
             {
                 NamelessItem item = new NamelessItem();
                 item.id = id;
@@ -395,7 +395,7 @@ namespace ZALRELIN.Device.Android
             /// <summary>
             /// Sends only the Id and the value. The label, provider and primary fields are dropped.
             /// </summary>
-            public NamelessItem ToNode2(DataItemState state)
+            public NamelessItem ToNamelessItem(DataItemState state)
             {
                 NamelessItem item = new NamelessItem();
                 item.id = id;
