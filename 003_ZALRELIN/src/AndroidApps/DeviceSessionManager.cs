@@ -20,7 +20,7 @@ namespace AndroidApps
         private Session m_session;
         private TransferCoordinator m_transfer;
         private int m_commandPort;
-        private int m_overPort;
+        private int m_daemonPort;
         private int m_filePort;
         private DeviceConnectionMode m_connMode;
         private string m_serial;
@@ -30,7 +30,7 @@ namespace AndroidApps
         {
             m_owner = owner;
 
-            m_overPort = 7767;
+            m_daemonPort = DaemonConfig.DaemonPort;
             m_session = new Session();
             m_session.PacketLog += AndroidLoger.PacketLog;
 
@@ -60,7 +60,7 @@ namespace AndroidApps
 
                 // The file channel asks for the port one above the command port on the phone, and
                 // forwards from the local port one above the local command port.
-                int uidIndex = m_overPort + 1;
+                int uidIndex = m_daemonPort + 1;
                 int localPort = m_commandPort + 1;
 
                 session.PacketLog += AndroidLoger.PacketLog;
@@ -166,7 +166,7 @@ namespace AndroidApps
         }
         public bool ConnectViaAdb(string serial)
         {
-            return Connect("127.0.0.1", DeviceConnectionMode.USB, serial);
+            return Connect(DaemonConfig.HostAddress, DeviceConnectionMode.USB, serial);
         }
         /// <summary>
         /// Does nothing if a session is already running and reports success for it.
@@ -183,7 +183,7 @@ namespace AndroidApps
                     m_serial = serial;
                     // Forward may change m_commandPort to the local port it actually used, which
                     // is why it is passed by ref.
-                    forwarded = AdbHelper.Forward(m_owner, ref m_commandPort, m_overPort, m_serial);
+                    forwarded = AdbHelper.Forward(m_owner, ref m_commandPort, m_daemonPort, m_serial);
                 }
                 else
                 {
@@ -191,7 +191,7 @@ namespace AndroidApps
                     {
                         // Over the network the command port is used directly, and a port chosen
                         // earlier is kept.
-                        m_commandPort = 7767;
+                        m_commandPort = DaemonConfig.DaemonPort;
                     }
                     forwarded = true;
                 }
