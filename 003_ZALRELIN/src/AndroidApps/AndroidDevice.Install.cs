@@ -178,7 +178,7 @@ namespace AndroidApps
                         if (result.Contains("device offline"))
                         {
                             ErrorText = "device offline";
-                            ErrorCode = 2;
+                            ErrorCode = (int)AndroidAppInstallErrorCode.DeviceOffline;
 
                             OnSyncCompleted(SyncResult.Failed);
                             return false;
@@ -186,7 +186,7 @@ namespace AndroidApps
                         else if (result.Contains("device not found"))
                         {
                             ErrorText = "device not found";
-                            ErrorCode = 3;
+                            ErrorCode = (int)AndroidAppInstallErrorCode.DeviceNotExists;
 
                             OnSyncCompleted(SyncResult.Failed);
                             return false;
@@ -204,12 +204,12 @@ namespace AndroidApps
                             if (result.Contains("permission denied"))
                             {
                                 ErrorText = "permission denied";
-                                ErrorCode = 30;
+                                ErrorCode = (int)AndroidAppInstallErrorCode.PermissionDenied;
                             }
                             else if (result.Contains("no space left on device"))
                             {
                                 ErrorText = "Insufficient storage space";
-                                ErrorCode = 8;
+                                ErrorCode = (int)AndroidAppInstallErrorCode.InsufficientStorage;
                             }
                             OnSyncCompleted(SyncResult.Failed);
                             return false;
@@ -262,7 +262,7 @@ namespace AndroidApps
                                 }
                                 catch
                                 {
-                                    ErrorCode = 0;
+                                    ErrorCode = (int)AndroidAppInstallErrorCode.Unknown;
                                 }
 
                                 errorBuilder.Append(ErrorText);
@@ -272,7 +272,7 @@ namespace AndroidApps
                             else if (s.StartsWith("failed to copy"))
                             {
                                 errorBuilder.Append("Insufficient Storage");
-                                ErrorCode = 8;
+                                ErrorCode = (int)AndroidAppInstallErrorCode.InsufficientStorage;
                                 break;
                             }
                         }

@@ -148,7 +148,7 @@ internal class DaemonManager2 : IDaemonManager{
             versionCode=newDaemonVersionCode;
         }else{
             currentTask=null;
-            if(installer.ErrorCode==3){
+            if(installer.ErrorCode==(int)AndroidAppInstallErrorCode.DeviceNotExists){
                 throw new DeviceNotFoundException(); ///why throw device not found exception? because may device is not found after install daemon. then start daemon would return not encough message. so if throw, it could cancel start operation.
             }
         }

@@ -78,14 +78,14 @@ namespace AndroidApps
 						_str = _str.ToLower();
 						if (_str.Contains("device offline"))
 						{
-							base.ErrorCode = 3;
+							base.ErrorCode = (int)AndroidAppUninstallErrorCode.DeviceOffline;
 							base.ErrorText = "device offline";
 							Complete(SyncResult.Failed);
 							return;
 						}
 						if (_str.Contains("device not found"))
 						{
-							base.ErrorCode = 4;
+							base.ErrorCode = (int)AndroidAppUninstallErrorCode.DeviceNotExists;
 							base.ErrorText = "device not found";
 							Complete(SyncResult.Failed);
 							return;
@@ -125,7 +125,7 @@ namespace AndroidApps
 								catch
 								{
 									// An unknown failure name maps to 0.
-									base.ErrorCode = 0;
+									base.ErrorCode = (int)AndroidAppUninstallErrorCode.Unknown;
 								}
 								break;
 							}
