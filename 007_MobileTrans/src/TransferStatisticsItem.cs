@@ -286,7 +286,7 @@ namespace MobileTrans
 		protected virtual void OnDestStatLoad(IMobileReadSync destManager)
 		{
 			this.DestState = UpdateState.Loaded;
-			if (((int)destManager.SyncSupports & 2) != 2)
+			if ((destManager.SyncSupports & MobileSyncSupports.Write) != MobileSyncSupports.Write)
 			{
 				this.NotSupport = true;
 			}

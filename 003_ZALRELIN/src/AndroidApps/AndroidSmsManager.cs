@@ -54,7 +54,7 @@ namespace AndroidApps
             get
             {
                 //Default sms app started by android system version code 9
-                return ((int)this.m_owner.DeviceInfo.AndroidVersionCode >= 9);
+                return (this.m_owner.DeviceInfo.AndroidVersionCode >= AndroidVersionCode.KitKat);
             }
         }
         public bool IsDefaultSmsApp
