@@ -720,7 +720,7 @@ namespace MobileTrans
 			
 			var alert = this.transUI.CommonAlert(TransferAlertID.kTransferAlertID_AllowUnmarketInstall);
 			
-			result = (int)alert.RunModal();
+			result = alert.RunModal();
 			
 			return result;
 		}
@@ -1055,7 +1055,7 @@ namespace MobileTrans
 				PhoneTransferTrace.Log(String.Format("destDevice space not enough with needSpace:{0}, destFreeSpace:{1}", needSpace, destFreeSpace));
 				var alert = this.transUI.CommonAlertWithString(TransferAlertID.kTransferAlertID_SpaceNotEnoughError, "No enough space ");
 				
-				checkResult = (int)alert.RunModal();
+				checkResult = alert.RunModal();
 			}
 			
 			return checkResult;
@@ -1069,7 +1069,7 @@ namespace MobileTrans
                     () =>
                     {
 				        var alert = transUI.CommonAlert(TransferAlertID.kTransferAlertID_AndroidSetDefaultSMSApplication);
-				        nRet = (int)alert.RunModal();
+				        nRet = alert.RunModal();
 			        })); 
 			
 			return nRet;
@@ -1099,7 +1099,7 @@ namespace MobileTrans
                     () =>
                     {
 				        var alert = this.transUI.CommonAlert(TransferAlertID.kTransferAlertID_AndroidRestoreDefaultSMSApplication);
-				        nRet = (int)alert.RunModal();
+				        nRet = alert.RunModal();
                     })); 
 			
 			return nRet;

@@ -298,7 +298,7 @@ namespace ZALRELIN.Device.Android
             {
                 // Uses the current inner task's AsyncState. Before any task has started,
                 // curInnerTask is null.
-                handler(this, new System.ComponentModel.ProgressChangedEventArgs(progress, curInnerTask == null ? null : ((IAsyncResult)curInnerTask).AsyncState));
+                handler(this, new System.ComponentModel.ProgressChangedEventArgs(progress, curInnerTask == null ? null : curInnerTask.AsyncState));
             }
         }
 

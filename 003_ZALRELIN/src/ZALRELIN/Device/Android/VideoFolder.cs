@@ -215,7 +215,7 @@ namespace ZALRELIN.Device.Android
 		private IQQueryTask CreateSaveTask(MediaAction action, IQResponseEventHandler responseHandler, SyncItemCompletedHandler completed, object userState)
 		{
 			var packet = new IQPacket(IQPacketType.set, new CreateFileQuery(this.Path, true));
-			return (IQQueryTask)new DataItemIQQueryTask(this, packet, responseHandler, completed, userState);
+			return new DataItemIQQueryTask(this, packet, responseHandler, completed, userState);
 		}
 
 		private void OnSaveResponse(object sender, IQResponseEventArgs e) { }
