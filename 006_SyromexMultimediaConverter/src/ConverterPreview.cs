@@ -48,8 +48,7 @@ namespace Syromex.Multimedia.Converter
 
 		public IMarshalBitmapData GetImage(int width, int height)
 		{
-			IMarshalBitmapData result = null;
-			return result;
+			return null;
 		}
 
 		/// <summary>

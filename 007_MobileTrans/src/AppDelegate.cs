@@ -676,8 +676,7 @@ namespace MobileTrans
             for (i = 0; i < 3; i++) {
                 path = Path.GetDirectoryName (path);
             }
-            string logFile = Path.Combine (path, "iMobileDevice.log");
-            return logFile;
+            return Path.Combine (path, "iMobileDevice.log");
         }
 
         public static string TransLowLogPath ()
@@ -685,8 +684,7 @@ namespace MobileTrans
             // The log is named after the last part of the app data folder, for example Foo/Bar
             // gives Foo/Bar/Bar.log.
             string debug_key = Path.GetFileNameWithoutExtension (ZalrelinConfig.MyAppDataPath);
-            string debugFile = Path.Combine (ZalrelinConfig.MyAppDataPath, debug_key + ".log");
-            return debugFile;
+            return Path.Combine (ZalrelinConfig.MyAppDataPath, debug_key + ".log");
         }
 
         public void ForceReload ()

@@ -148,7 +148,6 @@ namespace MobileTrans
             string destSDPath = destDevice.StorageInfos.Card.RootPath;
             string sourceSDPath = sourceDevice.StorageInfos.Card.RootPath;
             bool sourceIsiOS = (sourceDevice.DeviceInfo.OSPlatform == DevicePlatform.iOS);
-            bool destIsiOS = (sourceDevice.DeviceInfo.OSPlatform == DevicePlatform.Android);
             foreach (IVideoFolder folder in sourceVideoMgr.Folders)
             {
                 IVideoFolder destFolder = null;

@@ -27,8 +27,7 @@ namespace AndroidApps // Android
 
         public Bitmap CaptureScreen()
         {
-            var bitmap = GrabFramebuffer(SerialNumber);
-            return bitmap;
+            return GrabFramebuffer(SerialNumber);
         }
 
         private unsafe Bitmap GrabFramebuffer(string serialNumber)

@@ -273,8 +273,7 @@ namespace AndroidApps
 
 		public IIQAsyncResult CreateDirectoryRequest(string path, IQResponseEventHandler responseHandler, SyncCompletedHandler completed, object userState)
 		{
-			IIQAsyncResult result = FileRequests.CreateDirectory(this.device.Session, path, responseHandler, completed, userState);
-			return result;
+			return FileRequests.CreateDirectory(this.device.Session, path, responseHandler, completed, userState);
 		}
 
 		public bool UpdateDirectoryUserId(string path)

@@ -672,8 +672,7 @@ namespace Syromex.Multimedia.Converter
         }
         private IMediaInfo getMediaInfo(DEC_MODEL decodeModel)
         {
-            IMediaInfo objectMediaInfo = null;
-            return objectMediaInfo;
+            return null;
         }
         /// <summary>
         /// Loads file info lazily and picks the first video and audio stream that match the

@@ -1042,8 +1042,7 @@ namespace ZALRELIN.Device.Android
             }
             if (!string.IsNullOrEmpty(state))
             {
-                IAsyncTask task = new DummyAsyncTask(true, completed, userState);
-                return task;
+                return new DummyAsyncTask(true, completed, userState);
             }
 			return AdbHelper.WaitForDevice(this, this.m_DeviceInfo.PSN, completed, userState);
 		}

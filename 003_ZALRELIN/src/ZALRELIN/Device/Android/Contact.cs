@@ -1157,8 +1157,7 @@ namespace ZALRELIN.Device.Android
             {
                 // Only the base clone is used. Whether reference fields such as name and
                 // pictureData are shared with the source depends on DataRecord.Clone.
-                ContactRecord clone = (ContactRecord)base.Clone();
-                return clone;
+                return base.Clone();
             }
 
             /// <summary>

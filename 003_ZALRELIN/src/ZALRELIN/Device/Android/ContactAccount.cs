@@ -77,8 +77,7 @@ namespace ZALRELIN.Device.Android
         /// </summary>
         public virtual object Clone()
         {
-            ContactAccount item = (ContactAccount)this.MemberwiseClone();
-            return item;
+            return this.MemberwiseClone();
         }
 
         #endregion

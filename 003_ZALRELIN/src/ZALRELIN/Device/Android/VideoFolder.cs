@@ -171,7 +171,7 @@ namespace ZALRELIN.Device.Android
 			var task = GetSaveTask(completed, userState);
 			if (task != null)
 			{
-				var result = task.Start(this.manager.Session);
+				task.Start(this.manager.Session);
 			}
 			return task;
 		}

@@ -36,13 +36,11 @@ namespace ZALRELIN.Device.Android.Protocols
         {
             if (XmlUtils.SameText(Node.Name, "iq"))
             {
-                IQResponsePacket packet = new IQResponsePacket(Node, typeof(IQResponse));
-                return packet;
+                return new IQResponsePacket(Node, typeof(IQResponse));
             }
             if (XmlUtils.SameText(Node.Name, "msg"))
             {
-                MsgResponsePacket packet = new MsgResponsePacket(Node, typeof(MsgBody));
-                return packet;
+                return new MsgResponsePacket(Node, typeof(MsgBody));
             }
             Packet pak = new Packet();
             pak.Load(Node);
