@@ -1042,8 +1042,8 @@ namespace AndroidApps
                 // The node reports memory in units of 1000, so 512 becomes 512000; ToAppNode
                 // divides it back.
                 Memory2 = node.memory * 1000;
-                // The install time arrives as Unix seconds, but ToAppNode writes it back as
-                // milliseconds, so the two conversions do not match.
+                // FromUnixSeconds reads Unix seconds or milliseconds (values above 1e10), so the
+                // milliseconds that ToAppNode writes read back the same.
                 InstallDate = ConvertHelper.FromUnixSeconds(node.installdate);
 
                 if (string.Equals(PackageName2, DaemonConfig.AppPackage, StringComparison.InvariantCultureIgnoreCase))

@@ -170,8 +170,8 @@ namespace AndroidApps
 				this.RecordId = call.id;
 				this.Number2 = call.number;
 				this.ContactName2 = call.name;
-				// Time comes in as Unix seconds but ToNode sends Unix milliseconds, so the two
-				// directions use different units.
+				// FromUnixSeconds reads Unix seconds or milliseconds (values above 1e10), so the
+				// milliseconds that ToNode sends read back the same.
 				this.Time2 = ConvertHelper.FromUnixSeconds(call.time);
 				// Duration arrives as milliseconds, e.g. 90000 becomes 1 minute 30 seconds.
 				this.Duration2 = TimeSpan.FromMilliseconds((double)call.duration);

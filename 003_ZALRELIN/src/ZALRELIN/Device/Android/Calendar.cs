@@ -360,8 +360,8 @@ namespace ZALRELIN.Device.Android
 				this.calendarid				= node.calendarid;
 				this.calendarname			= node.calendarname;
 				
-				// Times arrive as Unix seconds but are sent as Unix milliseconds by ToNode, so the
-				// two directions use different units.
+				// FromUnixSeconds reads Unix seconds or milliseconds (values above 1e10), so the
+				// milliseconds that ToNode sends read back the same.
 				this.starttime				= ConvertHelper.FromUnixSeconds(node.starttime);
 				this.endtime				= ConvertHelper.FromUnixSeconds(node.endtime);
 

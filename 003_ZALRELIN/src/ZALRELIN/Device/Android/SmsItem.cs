@@ -398,8 +398,8 @@ namespace ZALRELIN.Device.Android
                 this.content = node.content;
                 this.number = node.number;
                 this.smstype = node.smstype;
-                // The phone sends time in Unix seconds, while ToNode writes milliseconds; the two
-                // units differ.
+                // FromUnixSeconds reads Unix seconds or milliseconds (values above 1e10), so the
+                // milliseconds that ToNode writes read back the same.
                 this.time = ConvertHelper.FromUnixSeconds(node.time);
                 this.sendstate = (SmsSendState)node.type;
                 this.threadid = node.threadid;

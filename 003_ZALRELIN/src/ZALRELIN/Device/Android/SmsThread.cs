@@ -46,7 +46,7 @@ namespace ZALRELIN.Device.Android
                 else
                     this.numbers = new string[0];
 
-                // Incoming time is read as Unix seconds, while ToNode writes Unix milliseconds.
+                // FromUnixSeconds reads Unix seconds or milliseconds (values above 1e10).
                 this.time = ConvertHelper.FromUnixSeconds(node.time);
             }
 
@@ -68,7 +68,7 @@ namespace ZALRELIN.Device.Android
                         node.read = (this.read == false) ? 0 : 1;
                         if (numbers != null)
                             node.numbers = String.Join(";", this.numbers);
-                        // Written as milliseconds, unlike the seconds read in FromNode.
+                        // Written as milliseconds, which FromNode reads back the same.
                         node.time = ConvertHelper.ToUnixMilliseconds(this.time);
                         break;
                     case DataItemState.Modified:
