@@ -22,7 +22,7 @@ namespace AndroidApps
 
 		private SyncCompletedHandler _syncCompleted;
 
-		private string _str;
+		private string _output;
 
 		/// <summary>
 		/// The base is constructed with false; the passed userState is later exposed as AsyncState.
@@ -48,16 +48,16 @@ namespace AndroidApps
 				int tickCount = Environment.TickCount;
 				try
 				{
-					string text = "shell pm uninstall ";
+					string command = "shell pm uninstall ";
 					if (_keepData)
 					{
-						text += " -k ";
+						command += " -k ";
 					}
-					text += AdbHelper.QuoteShellArg(_pkg);
+					command += AdbHelper.QuoteShellArg(_pkg);
 					AsyncExecuteProcessTask task;
 					// Starts adb synchronously; the loop below still polls until the task has
 					// completed.
-					string text2 = AdbHelper.ExecuteAdbCmd(_taskMgr, text, _deviceSN, true, null, null, out task);
+					AdbHelper.ExecuteAdbCmd(_taskMgr, command, _deviceSN, true, null, null, out task);
 					if (task != null)
 					{
 						while (!base.IsCancelled && !task.IsCompleted)
@@ -65,38 +65,38 @@ namespace AndroidApps
 							// Progress is estimated from elapsed time, with 3 seconds counting as
 							// 100%. It is capped at 90 until completion sets 100. After 1.5 s,
 							// 1500*100/3000 = 50. The long math avoids overflow.
-							int num = (int)((long)(Environment.TickCount - tickCount) * 100L / 3000L);
-							num = Math.Min(90, num);
-							SetProgress(num);
+							int percent = (int)((long)(Environment.TickCount - tickCount) * 100L / 3000L);
+							percent = Math.Min(90, percent);
+							SetProgress(percent);
 							task.WaitDone(200);
 						}
-						_str = task.ResultStr;
+						_output = task.ResultStr;
 					}
-					Trace.WriteLine("ADB uninstall App: " + _str);
-					if (_str != null)
+					Trace.WriteLine("ADB uninstall App: " + _output);
+					if (_output != null)
 					{
-						_str = _str.ToLower();
-						if (_str.Contains("device offline"))
+						_output = _output.ToLower();
+						if (_output.Contains("device offline"))
 						{
 							base.ErrorCode = (int)AndroidAppUninstallErrorCode.DeviceOffline;
 							base.ErrorText = "device offline";
 							Complete(SyncResult.Failed);
 							return;
 						}
-						if (_str.Contains("device not found"))
+						if (_output.Contains("device not found"))
 						{
 							base.ErrorCode = (int)AndroidAppUninstallErrorCode.DeviceNotExists;
 							base.ErrorText = "device not found";
 							Complete(SyncResult.Failed);
 							return;
 						}
-						string[] array = _str.Split(new string[1]
+						string[] lines = _output.Split(new string[1]
 						{
 							Environment.NewLine
 						}, StringSplitOptions.RemoveEmptyEntries);
-						foreach (string text3 in array)
+						foreach (string line in lines)
 						{
-							if (text3.StartsWith("success", StringComparison.CurrentCultureIgnoreCase))
+							if (line.StartsWith("success", StringComparison.CurrentCultureIgnoreCase))
 							{
 								Complete(SyncResult.Success);
 								return;
@@ -105,22 +105,22 @@ namespace AndroidApps
 							// [DELETE_FAILED_INTERNAL_ERROR]" yields the text "delete failed
 							// internal error". The code "deletefailedinternalerror" is then parsed
 							// against the enum, ignoring case.
-							if (text3.StartsWith("failure "))
+							if (line.StartsWith("failure "))
 							{
-								string text4 = text3.Substring("failure ".Length);
-								text4 = text4.TrimStart('[').TrimEnd(']', '\r');
-								base.ErrorText = text4.Replace('_', ' ');
-								if (!string.IsNullOrEmpty(text4))
+								string failure = line.Substring("failure ".Length);
+								failure = failure.TrimStart('[').TrimEnd(']', '\r');
+								base.ErrorText = failure.Replace('_', ' ');
+								if (!string.IsNullOrEmpty(failure))
 								{
-									if (text4.StartsWith("UNINSTALL_", StringComparison.InvariantCultureIgnoreCase))
+									if (failure.StartsWith("UNINSTALL_", StringComparison.InvariantCultureIgnoreCase))
 									{
-										text4 = text4.Substring("UNINSTALL_".Length);
+										failure = failure.Substring("UNINSTALL_".Length);
 									}
-									text4 = text4.Replace("_", string.Empty);
+									failure = failure.Replace("_", string.Empty);
 								}
 								try
 								{
-									base.ErrorCode = (int)Enum.Parse(typeof(AndroidAppUninstallErrorCode), text4, true);
+									base.ErrorCode = (int)Enum.Parse(typeof(AndroidAppUninstallErrorCode), failure, true);
 								}
 								catch
 								{
@@ -149,7 +149,7 @@ namespace AndroidApps
 
 		protected void Complete(SyncResult result, Exception exception)
 		{
-			Complete(new SyncCompletedEventArgs(base.AsyncState, null, result, 0, _str, exception));
+			Complete(new SyncCompletedEventArgs(base.AsyncState, null, result, 0, _output, exception));
 		}
 
 		/// <summary>
