@@ -1,6 +1,6 @@
 /*
  * Stand-in for SolroTor, the native media converter engine ("@executable_path/SolroTor.dylib")
- * behind 006_SyromexMultimediaConverter's WSMediaConverterLib. It has the entry points that class
+ * behind the converter's WSMediaConverterLib. It has the entry points that class
  * imports and hands each queued file on to Debian's ffmpeg (found on PATH).
  *
  *   addConvertFile(cb, BSTR in, StructMediaEncodeParam *p, BSTR out)  queue a job; cb(i, 0, 1)
@@ -11,7 +11,7 @@
  *   cleanObject()    drop the jobs still waiting
  * The engine has no failure code: a job that fails or is stopped ends with 7 and leaves no output
  * file. The container follows the output file's extension; codecs follow the FourCC table below.
- * Resize styles are 008's EPVideoResizeStyle codes. Build: gcc -shared -fPIC SolroTor.c -lpthread
+ * Resize styles are the device model's EPVideoResizeStyle codes. Build: gcc -shared -fPIC SolroTor.c -lpthread
  */
 #define _GNU_SOURCE
 #include <fcntl.h>

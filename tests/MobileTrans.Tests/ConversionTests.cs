@@ -9,7 +9,7 @@ using ZALRELIN.Conversion;
 
 namespace MobileTrans.Tests
 {
-    // A song the destination can't play goes through ConversionTaskItem, RemoteMediaConverter (006)
+    // A song the destination can't play goes through ConversionTaskItem, RemoteMediaConverter
     // and the engine stand-in (stubs/SolroTor, ffmpeg) and comes out in the destination's format.
     public class ConversionTests
     {

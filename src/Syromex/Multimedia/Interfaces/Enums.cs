@@ -18,7 +18,7 @@ namespace Syromex.Multimedia.Interfaces
 	}
 
 	// The video settings below reach the engine as plain numbers (StructMediaEncodeParam); their
-	// codes are those of 008's EPVideoResizeStyle, EPVideoInterpolationStyle, EPMPEGFormat and
+	// codes are those of the device model's EPVideoResizeStyle, EPVideoInterpolationStyle, EPMPEGFormat and
 	// EPTVNorm, which ZALRELIN.Conversion casts across.
 	public enum VideoZoomMode
 	{

@@ -9,7 +9,7 @@ using System.Threading;
 using Syromex.Multimedia.Converter.MediaBox;
 using Syromex.Multimedia.Interfaces;
 
-#if false // A.AssemblyInfoAttribute stands in 008 too, in the same assembly: that copy is built (README).
+#if false // A.AssemblyInfoAttribute stands in src/A/AssemblyInfoAttribute.cs too, in the same assembly: that copy is built (README).
 namespace A
 {
     internal class AssemblyInfoAttribute : Attribute
