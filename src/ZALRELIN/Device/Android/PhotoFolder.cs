@@ -167,7 +167,10 @@ namespace ZALRELIN.Device.Android
 		public IAsyncTask Save(SyncItemCompletedHandler completed, object userState)
 		{
 			IQQueryTask task = GetSaveTask(completed, userState);
-			IAsyncTask result = task != null ? task.Start(_syncManager.ProtocolSession) : null;
+			if (task != null)
+			{
+				task.Start(_syncManager.ProtocolSession);
+			}
 			return task;
 		}
 		public IQQueryTask GetSaveTask(SyncItemCompletedHandler completed, object userState)
