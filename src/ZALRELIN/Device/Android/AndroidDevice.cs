@@ -658,7 +658,8 @@ namespace ZALRELIN.Device.Android
         public DeviceConnectPrepareStatus ConnectPrepareCheck()
         {
             // USB prepare status starts by assuming adb is installed, and adds the debug interface
-            // and handler flags only when the expected interface node is found.
+            // flag when the expected interface node is found, and the handler flag when its vendor
+            // and driver suit adb.
             if (m_ConnectionMode == DeviceConnectionMode.USB)
             {
                 DeviceConnectPrepareStatus prepareStatus = DeviceConnectPrepareStatus.DeviceInterfaceOk | DeviceConnectPrepareStatus.SoftwareOk;
@@ -667,9 +668,8 @@ namespace ZALRELIN.Device.Android
                 if (adbDevice != null)
                 {
                     prepareStatus |= DeviceConnectPrepareStatus.DriverOk;
-                    prepareStatus |= DeviceConnectPrepareStatus.ServiceOk;
 
-                    // The extra handler check applies only when both the device node and the adb
+                    // The handler check applies only when both the device node and the adb
                     // interface node are available.
                     if (m_DeviceInfo.Status == DeviceNodeStatus.OK && adbDevice.Status == DeviceNodeStatus.OK)
                     {
