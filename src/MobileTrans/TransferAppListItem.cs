@@ -156,6 +156,7 @@ namespace MobileTrans
 			            // user agrees to allow installation; any other outcome ends the loop.
 			            while (true)
 			            {
+			                reInstall = false;
 			                var sApp = destDevice.AppManager.Applications.Install(newFilePath, AppInstallMedia.SD, true, OnAppInstallComplete, null, out curTask);
 			                if (sApp != null && curTask != null)
 			                {
@@ -205,9 +206,9 @@ namespace MobileTrans
 			    case SyncResult.Failed:
 			        curItem.Step = DetialStepStates.Failed;
 			        curItem.FailToolTip = AndroidAppInstallFailDetail(e.ErrorCode, e.ErrorText);
-			        // The permission prompt is shown only for an iOS destination reporting
-			        // NoInstallPermit; an answer other than 1 cancels all further apps.
-			        if (destDevice.DeviceInfo.OSPlatform == DevicePlatform.iOS && e.ErrorCode == (int)AndroidAppInstallErrorCode.PermissionDenied)
+			        // The permission prompt is shown only for an Android destination reporting
+			        // PermissionDenied; an answer other than 1 cancels all further apps.
+			        if (destDevice.DeviceInfo.OSPlatform == DevicePlatform.Android && e.ErrorCode == (int)AndroidAppInstallErrorCode.PermissionDenied)
 			        {
 			            string appName = string.Empty;
 			            if (curItem != null)
