@@ -37,7 +37,7 @@ namespace MobileTrans
 			StepState = StepStates.Loading;
 			
 			// Clearing replaces loading the destination log, as in the SMS step.
-			if (rootTask.CleanBeforeTransfer)
+			if (rootTask.CleanBeforeTransfer && destDevice.CallManager != null)
 			{
 			    curTask = destDevice.CallManager.ClearAll(null, null);
 			    curTask.WaitDone();
@@ -60,6 +60,9 @@ namespace MobileTrans
 			StepState = StepStates.Start;
 			
 			var sCalllogM = sourceDevice.CallManager;
+			// Without a call manager on either side nothing is copied, as Init counts nothing
+			// without a source one.
+			if (sCalllogM != null && destDevice.CallManager != null)
 			foreach (ICallItem callLog in sourceDevice.CallManager.CallLog)
 			{
 				if (rootTask.IsCanceled)
