@@ -295,6 +295,7 @@ namespace MobileTrans
             Console.WriteLine("end runModalForWindow");
 
             transUI.TransferWindow.WillClose -= TransferWindowWillClose;
+            TransferItem.stateChangedNotify -= OnTransItemStateChanged;
 			return this.endCode;
 		}
 		
@@ -491,7 +492,7 @@ namespace MobileTrans
 					
 					if (IsCanceled || IsFailed)
 					{
-						item.StepState = StepStates.Normal;
+						item.StepState = StepStates.Failed;
 						Console.WriteLine(string.Format("Transfer IsCanceled:{0}, IsFailed:{1}, cancelledByUser:{2}", IsCanceled, IsFailed, cancelledByUser));
 						PhoneTransferTrace.Log(string.Format("Transfer IsCanceled:{0}, IsFailed:{1}", IsCanceled, IsFailed));
 

@@ -70,13 +70,45 @@ namespace MobileTrans.Tests
 		public void CancelledTransferStopsAndCopiesNoMore()
 		{
 			// The source holds 21 videos; the transfer is cancelled as soon as it works.
-			Copy(new TransferParam { VideoNeedTransfer = true }, new VideoStatisticsItem(), (source, dest) => {
-				Assert.True(Directory.GetFiles(Path.Combine(dest.Folder, "sdcard", "DCIM", "Camera"), "*.mp4").Length < 21);
-			}, prepareSource: folder => {
-				string camera = Path.Combine(folder, "sdcard", "DCIM", "Camera");
-				for (int i = 0; i < 20; i++)
-					File.Copy(Path.Combine(camera, "VID_20150410_102000.mp4"), Path.Combine(camera, "VID_2015041" + i + ".mp4"));
-			}, whileWorking: controller => controller.CancelTransfer(), expected: TransferWorkState.Canceled);
+			string lastGroupState = null;
+			Action<string> watch = line => { if (line.StartsWith("Transface group:didChangeState:")) lastGroupState = line; };
+			TextUI.Output += watch;
+			try
+			{
+				Copy(new TransferParam { VideoNeedTransfer = true }, new VideoStatisticsItem(), (source, dest) => {
+					Assert.True(Directory.GetFiles(Path.Combine(dest.Folder, "sdcard", "DCIM", "Camera"), "*.mp4").Length < 21);
+					// The cancelled group ends failed (6), not finished.
+					Assert.True(SpinWait.SpinUntil(() => lastGroupState != null && lastGroupState.EndsWith(" 6"), 30000), lastGroupState);
+				}, prepareSource: folder => {
+					string camera = Path.Combine(folder, "sdcard", "DCIM", "Camera");
+					for (int i = 0; i < 20; i++)
+						File.Copy(Path.Combine(camera, "VID_20150410_102000.mp4"), Path.Combine(camera, "VID_2015041" + i + ".mp4"));
+				}, whileWorking: controller => controller.CancelTransfer(), expected: TransferWorkState.Canceled);
+			}
+			finally
+			{
+				TextUI.Output -= watch;
+			}
+		}
+
+		[Fact]
+		public void ATransferWithNothingToCopyLeavesTheNextOneItsOwnTaskStates()
+		{
+			// The call log is not loaded, so there is nothing to copy and the transfer is cancelled
+			// before it works; the next one reports each contact's success once.
+			Copy(new TransferParam { CallLogNeedTransfer = true }, new ContactStatisticsItem(), (source, dest) => { }, expected: TransferWorkState.Canceled);
+			int succeeded = 0;
+			Action<string> count = line => { if (Regex.IsMatch(line, "^Transface task:didChangeState: [0-9]+ 3$")) Interlocked.Increment(ref succeeded); };
+			TextUI.Output += count;
+			try
+			{
+				Copy(new TransferParam { ContactNeedTransfer = true }, new ContactStatisticsItem(), (source, dest) => { });
+			}
+			finally
+			{
+				TextUI.Output -= count;
+			}
+			Assert.Equal(7, succeeded);
 		}
 
 		static int Count(string file, string pattern)
