@@ -32,6 +32,15 @@ namespace MobileTrans.Tests
         }
 
         [Fact]
+        public void DirectoryOpenedFromAPathClosesItsFile()
+        {
+            var directory = new ZALRELIN.Device.Android.Common.Apk.directory.ZipRODirectory(Apk);
+            Assert.True(directory.ContainsFile("AndroidManifest.xml"));
+            directory.Dispose();
+            File.Open(Apk, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Dispose();
+        }
+
+        [Fact]
         public void DecodePackageReadsTheManifestAlone()
         {
             using (var stream = File.OpenRead(Apk))

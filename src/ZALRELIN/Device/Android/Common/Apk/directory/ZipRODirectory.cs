@@ -8,12 +8,17 @@ namespace ZALRELIN.Device.Android.Common.Apk.directory
     /// <summary>
     /// Zip格式的只读的包目录
     /// </summary>
-    public class ZipRODirectory
+    public class ZipRODirectory : IDisposable
     {
         /// <summary>
         /// zip文件
         /// </summary>
         private Stream zipStream;
+
+        /// <summary>
+        /// True when the stream was opened here from a file path, so Dispose closes it.
+        /// </summary>
+        private bool ownsStream;
 
         /// <summary>
         /// 构造实例
@@ -24,6 +29,7 @@ namespace ZALRELIN.Device.Android.Common.Apk.directory
             // Opened read-only with FileShare.Read so other readers can open the same file.
             zipStream = new FileStream(zipFile,
                             FileMode.Open, FileAccess.Read, FileShare.Read);
+            ownsStream = true;
         }
 
         /// <summary>
@@ -120,6 +126,17 @@ namespace ZALRELIN.Device.Android.Common.Apk.directory
             // Leaves the shared stream at its start for the next lookup.
             zipStream.Position = 0;
             return result;
+        }
+
+        /// <summary>
+        /// Closes the file opened from a path; a stream handed in stays open for its owner.
+        /// </summary>
+        public void Dispose()
+        {
+            if (ownsStream)
+            {
+                zipStream.Dispose();
+            }
         }
     }
 }
