@@ -103,9 +103,11 @@ namespace AndroidApps
                             if (e.State == IQResponseType.response)
                             {
                                 InstallAppResponse r = e.GetResponse<InstallAppResponse>();
-                                // Caches the reported package so IsDefaultSmsApp can switch back
-                                // to it later.
-                                smsAppId = m_currentSmsApp = r.item.packagename;
+                                // Caches another app's package so IsDefaultSmsApp can switch back
+                                // to it later; this app's own is not cached.
+                                smsAppId = r.item.packagename;
+                                if (!string.Equals(smsAppId, DaemonConfig.AppPackage, StringComparison.InvariantCultureIgnoreCase))
+                                    m_currentSmsApp = smsAppId;
                             }
                         }, this);
                     if (task != null)
@@ -206,8 +208,8 @@ namespace AndroidApps
 
         #region IMoblieClearAll
         /// <summary>
-        /// On success the thread list is emptied and marked synced; the flat all-messages list is
-        /// left as it is.
+        /// On success the thread list and the flat all-messages list are emptied, and the thread
+        /// list is marked synced.
         /// </summary>
         public IAsyncTask ClearAll(SyncCompletedHandler completed, object userState)
         {
@@ -219,6 +221,7 @@ namespace AndroidApps
                                if (e.State == IQResponseType.response)
                                {
                                    m_smsThreads.ListClear();
+                                   m_allSms.Items.ListClear();
                                    this.m_smsThreads.SyncState = SyncState.Loaded;
                                }
                                else
