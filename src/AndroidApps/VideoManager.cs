@@ -198,6 +198,9 @@ namespace AndroidApps
 										{
 											targetFolder = new VideoFolder(this, node.folder, parentPath, FolderCategory.Video);
 											this.folderList.ListAdd(targetFolder);
+											// Accepted as the phone's own, as the photo folders are,
+											// so a later delete or rename is sent to the phone.
+											targetFolder.AcceptChanges();
 											foldersById.Add(folderId, targetFolder);
 										}
 									}
@@ -281,7 +284,7 @@ namespace AndroidApps
 
 		public IAsyncTask ClearAll(SyncCompletedHandler completed, object userState)
 		{
-			return this.Session.SendIQPacket(new IQPacket(IQPacketType.set, new MediaIQQuery("video", MediaAction.remove)), completed, userState);
+			return this.Session.SendIQPacket(new IQPacket(IQPacketType.set, new MediaIQQuery("video", MediaAction.remove)), this.OnClearAllResponse, completed, userState);
 		}
 
 		private void OnClearAllResponse(object sender, IQResponseEventArgs e)

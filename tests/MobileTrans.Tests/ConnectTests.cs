@@ -1,4 +1,6 @@
 using System;
+using System.IO;
+using System.Linq;
 using System.Threading;
 using Xunit;
 using ZALRELIN.Device;
@@ -44,6 +46,58 @@ namespace MobileTrans.Tests
 				device.BeginConnected -= cancel;
 				Assert.Equal(DeviceConnectionStatus.Offline, device.Status);
 				Assert.True(device.Connect(), "the phone did not connect on the next try");
+			}
+		}
+
+		[Fact]
+		public void ClearAllEmptiesTheListsOfWhatWasCleared()
+		{
+			using (var phone = new StandInPhone("alice"))
+			{
+				IMobileDevice device = phone.Connect();
+				Assert.True(Load(device.SmsManager.AllSms) > 0);
+				Assert.True(device.SmsManager.ClearAll(null, null).WaitDone());
+				Assert.Equal(0, device.SmsManager.SMSCount);
+				Load(device.VideoManager);
+				Assert.True(device.VideoManager.Folders.Count > 0);
+				Assert.True(device.VideoManager.ClearAll(null, null).WaitDone());
+				Assert.Equal(0, device.VideoManager.Folders.Count);
+			}
+		}
+
+		[Fact]
+		public void FoldersAreRenamedAndRemovedOnThePhone()
+		{
+			using (var phone = new StandInPhone("bob"))
+			{
+				IMobileDevice device = phone.Connect();
+				Load(device.PhotoManager);
+				var holiday = device.PhotoManager.Folders.Cast<ZALRELIN.Device.Android.PhotoFolder>().Single(f => f.Title == "Holiday");
+				holiday.BeginEdit();
+				holiday.Title = "Trip";
+				holiday.EndEdit();
+				Assert.True(holiday.Save(null, null).WaitDone());
+				Assert.True(File.Exists(Path.Combine(phone.Folder, "sdcard", "Pictures", "Trip", "beach.png")));
+				Assert.False(Directory.Exists(Path.Combine(phone.Folder, "sdcard", "Pictures", "Holiday")));
+				Load(device.VideoManager);
+				var movies = device.VideoManager.Folders.Cast<ZALRELIN.Device.Android.VideoFolder>().Single(f => f.Title == "Movies");
+				movies.Delete();
+				Assert.True(movies.Save(null, null).WaitDone());
+				Assert.False(Directory.Exists(Path.Combine(phone.Folder, "sdcard", "Movies")));
+			}
+		}
+
+		[Fact]
+		public void DefaultSmsAppIsRestoredWhenTurnedOff()
+		{
+			using (var phone = new StandInPhone("bob"))
+			{
+				var apps = (ZALRELIN.Device.Android.IDefaultSMSAppManager)phone.Connect().SmsManager;
+				Assert.Equal("com.android.mms", apps.DefaultSmsApp);
+				apps.IsDefaultSmsApp = true;
+				Assert.True(apps.IsDefaultSmsApp);
+				apps.IsDefaultSmsApp = false;
+				Assert.Equal("com.android.mms", apps.DefaultSmsApp);
 			}
 		}
 

@@ -208,9 +208,12 @@ namespace ZALRELIN.Device.Android
 
 		private IQQueryTask GetCreateUpdateTask(MediaAction action, IQResponseEventHandler responseHanlder, SyncItemCompletedHandler completed, object userState)
 		{
-			// Add, update and remove all send the same create request for the folder path; the
-			// action argument is not used when building the packet.
-			IQPacket packet = new IQPacket(IQPacketType.set, new CreateFileQuery(this.Path, true));
+			// Remove deletes the folder's path, update renames its original path to the current one,
+			// and add creates the folder.
+			IQQuery query = action == MediaAction.remove ? new FileQuery(FileAction.del, this.Path)
+				: action == MediaAction.update ? new RenameFileQuery(OriginalRecord.path, this.Path)
+				: (IQQuery)new CreateFileQuery(this.Path, true);
+			IQPacket packet = new IQPacket(IQPacketType.set, query);
 			return new DataItemIQQueryTask(this, packet, responseHanlder, completed, userState);
 		}
 		private void _WriteIQResponseHandler(object sender, IQResponseEventArgs e)

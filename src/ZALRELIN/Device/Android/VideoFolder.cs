@@ -214,7 +214,12 @@ namespace ZALRELIN.Device.Android
 
 		private IQQueryTask CreateSaveTask(MediaAction action, IQResponseEventHandler responseHandler, SyncItemCompletedHandler completed, object userState)
 		{
-			var packet = new IQPacket(IQPacketType.set, new CreateFileQuery(this.Path, true));
+			// Remove deletes the folder's path, update renames its original path to the current one,
+			// and add creates the folder.
+			IQQuery query = action == MediaAction.remove ? new FileQuery(FileAction.del, this.Path)
+				: action == MediaAction.update ? new RenameFileQuery(base.OriginalRecord.path, this.Path)
+				: (IQQuery)new CreateFileQuery(this.Path, true);
+			var packet = new IQPacket(IQPacketType.set, query);
 			return new DataItemIQQueryTask(this, packet, responseHandler, completed, userState);
 		}
 
